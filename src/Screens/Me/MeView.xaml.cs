@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace SolmeVel.Screens.Me
+{
+    public partial class MeView : ContentView
+    {
+    }
+}
