@@ -53,15 +53,15 @@ namespace SolmeVel
             if (CrossSettings.Current.Contains(SettingsConst.SettingsKey))
             {
                 var settings = CrossSettings.Current.GetValueOrDefault(SettingsConst.SettingsKey, SettingsConst.SettingsDefaultValue);
-                Settings.Settings.SetSettings(Newtonsoft.Json.JsonConvert.DeserializeObject<MyMobileSettings>(settings));
+                Service.Settings.Settings.SetSettings(Newtonsoft.Json.JsonConvert.DeserializeObject<MyMobileSettings>(settings));
             }
 
             if (CrossSettings.Current.Contains(SettingsConst.UserKey))
             {
                 var userSettings = CrossSettings.Current.GetValueOrDefault(SettingsConst.UserKey, SettingsConst.UserKeyValue);
                 // Restoring the user also tags later crash reports with the user's email.
-                Settings.Settings.User = (MyMobileUser)Newtonsoft.Json.JsonConvert.DeserializeObject<MyMobileUser>(userSettings).Clone();
-                AppCenter.SetUserId(Settings.Settings.User.Email);
+                Service.Settings.Settings.User = (MyMobileUser)Newtonsoft.Json.JsonConvert.DeserializeObject<MyMobileUser>(userSettings).Clone();
+                AppCenter.SetUserId(Service.Settings.Settings.User.Email);
             }
 
             // Resources are built here, so any culture change after this line would not reach the
@@ -100,7 +100,7 @@ namespace SolmeVel
                 MainPage = new MainHomePage();
                
                 // Users of this email provider get the home page built with true instead.
-                if (Settings.Settings.User.EmailProvider == ProviderEmail.Space_Glow.EmailProvider)
+                if (Service.Settings.Settings.User.EmailProvider == ProviderEmail.Space_Glow.EmailProvider)
                     MainPage = new MainHomePage(true);
             }
 

@@ -1,0 +1,8 @@
+namespace SolmeVelWebApiSharedModel.UserAccounts
+{
+    public class LoginSuccessResult
+    {
+        public string access_token { get; set; }
+        public string userName { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace SolmeVelWebApiSharedModel.UserAccounts
+{
+    public class Person
+    {
+        public string Email { get; set; }
+        public string Firstname { get; set; }
+    }
+}

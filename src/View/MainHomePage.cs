@@ -1,0 +1,11 @@
+namespace SolmeVel.View
+{
+    // The home shell: the app's navigation stack, with the tabs at its root.
+    public class MainHomePage : NoAnimationNavigationPage
+    {
+        // App passes true for users of the ProviderEmail.Space_Glow provider; nothing reads it yet.
+        public MainHomePage(bool isProviderUser = false) : base(new MainTabbedPage())
+        {
+        }
+    }
+}

@@ -1,0 +1,430 @@
+// Part of the phone stand-in: hosts a Xamarin.Forms Application headless, shows the page on screen
+// as text and takes a user's taps, typing and answers to dialogs.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace Phone
+{
+    public class Phone : IDisposable
+    {
+        class Target
+        {
+            public string Text;
+            public Action Tap;
+            public Action<string> Type;
+        }
+
+        readonly List<object> dialogs = new List<object>();
+        readonly List<string> notices = new List<string>();
+        readonly List<Target> targets = new List<Target>();
+        List<Page> onScreen = new List<Page>();
+        int openDialogs;
+        bool busy;
+
+        public MainLoop Loop { get; } = new MainLoop();
+        public Application App { get; private set; }
+        public List<Exception> Crashes { get; } = new List<Exception>();
+
+        public Phone()
+        {
+            Loop.Unhandled += e =>
+            {
+                Crashes.Add(e);
+                Notice($"[the app crashed: {e.GetType().Name}: {e.Message}]");
+                Console.Error.WriteLine(e);
+            };
+        }
+
+        // Starts the app as the phone's platform does: the platform services first, then the app.
+        public static Phone Start(Func<Application> createApp)
+        {
+            var phone = new Phone();
+            phone.Loop.Invoke(() =>
+            {
+                Device.PlatformServices = new PlatformServices(phone.Loop, phone.Notice);
+                Device.Info = new PhoneInfo();
+                Device.SetIdiom(TargetIdiom.Phone);
+                DependencyService.Register<ISystemResourcesProvider, SystemResources>();
+                MessagingCenter.Subscribe<Page, AlertArguments>(phone, Page.AlertSignalName, (p, a) => phone.Open(a));
+                MessagingCenter.Subscribe<Page, ActionSheetArguments>(phone, Page.ActionSheetSignalName, (p, a) => phone.Open(a));
+                MessagingCenter.Subscribe<Page, PromptArguments>(phone, Page.PromptSignalName, (p, a) => phone.Open(a));
+                MessagingCenter.Subscribe<Page, bool>(phone, Page.BusySetSignalName, (p, b) => phone.busy = b);
+            });
+            phone.Loop.Invoke(() =>
+            {
+                phone.App = createApp();
+                Application.Current = phone.App;
+                phone.App.SendStart();
+            });
+            phone.Settle();
+            return phone;
+        }
+
+        public void Notice(string text)
+        {
+            lock (notices)
+                notices.Add(text);
+        }
+
+        void Open(object dialog)
+        {
+            dialogs.Add(dialog);
+            openDialogs = dialogs.Count;
+        }
+
+        void Close(object dialog)
+        {
+            dialogs.Remove(dialog);
+            openDialogs = dialogs.Count;
+        }
+
+        // Lets the app finish what the last step started, then brings the screen up to date.
+        void Settle()
+        {
+            for (int i = 0; i < 5; i++)
+            {
+                Loop.WaitIdle(() => openDialogs > 0);
+                if (!Loop.Invoke(SyncScreen))
+                    break;
+            }
+        }
+
+        // The pages on screen, outermost first: the top modal page or the main page, then the
+        // current page of each container inside it.
+        List<Page> Chain()
+        {
+            var modal = App.NavigationProxy.ModalStack;
+            var page = modal.Count > 0 ? modal[modal.Count - 1] : App.MainPage;
+            var chain = new List<Page>();
+            while (page != null && !chain.Contains(page))
+            {
+                chain.Add(page);
+                page = page is FlyoutPage flyout ? flyout.Detail : (page as IPageContainer<Page>)?.CurrentPage;
+            }
+            return chain;
+        }
+
+        // Sends Disappearing and Appearing as the pages on screen change; true when they did.
+        bool SyncScreen()
+        {
+            var chain = Chain();
+            if (chain.SequenceEqual(onScreen))
+                return false;
+            foreach (var page in Enumerable.Reverse(onScreen).Where(p => !chain.Contains(p)).ToList())
+                page.SendDisappearing();
+            var before = onScreen;
+            onScreen = chain;
+            foreach (var page in chain)
+            {
+                page.IsPlatformEnabled = true;
+                if (!before.Contains(page))
+                    page.SendAppearing();
+            }
+            return true;
+        }
+
+        public string Screen()
+        {
+            Settle();
+            return Loop.Invoke(Render);
+        }
+
+        string Render()
+        {
+            targets.Clear();
+            var text = new StringBuilder();
+            lock (notices)
+            {
+                foreach (var notice in notices)
+                    text.AppendLine(notice);
+                notices.Clear();
+            }
+            var chain = Chain();
+            var top = chain.Last();
+            foreach (var tabbed in chain.OfType<TabbedPage>())
+                text.AppendLine("tabs: " + string.Join("  ", tabbed.Children.Select(tab =>
+                    Add(tab.Title + (tab == tabbed.CurrentPage ? "*" : ""), tap: () => tabbed.CurrentPage = tab))));
+            text.AppendLine($"== {top.Title ?? top.GetType().Name} ==" + (busy ? " (loading...)" : ""));
+            foreach (var item in chain.SelectMany(p => p.ToolbarItems))
+                text.AppendLine(Add($"({item.Text})", ((IMenuItemController)item).Activate));
+            Walk(top, text, "");
+            if (dialogs.Count > 0)
+                RenderDialog(dialogs[0], text);
+            return text.ToString();
+        }
+
+        string Add(string label, Action tap = null, Action<string> type = null)
+        {
+            targets.Add(new Target { Text = label, Tap = tap, Type = type });
+            return $"[{targets.Count}] {label}";
+        }
+
+        void Line(StringBuilder text, string indent, string line) => text.AppendLine(indent + line);
+
+        static TapGestureRecognizer TapOf(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+
+        static void SendTap(View view, TapGestureRecognizer tap)
+        {
+            if (tap.Command?.CanExecute(tap.CommandParameter) ?? false)
+                tap.Command.Execute(tap.CommandParameter);
+            tap.SendTapped(view);
+        }
+
+        void Walk(Element element, StringBuilder text, string indent)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+                return;
+            var view = element as View;
+            var tap = view == null ? null : TapOf(view);
+            switch (element)
+            {
+                case Label label:
+                    var words = label.FormattedText?.ToString() ?? label.Text;
+                    if (string.IsNullOrWhiteSpace(words))
+                        return;
+                    Line(text, indent, tap == null ? words : Add(words, () => SendTap(label, tap)));
+                    return;
+                case Button button:
+                    Line(text, indent, Add($"({button.Text})" + (button.IsEnabled ? "" : " disabled"), ((IButtonController)button).SendClicked));
+                    return;
+                case ImageButton imageButton:
+                    Line(text, indent, Add($"(image {imageButton.Source})", ((IButtonController)imageButton).SendClicked));
+                    return;
+                case InputView input when input is Entry || input is Editor:
+                    var hint = (input as Entry)?.Placeholder ?? (input as Editor)?.Placeholder;
+                    var shown = (input as Entry)?.IsPassword == true && !string.IsNullOrEmpty(input.Text) ? new string('*', input.Text.Length) : input.Text;
+                    Line(text, indent, Add($"[{hint}: {shown}]", type: value => TypeInto(input, value)));
+                    return;
+                case Switch toggle:
+                    Line(text, indent, Add(toggle.IsToggled ? "[on]" : "[off]", () => toggle.IsToggled = !toggle.IsToggled));
+                    return;
+                case CheckBox check:
+                    Line(text, indent, Add(check.IsChecked ? "[x]" : "[ ]", () => check.IsChecked = !check.IsChecked));
+                    return;
+                case Image image:
+                    if (tap != null)
+                        Line(text, indent, Add($"<image {image.Source}>", () => SendTap(image, tap)));
+                    return;
+                case ListView list:
+                    WalkList(list, text, indent);
+                    return;
+            }
+            if (tap != null)
+                Line(text, indent, Add("<" + Summary(element) + ">", () => SendTap(view, tap)));
+            var children = element is ContentPage page ? new Element[] { page.Content } : ((IElementController)element).LogicalChildren.ToArray();
+            foreach (var child in children.Where(c => c != null))
+                Walk(child, text, indent);
+        }
+
+        void WalkList(ListView list, StringBuilder text, string indent)
+        {
+            if (list.Header is View header)
+                Walk(header, text, indent);
+            var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            if (list.IsGroupingEnabled)
+            {
+                for (int g = 0; g < items.Count; g++)
+                {
+                    var group = items.GetGroup(g);
+                    Line(text, indent, "-- " + (group.HeaderContent == null ? "" : CellText(group.HeaderContent)));
+                    for (int i = 0; i < group.Count; i++)
+                        Row(list, text, indent, group[i], g, i);
+                }
+            }
+            else
+            {
+                for (int i = 0; i < items.Count; i++)
+                    Row(list, text, indent, items[i], -1, i);
+            }
+            if (list.Footer is View footer)
+                Walk(footer, text, indent);
+        }
+
+        void Row(ListView list, StringBuilder text, string indent, Cell cell, int group, int index)
+        {
+            Action tap = group < 0 ? (Action)(() => list.NotifyRowTapped(index, cell)) : () => list.NotifyRowTapped(group, index, cell);
+            Line(text, indent, Add("row: " + CellText(cell), tap));
+            if (cell is ViewCell viewCell && viewCell.View != null)
+                WalkInside(viewCell.View, text, indent + "    ");
+        }
+
+        // The controls inside a list row, each with its own number; the row's text is already shown.
+        void WalkInside(Element element, StringBuilder text, string indent)
+        {
+            var inner = new StringBuilder();
+            Walk(element, inner, indent);
+            foreach (var line in inner.ToString().Split('\n').Where(l => l.TrimStart().StartsWith("[")))
+                text.AppendLine(line.TrimEnd('\r'));
+        }
+
+        static string CellText(Cell cell)
+        {
+            switch (cell)
+            {
+                case TextCell textCell:
+                    return string.Join(" | ", new[] { textCell.Text, textCell.Detail }.Where(t => !string.IsNullOrEmpty(t)));
+                case SwitchCell switchCell:
+                    return $"{switchCell.Text} [{(switchCell.On ? "on" : "off")}]";
+                case EntryCell entryCell:
+                    return $"{entryCell.Label} [{entryCell.Text}]";
+                case ViewCell viewCell when viewCell.View != null:
+                    return Summary(viewCell.View);
+            }
+            return "";
+        }
+
+        // The texts shown inside an element, for a row or a tappable area.
+        static string Summary(Element element)
+        {
+            var texts = new List<string>();
+            void Collect(Element e)
+            {
+                if (e is VisualElement v && !v.IsVisible)
+                    return;
+                if (e is Label l && !string.IsNullOrWhiteSpace(l.FormattedText?.ToString() ?? l.Text))
+                    texts.Add(l.FormattedText?.ToString() ?? l.Text);
+                else if (e is Button b && !string.IsNullOrWhiteSpace(b.Text))
+                    texts.Add($"({b.Text})");
+                foreach (var child in ((IElementController)e).LogicalChildren)
+                    Collect(child);
+            }
+            Collect(element);
+            return string.Join(" | ", texts);
+        }
+
+        static void TypeInto(InputView input, string value)
+        {
+            input.SetValue(VisualElement.IsFocusedPropertyKey, true);
+            input.Text = value;
+            input.SetValue(VisualElement.IsFocusedPropertyKey, false);
+        }
+
+        void RenderDialog(object dialog, StringBuilder text)
+        {
+            text.AppendLine("-- dialog --");
+            switch (dialog)
+            {
+                case AlertArguments alert:
+                    text.AppendLine(alert.Title);
+                    text.AppendLine(alert.Message);
+                    text.AppendLine(string.Join("  ", new[] { alert.Accept, alert.Cancel }.Where(b => b != null).Select(b => $"({b})")));
+                    break;
+                case ActionSheetArguments sheet:
+                    text.AppendLine(sheet.Title);
+                    text.AppendLine(string.Join("  ", new[] { sheet.Destruction }.Concat(sheet.Buttons).Concat(new[] { sheet.Cancel }).Where(b => b != null).Select(b => $"({b})")));
+                    break;
+                case PromptArguments prompt:
+                    text.AppendLine(prompt.Title);
+                    text.AppendLine(prompt.Message);
+                    text.AppendLine($"[{prompt.Placeholder}: {prompt.InitialValue}]  ({prompt.Accept})  ({prompt.Cancel})");
+                    break;
+            }
+        }
+
+        // Answers the dialog on screen: a button's text, or the text typed into a prompt.
+        // An empty answer cancels.
+        public string Answer(string answer)
+        {
+            Loop.Invoke(() =>
+            {
+                if (dialogs.Count == 0)
+                    throw new InvalidOperationException("No dialog is open.");
+                var dialog = dialogs[0];
+                bool Is(string button) => button != null && string.Equals(button, answer, StringComparison.OrdinalIgnoreCase);
+                switch (dialog)
+                {
+                    case AlertArguments alert:
+                        if (!Is(alert.Accept) && !Is(alert.Cancel) && answer != "")
+                            throw new ArgumentException($"The dialog has no button '{answer}'.");
+                        Close(dialog);
+                        alert.SetResult(Is(alert.Accept));
+                        break;
+                    case ActionSheetArguments sheet:
+                        var choice = new[] { sheet.Destruction, sheet.Cancel }.Concat(sheet.Buttons).FirstOrDefault(Is);
+                        if (choice == null && answer != "")
+                            throw new ArgumentException($"The dialog has no button '{answer}'.");
+                        Close(dialog);
+                        sheet.SetResult(choice ?? sheet.Cancel);
+                        break;
+                    case PromptArguments prompt:
+                        Close(dialog);
+                        prompt.SetResult(answer == "" || Is(prompt.Cancel) ? null : answer);
+                        break;
+                }
+            });
+            return Screen();
+        }
+
+        Target Find(string what)
+        {
+            if (int.TryParse(what, out var number) && number >= 1 && number <= targets.Count)
+                return targets[number - 1];
+            bool Match(Target t, Func<string, bool> test) => test(t.Text.Trim('(', ')', '[', ']', '<', '>', '*').Replace(" disabled", ""));
+            return targets.FirstOrDefault(t => Match(t, s => string.Equals(s, what, StringComparison.OrdinalIgnoreCase)))
+                ?? targets.FirstOrDefault(t => t.Text.IndexOf(what, StringComparison.OrdinalIgnoreCase) >= 0)
+                ?? throw new ArgumentException($"Nothing on screen is '{what}'.");
+        }
+
+        // Taps a button, a tapped label or image, a toolbar item, a tab or a list row, by its
+        // number on the last screen shown or by its text.
+        public string Tap(string what)
+        {
+            if (dialogs.Count > 0)
+                return Answer(what);
+            Loop.Invoke(() =>
+            {
+                Render();
+                var target = Find(what);
+                if (target.Tap == null)
+                    throw new ArgumentException($"'{what}' can't be tapped.");
+                target.Tap();
+            });
+            return Screen();
+        }
+
+        // Types into an entry, found by its number or by its placeholder.
+        public string Type(string what, string value)
+        {
+            Loop.Invoke(() =>
+            {
+                Render();
+                var target = Find(what);
+                if (target.Type == null)
+                    throw new ArgumentException($"'{what}' is not an entry.");
+                target.Type(value);
+            });
+            return Screen();
+        }
+
+        // The phone's back button: closes a dialog, a modal page, or goes back in the app.
+        public string Back()
+        {
+            if (dialogs.Count > 0)
+                return Answer("");
+            Loop.Invoke(() =>
+            {
+                if (App.NavigationProxy.ModalStack.Count > 0)
+                    App.MainPage.Navigation.PopModalAsync();
+                else if (!App.MainPage.SendBackButtonPressed())
+                    Notice("[back leaves the app]");
+            });
+            return Screen();
+        }
+
+        public void Dispose()
+        {
+            Loop.Invoke(() =>
+            {
+                MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+                MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
+                MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
+                MessagingCenter.Unsubscribe<Page, bool>(this, Page.BusySetSignalName);
+            });
+            Loop.Stop();
+        }
+    }
+}

@@ -1,0 +1,1 @@
+SolmeVelServer.StubServer.Build(args).Run();

@@ -1,0 +1,50 @@
+// The web API stand-in: a minimal API on loopback that answers the app's calls from data kept in
+// memory. Start it with --urls http://127.0.0.1:<port>.
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Logging;
+using SolmeVelWebApiSharedModel;
+using SolmeVelWebApiSharedModel.UserAccounts;
+
+namespace SolmeVelServer
+{
+    public static class StubServer
+    {
+        public static WebApplication Build(string[] args)
+        {
+            var builder = WebApplication.CreateBuilder(args);
+            builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
+            var app = builder.Build();
+            var accounts = new Accounts();
+
+            app.MapPost("/api/UserAccounts/Register", (RegisterModel model) =>
+            {
+                if (string.IsNullOrWhiteSpace(model.EmailAddress) || string.IsNullOrEmpty(model.Password))
+                    return new WebApiResult<LoginSuccessResult> { Ok = false, ErrorMessage = "An email and a password are needed." };
+                if (accounts.Create(model.EmailAddress, model.Firstname, model.Password, model.Last4) == null)
+                    return new WebApiResult<LoginSuccessResult> { Ok = false, ErrorMessage = "This email already has an account." };
+                return SignIn(accounts, model.EmailAddress, model.Password);
+            });
+
+            app.MapPost("/api/UserAccounts/Login", (LoginModel model) => SignIn(accounts, model.Username, model.Password));
+
+            // Ok when an account has this email and these last 4 digits.
+            app.MapPost("/api/UserAccounts/GetPersonLast4", (SearchLast4 search) =>
+            {
+                var account = accounts.Find(search.Email);
+                return account != null && account.Last4 == search.Last4
+                    ? new WebApiResult<Person> { Ok = true, Result = new Person { Email = account.Email, Firstname = account.Firstname } }
+                    : new WebApiResult<Person> { Ok = false, ErrorMessage = "No such person." };
+            });
+
+            return app;
+        }
+
+        static WebApiResult<LoginSuccessResult> SignIn(Accounts accounts, string email, string password)
+        {
+            var token = accounts.SignIn(email, password);
+            return token == null
+                ? new WebApiResult<LoginSuccessResult> { Ok = false, ErrorMessage = "The email and password do not match." }
+                : new WebApiResult<LoginSuccessResult> { Ok = true, Result = new LoginSuccessResult { access_token = token, userName = accounts.Find(email).Email } };
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using Xunit;
+
+namespace SolmeVel.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void A_new_phone_opens_on_the_login_page()
+        {
+            using (var world = new World())
+            {
+                var screen = world.StartPhone().Screen();
+                Assert.Contains("== Log in ==", screen);
+                Assert.Contains("(Log in)", screen);
+            }
+        }
+
+        [Fact]
+        public void The_person_the_app_looks_up_is_offered_the_fingerprint_page_then_email_login()
+        {
+            using (var world = new World())
+            {
+                world.Register("jane.doe@example.com", "pass1234", last4: 9991);
+                var phone = world.StartPhone();
+                Assert.Contains("(Log in with email)", phone.Screen());
+                Assert.Contains("== Log in ==", phone.Tap("Log in with email"));
+            }
+        }
+
+        [Fact]
+        public void Signing_in_opens_the_home_shell_and_a_restart_opens_straight_on_it()
+        {
+            using (var world = new World())
+            {
+                world.Register("ana@example.com", "secret1");
+                var phone = world.StartPhone();
+                phone.Type("Tap to enter your email", "ana@example.com");
+                phone.Type("Tap to enter your password", "secret1");
+                Assert.Contains("== MainTabbedPage ==", phone.Tap("Log in"));
+                Assert.Contains("== MainTabbedPage ==", world.StartPhone().Screen());
+            }
+        }
+
+        [Fact]
+        public void An_empty_email_or_a_wrong_password_is_refused_with_the_apps_message()
+        {
+            using (var world = new World())
+            {
+                world.Register("ana@example.com", "secret1");
+                var phone = world.StartPhone();
+                phone.Type("Tap to enter your password", "secret1");
+                Assert.Contains("Please enter your email and password.", phone.Tap("Log in"));
+                phone.Answer("OK");
+                phone.Type("Tap to enter your email", "ana@example.com");
+                phone.Type("Tap to enter your password", "wrong");
+                Assert.Contains("Email and password do not match.", phone.Tap("Log in"));
+                Assert.Contains("== Log in ==", phone.Answer("OK"));
+                Assert.Contains("== Log in ==", world.StartPhone().Screen());
+            }
+        }
+    }
+}

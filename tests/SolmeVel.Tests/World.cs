@@ -1,0 +1,62 @@
+// A fresh web API stand-in on a free loopback port and a fresh phone storage for one test.
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Net.Sockets;
+using Microsoft.AspNetCore.Builder;
+using SolmeVelServer;
+using SolmeVelWebApiSharedModel.UserAccounts;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SolmeVel.Tests
+{
+    public sealed class World : IDisposable
+    {
+        readonly WebApplication server;
+        readonly string data = Path.Combine(Path.GetTempPath(), "solmevel-" + Guid.NewGuid().ToString("N"));
+        Phone.Phone phone;
+
+        public string Api { get; }
+
+        public World()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Api = $"http://127.0.0.1:{port}/";
+            server = StubServer.Build(new[] { "--urls", Api });
+            server.StartAsync().GetAwaiter().GetResult();
+            Directory.CreateDirectory(data);
+            Environment.SetEnvironmentVariable("SOLMEVEL_API", Api);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+        }
+
+        public void Register(string email, string password, int last4 = 0)
+        {
+            using (var client = new HttpClient())
+                client.PostAsJsonAsync(Api + "api/UserAccounts/Register", new RegisterModel { EmailAddress = email, Password = password, Firstname = "Test", Last4 = last4 }).GetAwaiter().GetResult().EnsureSuccessStatusCode();
+        }
+
+        // Starts the app on the phone, as after switching the phone on; a running one is shut first.
+        public Phone.Phone StartPhone()
+        {
+            phone?.Dispose();
+            phone = Phone.Phone.Start(() => new SolmeVel.App());
+            return phone;
+        }
+
+        public void Dispose()
+        {
+            phone?.Dispose();
+            if (phone != null)
+                Assert.Empty(phone.Crashes);
+            server.StopAsync().GetAwaiter().GetResult();
+            Directory.Delete(data, true);
+        }
+    }
+}
