@@ -39,6 +39,8 @@ namespace Phone
             };
         }
 
+        public static Phone StartApp() => Start(() => new SolmeVel.App());
+
         // Starts the app as the phone's platform does: the platform services first, then the app.
         public static Phone Start(Func<Application> createApp)
         {

@@ -17,7 +17,7 @@ namespace Phone
                 Directory.CreateDirectory(args[data + 1]);
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.GetFullPath(args[data + 1]));
             }
-            var phone = Phone.Start(() => new SolmeVel.App());
+            var phone = Phone.StartApp();
             Console.WriteLine(Help);
             Console.Write(phone.Screen());
             string line;

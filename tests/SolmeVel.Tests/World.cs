@@ -18,7 +18,7 @@ namespace SolmeVel.Tests
     {
         readonly WebApplication server;
         readonly string data = Path.Combine(Path.GetTempPath(), "solmevel-" + Guid.NewGuid().ToString("N"));
-        Phone.Phone phone;
+        PhoneHandle phone;
 
         public string Api { get; }
 
@@ -43,20 +43,35 @@ namespace SolmeVel.Tests
         }
 
         // Starts the app on the phone, as after switching the phone on; a running one is shut first.
-        public Phone.Phone StartPhone()
+        public PhoneHandle StartPhone()
         {
-            phone?.Dispose();
-            phone = Phone.Phone.Start(() => new SolmeVel.App());
+            StopPhone();
+            phone = new PhoneHandle();
             return phone;
+        }
+
+        // Switches the phone off; the app must not have crashed.
+        void StopPhone()
+        {
+            if (phone == null)
+                return;
+            var crashes = phone.Crashes;
+            phone.Dispose();
+            phone = null;
+            Assert.Equal(0, crashes);
         }
 
         public void Dispose()
         {
-            phone?.Dispose();
-            if (phone != null)
-                Assert.Empty(phone.Crashes);
-            server.StopAsync().GetAwaiter().GetResult();
-            Directory.Delete(data, true);
+            try
+            {
+                StopPhone();
+            }
+            finally
+            {
+                server.StopAsync().GetAwaiter().GetResult();
+                Directory.Delete(data, true);
+            }
         }
     }
 }

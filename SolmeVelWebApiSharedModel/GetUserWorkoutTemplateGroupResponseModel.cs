@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace SolmeVelWebApiSharedModel
+{
+    /// <summary>The user's programs.</summary>
+    public class GetUserWorkoutTemplateGroupResponseModel
+    {
+        public List<WorkoutTemplateGroupModel> WorkoutOrders { get; set; }
+    }
+}

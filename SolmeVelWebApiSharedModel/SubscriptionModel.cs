@@ -1,0 +1,8 @@
+namespace SolmeVelWebApiSharedModel
+{
+    /// <summary>A purchase, reported to the web API.</summary>
+    public class SubscriptionModel
+    {
+        public string Email { get; set; }
+    }
+}

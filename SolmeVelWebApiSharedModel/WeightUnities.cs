@@ -1,0 +1,9 @@
+namespace SolmeVelWebApiSharedModel
+{
+    /// <summary>The units a weight can be given in.</summary>
+    public enum WeightUnities
+    {
+        kg,
+        lb
+    }
+}

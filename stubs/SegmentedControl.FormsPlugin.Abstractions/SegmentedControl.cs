@@ -1,0 +1,36 @@
+// Stand-in for the Plugin.SegmentedControl package (a row of segments of which one is selected),
+// which is not served here: SegmentedControl is a Forms View holding its options as children and
+// the selected segment's index, with the colours the app sets kept (a text phone draws none).
+using System.Collections.Generic;
+using Xamarin.Forms;
+
+namespace SegmentedControl.FormsPlugin.Abstractions
+{
+    [ContentProperty(nameof(Children))]
+    public class SegmentedControl : View
+    {
+        public static readonly BindableProperty TintColorProperty =
+            BindableProperty.Create(nameof(TintColor), typeof(Color), typeof(SegmentedControl), Color.Default);
+
+        public static readonly BindableProperty SelectedTextColorProperty =
+            BindableProperty.Create(nameof(SelectedTextColor), typeof(Color), typeof(SegmentedControl), Color.Default);
+
+        public static readonly BindableProperty SelectedSegmentProperty =
+            BindableProperty.Create(nameof(SelectedSegment), typeof(int), typeof(SegmentedControl), 0, BindingMode.TwoWay);
+
+        public IList<SegmentedControlOption> Children { get; } = new List<SegmentedControlOption>();
+
+        public Color TintColor { get => (Color)GetValue(TintColorProperty); set => SetValue(TintColorProperty, value); }
+        public Color SelectedTextColor { get => (Color)GetValue(SelectedTextColorProperty); set => SetValue(SelectedTextColorProperty, value); }
+        public int SelectedSegment { get => (int)GetValue(SelectedSegmentProperty); set => SetValue(SelectedSegmentProperty, value); }
+    }
+
+    public class SegmentedControlOption : View { }
+}
+
+namespace Plugin.SegmentedControl.Abstractions
+{
+    // CyravioChooseYourWorkoutExercisePage.7 imports this namespace and uses nothing from it; this
+    // empty class makes it exist.
+    public static class NamespaceMarker { }
+}

@@ -1,0 +1,63 @@
+// The phone stand-in, loaded with the app into an assembly load context of its own, so that each
+// start is a fresh app process: nothing static is left over from an earlier start or test.
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
+
+namespace SolmeVel.Tests
+{
+    public sealed class PhoneHandle : IDisposable
+    {
+        class PhoneContext : AssemblyLoadContext
+        {
+            readonly string folder = Path.GetDirectoryName(typeof(PhoneHandle).Assembly.Location);
+
+            public PhoneContext() : base("phone", isCollectible: true)
+            {
+            }
+
+            protected override Assembly Load(AssemblyName name)
+            {
+                var path = Path.Combine(folder, name.Name + ".dll");
+                return File.Exists(path) && !name.Name.StartsWith("xunit") ? LoadFromAssemblyPath(path) : null;
+            }
+        }
+
+        readonly PhoneContext context = new PhoneContext();
+        readonly object phone;
+
+        public PhoneHandle()
+        {
+            var type = context.LoadFromAssemblyName(new AssemblyName("Device")).GetType("Phone.Phone");
+            phone = Call(type, null, "StartApp");
+        }
+
+        static object Call(Type type, object target, string name, params object[] args)
+        {
+            try
+            {
+                return type.GetMethod(name).Invoke(target, args);
+            }
+            catch (TargetInvocationException e) when (e.InnerException != null)
+            {
+                throw e.InnerException;
+            }
+        }
+
+        object Call(string name, params object[] args) => Call(phone.GetType(), phone, name, args);
+
+        public string Screen() => (string)Call("Screen");
+        public string Tap(string what) => (string)Call("Tap", what);
+        public string Type(string what, string text) => (string)Call("Type", what, text);
+        public string Answer(string answer) => (string)Call("Answer", answer);
+        public string Back() => (string)Call("Back");
+        public int Crashes => (int)phone.GetType().GetProperty("Crashes").PropertyType.GetProperty("Count").GetValue(phone.GetType().GetProperty("Crashes").GetValue(phone));
+
+        public void Dispose()
+        {
+            Call("Dispose");
+            context.Unload();
+        }
+    }
+}
