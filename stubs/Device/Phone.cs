@@ -26,11 +26,15 @@ namespace Phone
         bool busy;
 
         public MainLoop Loop { get; } = new MainLoop();
+        public Billing Billing { get; }
+        // True once the app has closed itself.
+        public bool Ended { get; private set; }
         public Application App { get; private set; }
         public List<Exception> Crashes { get; } = new List<Exception>();
 
         public Phone()
         {
+            Billing = new Billing(this);
             Loop.Unhandled += e =>
             {
                 Crashes.Add(e);
@@ -51,6 +55,12 @@ namespace Phone
                 Device.Info = new PhoneInfo();
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, SystemResources>();
+                DependencyService.RegisterSingleton<SolmeVel.Dependencies.ISolmeVelSubcription>(phone.Billing);
+                DependencyService.RegisterSingleton<SolmeVel.Helpers.IFirebase>(new Firebase(phone));
+                DependencyService.RegisterSingleton<SolmeVel.Dependencies.IVersionInfoService>(new VersionInfo());
+                DependencyService.RegisterSingleton<SolmeVel.Dependencies.IKillAppService>(new KillApp(phone));
+                DependencyService.RegisterSingleton<SolmeVel.IKeyboardHelper>(new Keyboard());
+                MessagingCenter.Subscribe<Application, string>(phone, "Toast", (app, text) => phone.Notice($"[toast] {text}"));
                 MessagingCenter.Subscribe<Page, AlertArguments>(phone, Page.AlertSignalName, (p, a) => phone.Open(a));
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(phone, Page.ActionSheetSignalName, (p, a) => phone.Open(a));
                 MessagingCenter.Subscribe<Page, PromptArguments>(phone, Page.PromptSignalName, (p, a) => phone.Open(a));
@@ -64,6 +74,12 @@ namespace Phone
             });
             phone.Settle();
             return phone;
+        }
+
+        public void End(string why)
+        {
+            Notice(why);
+            Ended = true;
         }
 
         public void Notice(string text)
@@ -425,6 +441,7 @@ namespace Phone
                 MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
                 MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
                 MessagingCenter.Unsubscribe<Page, bool>(this, Page.BusySetSignalName);
+                MessagingCenter.Unsubscribe<Application, string>(this, "Toast");
             });
             Loop.Stop();
         }

@@ -62,6 +62,8 @@ namespace Phone
                 {
                     Console.WriteLine("?? " + (e.InnerException ?? e).Message);
                 }
+                if (phone.Ended)
+                    break;
             }
             phone.Dispose();
             return 0;

@@ -1,0 +1,10 @@
+using System;
+
+namespace SolmeVelWebApiSharedModel
+{
+    /// <summary>A single date and time sent to the web API (for example the account's creation date).</summary>
+    public class DateTimeModel
+    {
+        public DateTime Value { get; set; }
+    }
+}

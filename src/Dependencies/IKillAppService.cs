@@ -1,0 +1,7 @@
+namespace SolmeVel.Dependencies
+{
+    public interface IKillAppService
+    {
+        void ExitApp();
+    }
+}

@@ -1,0 +1,92 @@
+using System.Globalization;
+using SlideOverKit;
+using Xamarin.Forms;
+
+namespace SolmeVel.Layout
+{
+    // The slide menu on the right of each page: the rest timer, with the seconds to rest (the
+    // setting "timer_remaining") and a button that starts or stops it.
+    public class RightSideMasterPage : SlideMenuView
+    {
+        readonly Entry secondsEntry;
+        readonly Button startStopButton;
+
+        public RightSideMasterPage()
+        {
+            HorizontalOptions = LayoutOptions.End;
+            WidthRequest = 260;
+            BackgroundColor = Color.FromHex("#195377");
+
+            secondsEntry = new Entry
+            {
+                Placeholder = "Rest timer (seconds)",
+                Keyboard = Keyboard.Numeric,
+                TextColor = Color.White,
+                PlaceholderColor = Color.LightGray
+            };
+            secondsEntry.Unfocused += (sender, e) => SaveSeconds();
+
+            startStopButton = new Button { TextColor = Color.White, BackgroundColor = Color.Transparent };
+            startStopButton.Clicked += StartStop_Clicked;
+
+            var closeButton = new Button { Text = "Close", TextColor = Color.White, BackgroundColor = Color.Transparent };
+            closeButton.Clicked += (sender, e) => HostPage()?.HideMenu();
+
+            Content = new StackLayout
+            {
+                Padding = new Thickness(20, 30, 20, 20),
+                Children = { secondsEntry, startStopButton, closeButton }
+            };
+        }
+
+        // Shows the timer as it is now; called each time the menu opens.
+        public void Refresh()
+        {
+            secondsEntry.Text = LocalDBManager.Instance.GetDBSetting("timer_remaining")?.Value;
+            startStopButton.Text = Timer.Instance.State == "RUNNING" ? "Stop timer" : "Start timer";
+        }
+
+        // Leaves the seconds field, so the keyboard goes away.
+        public void ResignedField()
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                if (secondsEntry.IsFocused)
+                    secondsEntry.Unfocus();
+            });
+        }
+
+        void SaveSeconds()
+        {
+            if (int.TryParse(secondsEntry.Text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var seconds) && seconds > 0)
+                LocalDBManager.Instance.SetDBSetting("timer_remaining", seconds.ToString(CultureInfo.InvariantCulture));
+        }
+
+        async void StartStop_Clicked(object sender, System.EventArgs e)
+        {
+            if (Timer.Instance.State == "RUNNING")
+            {
+                await Timer.Instance.StopTimer();
+            }
+            else
+            {
+                SaveSeconds();
+                if (int.TryParse(LocalDBManager.Instance.GetDBSetting("timer_remaining")?.Value, out var seconds) && seconds > 0)
+                {
+                    Timer.Instance.Remaining = seconds;
+                    Timer.Instance.StartTimer();
+                    (HostPage() as SolmeVelPage)?.HideTimerIcon();
+                }
+            }
+            Refresh();
+        }
+
+        MenuContainerPage HostPage()
+        {
+            Element element = Parent;
+            while (element != null && !(element is MenuContainerPage))
+                element = element.Parent;
+            return element as MenuContainerPage;
+        }
+    }
+}

@@ -1,0 +1,230 @@
+using System;
+using System.Globalization;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using SlideOverKit;
+using SolmeVel.Dependencies;
+using SolmeVel.Helpers;
+using SolmeVelWebApiSharedModel;
+using Xamarin.Forms;
+
+namespace SolmeVel.Layout
+{
+    // The base of the app's pages: a page with the slide menu (the rest timer) on its right, the
+    // rest timer's countdown in its toolbar, and the check that lets only paying and trial users
+    // on.
+    public class SolmeVelPage : MenuContainerPage
+    {
+        // The days a new account may use everything before it must subscribe.
+        const int TrialDays = 14;
+
+        protected IFirebase _firebase;
+
+        // The stopwatch item a page puts in its toolbar; while the timer runs it shows the
+        // seconds left instead of the icon.
+        protected ToolbarItem timerToolbarItem;
+
+        public SolmeVelPage()
+        {
+            _firebase = DependencyService.Get<IFirebase>();
+            SlideMenu = new RightSideMasterPage();
+        }
+
+        // False for pages without the slide menu (onboarding).
+        public bool HasSlideMenu
+        {
+            get => SlideMenu != null;
+            set
+            {
+                if (value == HasSlideMenu)
+                    return;
+                if (value)
+                {
+                    SlideMenu = new RightSideMasterPage();
+                    return;
+                }
+                HideMenu();
+                SlideMenu = null;
+            }
+        }
+
+        public bool NavigateAfterCurrentPagePopToRoot { get; set; }
+
+        // Called before the page is shown, each time; pages load their data here.
+        public virtual void OnBeforeShow()
+        {
+        }
+
+        public virtual void OnShow()
+        {
+        }
+
+        // Runs each time the page appears, after the page's own OnAppearing has called this one.
+        protected virtual void CustomOnAppearing()
+        {
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            StopHearingTimer();
+            Timer.Instance.OnTimerChange += OnTimerChange;
+            Timer.Instance.OnTimerDone += OnTimerDone;
+            Timer.Instance.OnTimerStop += OnTimerStop;
+            if (Timer.Instance.State == "RUNNING")
+                HideTimerIcon();
+            else
+                ShowTimerIcon();
+            CustomOnAppearing();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            StopHearingTimer();
+            HideMenu();
+        }
+
+        void StopHearingTimer()
+        {
+            Timer.Instance.OnTimerChange -= OnTimerChange;
+            Timer.Instance.OnTimerDone -= OnTimerDone;
+            Timer.Instance.OnTimerStop -= OnTimerStop;
+        }
+
+        // The stopwatch: opens or closes the slide menu with the rest timer.
+        public void SlideTimerAction() => ToggleMenu();
+
+        // The home page's menu button.
+        public void SlideGeneralHomeAction() => ToggleMenu();
+
+        void ToggleMenu()
+        {
+            if (SlideMenu == null)
+                return;
+            if (SlideMenu.IsShown)
+            {
+                HideMenu();
+                return;
+            }
+            (SlideMenu as RightSideMasterPage)?.Refresh();
+            ShowMenu();
+        }
+
+        // The timer runs: the toolbar shows its seconds instead of the stopwatch.
+        public void HideTimerIcon()
+        {
+            if (timerToolbarItem == null)
+                return;
+            timerToolbarItem.IconImageSource = null;
+            timerToolbarItem.Text = Timer.Instance.Remaining.ToString(CultureInfo.InvariantCulture);
+        }
+
+        void ShowTimerIcon()
+        {
+            if (timerToolbarItem == null)
+                return;
+            timerToolbarItem.Text = "";
+            timerToolbarItem.IconImageSource = "stopwatch.png";
+        }
+
+        protected void OnTimerChange(int remaining)
+        {
+            if (timerToolbarItem == null)
+                return;
+            timerToolbarItem.IconImageSource = null;
+            timerToolbarItem.Text = remaining.ToString(CultureInfo.InvariantCulture);
+        }
+
+        protected void OnTimerDone() => TimerStopped();
+
+        protected void OnTimerStop() => TimerStopped();
+
+        void TimerStopped()
+        {
+            ShowTimerIcon();
+            if (SlideMenu?.IsShown == true)
+                (SlideMenu as RightSideMasterPage)?.Refresh();
+        }
+
+        // Prompt filters, run on each change of the prompt's text. A weight keeps its digits and
+        // one decimal separator ("12,5" or "12.5") with up to five decimals; reps keep digits.
+        protected void FirsttimeExercisePopup_OnTextChanged(PromptTextChangedArgs obj)
+        {
+            var value = obj.Value ?? "";
+            var match = Regex.Match(value, @"^\d*(?:[.,]\d{0,5})?");
+            if (match.Length != value.Length)
+                obj.Value = match.Value;
+        }
+
+        protected void ExerciseRepsPopup_OnTextChanged(PromptTextChangedArgs obj)
+        {
+            var value = obj.Value ?? "";
+            var match = Regex.Match(value, @"^\d*");
+            if (match.Length != value.Length)
+                obj.Value = match.Value;
+        }
+
+        // Whether the user may go on: a paying user (the server says so, or the store has an
+        // active subscription) or an account younger than 14 days. Sets App.IsV1User and
+        // App.IsV1UserTrial.
+        public async Task<bool> CanGoFurther()
+        {
+            var created = AccountCreationDate();
+            BooleanModel server = null;
+            try
+            {
+                server = await SolmeVelRestClient.Instance.IsV1User();
+            }
+            catch (Exception)
+            {
+                // No answer from the server: it does not say the user pays.
+            }
+            return Decide(created, server?.Result == true);
+        }
+
+        // The same check without the loading indicator.
+        public async Task<bool> CanGoFurtherWithoughtLoader()
+        {
+            var created = AccountCreationDate();
+            BooleanModel server = null;
+            try
+            {
+                server = await SolmeVelRestClient.Instance.IsV1UserWithoutLoader();
+            }
+            catch (Exception)
+            {
+            }
+            return Decide(created, server?.Result == true);
+        }
+
+        // The account's creation date, kept as UTC ticks in the setting "creation_date". The
+        // first check stores now (and tells the server); a value that can't be read gives null,
+        // which counts as outside the trial.
+        static DateTime? AccountCreationDate()
+        {
+            var stored = LocalDBManager.Instance.GetDBSetting("creation_date")?.Value;
+            if (string.IsNullOrEmpty(stored))
+            {
+                var utcNow = DateTime.UtcNow;
+                LocalDBManager.Instance.SetDBSetting("creation_date", utcNow.Ticks.ToString(CultureInfo.InvariantCulture));
+                SolmeVelRestClient.Instance.SetUserCreationDate(utcNow);
+                return utcNow;
+            }
+            if (long.TryParse(stored, NumberStyles.Integer, CultureInfo.InvariantCulture, out var ticks)
+                && ticks >= DateTime.MinValue.Ticks && ticks <= DateTime.MaxValue.Ticks)
+                return new DateTime(ticks, DateTimeKind.Utc);
+            return null;
+        }
+
+        static bool Decide(DateTime? created, bool serverSaysV1)
+        {
+            var store = DependencyService.Get<ISolmeVelSubcription>();
+            App.IsV1User = serverSaysV1 || (store != null && store.IsActiveSubscriptions());
+            App.IsV1UserTrial = App.IsV1User
+                || (created.HasValue && (DateTime.UtcNow - created.Value).TotalDays < TrialDays);
+            return App.IsV1UserTrial;
+        }
+    }
+}

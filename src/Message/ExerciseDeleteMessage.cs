@@ -1,0 +1,7 @@
+namespace SolmeVel.Message
+{
+    // Sent under "ExerciseDeleteMessage" after a custom exercise was deleted.
+    public class ExerciseDeleteMessage
+    {
+    }
+}

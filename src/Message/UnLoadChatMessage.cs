@@ -1,0 +1,7 @@
+namespace SolmeVel.Message
+{
+    // Sent under "UnLoadChatMessage" to make the chat views let go of their channels.
+    public class UnLoadChatMessage
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace SolmeVel.Message
+{
+    // Sent under "UpdateSettingsMessage" to make the settings view reload its values.
+    public class UpdateSettingsMessage
+    {
+    }
+}
