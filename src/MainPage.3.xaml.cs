@@ -1,11 +1,7 @@
 using Acr.UserDialogs;
-using SolmeVel.Extensions;
 using SolmeVel.Helpers;
 using SolmeVel.Layout;
-using SolmeVel.Modals;
 using SolmeVel.Resx;
-using SolmeVel.Screens.ExerciseGuide;
-using SolmeVel.Screens.Goal;
 using SolmeVel.Screens.History;
 using SolmeVel.Screens.Subscription;
 using SolmeVel.ViewModels;

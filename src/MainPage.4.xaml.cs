@@ -4,8 +4,6 @@ using System;
 using SolmeVelWebApiSharedModel;
 using Xamarin.Forms;
 
-using SolmeVel.BinnaryLogicLayer;
-using SolmeVel.DataAccessLayer;
 using Rg.Plugins.Popup.Services;
 using SolmeVel.Layout;
 using SolmeVel.Services;

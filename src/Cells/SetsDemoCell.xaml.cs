@@ -324,9 +324,9 @@ namespace SolmeVel.Cells
 			WeightText.Triggers.Add(CreateDataTrigger(typeof(Label), "IsBodyweight", "true",
 				CreateSetter(Label.TextProperty, "Bodyweight"),
 				CreateSetter(Label.FontSizeProperty, 16d),
-				CreateSetter(View.MarginProperty, new Thickness(0, 7, 0, 7)),
+				CreateSetter(Xamarin.Forms.View.MarginProperty, new Thickness(0, 7, 0, 7)),
 				CreateSetter(Label.VerticalTextAlignmentProperty, TextAlignment.Center),
-				CreateSetter(View.VerticalOptionsProperty, LayoutOptions.Center)));
+				CreateSetter(Xamarin.Forms.View.VerticalOptionsProperty, LayoutOptions.Center)));
 			weightInnerStack.Children.Add(WeightText);
 
 			weightFrame.Content = weightInnerStack;
@@ -559,7 +559,7 @@ namespace SolmeVel.Cells
 					CreateCondition("IsFinished", "True")
 				},
 				CreateSetter(VisualElement.IsVisibleProperty, true)));
-			allSetsDoneLabel.Triggers.Add(CreateDataTrigger(typeof(Label), "IsExerciseFinished", "true", CreateSetter(View.MarginProperty, new Thickness(0, 20, 0, 20))));
+			allSetsDoneLabel.Triggers.Add(CreateDataTrigger(typeof(Label), "IsExerciseFinished", "true", CreateSetter(Xamarin.Forms.View.MarginProperty, new Thickness(0, 20, 0, 20))));
 			doneSetGrid.Children.Add(allSetsDoneLabel, 0, 5, 1, 2);
 
 			var addSetButton = new SolmeVelButton
@@ -601,7 +601,7 @@ namespace SolmeVel.Cells
 				},
 				CreateSetter(VisualElement.IsVisibleProperty, true),
 				CreateSetter(Button.TextProperty, "Finish exercise"),
-				CreateSetter(View.MarginProperty, new Thickness(0, 5, 0, 10))));
+				CreateSetter(Xamarin.Forms.View.MarginProperty, new Thickness(0, 5, 0, 10))));
 			doneFinishButton.Triggers.Add(CreateMultiTrigger(typeof(SolmeVelButton),
 				new[]
 				{

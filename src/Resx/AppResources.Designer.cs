@@ -62,6 +62,12 @@ namespace SolmeVel.Resx {
             }
         }
         
+        internal static string TorroRia {
+            get {
+                return ResourceManager.GetString("TorroRia", resourceCulture);
+            }
+        }
+        
         internal static string IHelpYouTransformYourBody {
             get {
                 return ResourceManager.GetString("IHelpYouTransformYourBody", resourceCulture);

@@ -86,9 +86,9 @@ namespace SolmeVel.Views
                 Binding = new Binding("IsFinishWorkoutExe"),
                 Value = "true"
             };
-            frameFinishedTrigger.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(8, 10, 8, 0) });
+            frameFinishedTrigger.Setters.Add(new Setter { Property = Xamarin.Forms.View.MarginProperty, Value = new Thickness(8, 10, 8, 0) });
             frameFinishedTrigger.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.White });
-            frameFinishedTrigger.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(15, 5, 15, 10) });
+            frameFinishedTrigger.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(15, 5, 15, 10) });
             frame.Triggers.Add(frameFinishedTrigger);
 
             // This trigger puts the exercise-row margin and padding back when the same recycled
@@ -98,8 +98,8 @@ namespace SolmeVel.Views
                 Binding = new Binding("IsFinishWorkoutExe"),
                 Value = "false"
             };
-            frameOpenTrigger.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(4, 10, 4, 0) });
-            frameOpenTrigger.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(8, 10, 20, 10) });
+            frameOpenTrigger.Setters.Add(new Setter { Property = Xamarin.Forms.View.MarginProperty, Value = new Thickness(4, 10, 4, 0) });
+            frameOpenTrigger.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(8, 10, 20, 10) });
             frame.Triggers.Add(frameOpenTrigger);
 
             var frameContent = new StackLayout();

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -143,6 +144,17 @@ namespace Phone
                     page.SendAppearing();
             }
             return true;
+        }
+
+        // Runs work on the main thread, as the app's own code runs, and waits until it is done.
+        public void Run(Func<Task> work)
+        {
+            Task task = null;
+            Loop.Invoke(() => task = work());
+            Settle();
+            if (!task.Wait(TimeSpan.FromSeconds(30)))
+                throw new TimeoutException("The work on the main thread did not finish.");
+            task.GetAwaiter().GetResult();
         }
 
         public string Screen()

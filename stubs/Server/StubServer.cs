@@ -1,6 +1,9 @@
 // The web API stand-in: a minimal API on loopback that answers the app's calls from data kept in
-// memory. Start it with --urls http://127.0.0.1:<port>.
+// memory. Start it with --urls http://127.0.0.1:<port>. The accounts are here; the app's other
+// endpoints (one per method of its REST client) are in Catalogue.cs, UserData.cs, Logging.cs and
+// Recommendations.cs, each answering only a signed-in user (bearer token from sign-in).
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using SolmeVelWebApiSharedModel;
 using SolmeVelWebApiSharedModel.UserAccounts;
@@ -13,8 +16,10 @@ namespace SolmeVelServer
         {
             var builder = WebApplication.CreateBuilder(args);
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
+            var store = new Store(Catalogue.Load());
+            builder.Services.AddSingleton(store);
             var app = builder.Build();
-            var accounts = new Accounts();
+            var accounts = store.Accounts;
 
             app.MapPost("/api/UserAccounts/Register", (RegisterModel model) =>
             {
@@ -36,6 +41,10 @@ namespace SolmeVelServer
                     : new WebApiResult<Person> { Ok = false, ErrorMessage = "No such person." };
             });
 
+            store.Catalogue.Map(app);
+            UserDataEndpoints.Map(app, store);
+            Logging.Map(app, store);
+            Recommendations.Map(app, store);
             return app;
         }
 

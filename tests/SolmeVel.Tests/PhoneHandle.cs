@@ -52,6 +52,13 @@ namespace SolmeVel.Tests
         public string Type(string what, string text) => (string)Call("Type", what, text);
         public string Answer(string answer) => (string)Call("Answer", answer);
         public string Back() => (string)Call("Back");
+        // Runs a static async method of InApp inside this phone's app, on its main thread.
+        public void RunInApp(string method)
+        {
+            var inApp = context.LoadFromAssemblyName(typeof(PhoneHandle).Assembly.GetName()).GetType(typeof(InApp).FullName).GetMethod(method);
+            Call("Run", (Func<System.Threading.Tasks.Task>)(() => (System.Threading.Tasks.Task)inApp.Invoke(null, new[] { phone })));
+        }
+
         public int Crashes => (int)phone.GetType().GetProperty("Crashes").PropertyType.GetProperty("Count").GetValue(phone.GetType().GetProperty("Crashes").GetValue(phone));
 
         public void Dispose()

@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Net.Sockets;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using SolmeVelServer;
 using SolmeVelWebApiSharedModel.UserAccounts;
 using Xunit;
@@ -47,6 +48,20 @@ namespace SolmeVel.Tests
         {
             StopPhone();
             phone = new PhoneHandle();
+            return phone;
+        }
+
+        // The account pays for a subscription: only a test's own call does this.
+        public void MakeV1(string email) => server.Services.GetRequiredService<Store>().GrantPaidSubscription(email);
+
+        // A new account, signed in on the phone through the login page.
+        public PhoneHandle StartSignedIn(string email = "ana@example.com", string password = "secret1")
+        {
+            Register(email, password);
+            var phone = StartPhone();
+            phone.Type("Tap to enter your email", email);
+            phone.Type("Tap to enter your password", password);
+            Assert.Contains("== MainTabbedPage ==", phone.Tap("Log in"));
             return phone;
         }
 

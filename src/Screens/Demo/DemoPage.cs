@@ -115,7 +115,7 @@ namespace SolmeVel.Screens.Demo
 			};
 			finishedFrameTrigger.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(8, 10, 8, 0) });
 			finishedFrameTrigger.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.White });
-			finishedFrameTrigger.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(15, 5, 15, 10) });
+			finishedFrameTrigger.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(15, 5, 15, 10) });
 			frame.Triggers.Add(finishedFrameTrigger);
 
 			var exerciseFrameTrigger = new DataTrigger(typeof(Frame))
@@ -126,7 +126,7 @@ namespace SolmeVel.Screens.Demo
 			exerciseFrameTrigger.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(4, 10, 4, 0) });
 			// The finish trigger's white background has no counterpart here, so a recycled cell
 			// keeps white once set; Transparent comes back only from the initial value.
-			exerciseFrameTrigger.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(8, 10, 20, 10) });
+			exerciseFrameTrigger.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(8, 10, 20, 10) });
 			frame.Triggers.Add(exerciseFrameTrigger);
 
 			var content = new StackLayout();

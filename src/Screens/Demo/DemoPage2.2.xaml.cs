@@ -98,7 +98,7 @@ namespace SolmeVel.Screens.Demo
                 Binding = new Binding("IsFinishWorkoutExe"),
                 Value = "true"
             };
-            finishedFrameTrigger.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(8, 10, 8, 0) });
+            finishedFrameTrigger.Setters.Add(new Setter { Property = Xamarin.Forms.View.MarginProperty, Value = new Thickness(8, 10, 8, 0) });
             finishedFrameTrigger.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.White });
             finishedFrameTrigger.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(15, 5, 15, 10) });
             frame.Triggers.Add(finishedFrameTrigger);
@@ -109,7 +109,7 @@ namespace SolmeVel.Screens.Demo
                 Binding = new Binding("IsFinishWorkoutExe"),
                 Value = "false"
             };
-            openFrameTrigger.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(4, 10, 4, 0) });
+            openFrameTrigger.Setters.Add(new Setter { Property = Xamarin.Forms.View.MarginProperty, Value = new Thickness(4, 10, 4, 0) });
             openFrameTrigger.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(8, 10, 20, 10) });
             frame.Triggers.Add(openFrameTrigger);
 

@@ -1,11 +1,8 @@
 using SolmeVel.Constants;
 using SolmeVel.Helpers;
-using SolmeVel.ImageSharpTransformations;
 using SolmeVel.Layout;
 using SolmeVel.Message;
-using SolmeVel.Popups;
 using SolmeVel.Resx;
-using SolmeVel.Screens.Explanations;
 using SolmeVel.Screens.User.OnBoarding;
 using SolmeVelWebApiSharedModel;
 using FFImageLoading;

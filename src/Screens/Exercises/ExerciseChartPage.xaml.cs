@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using Acr.UserDialogs;
 using SolmeVelWebApiSharedModel;
-using SolmeVel.Language;
 using System.Threading.Tasks;
 using Microsoft.AppCenter.Crashes;
 using SolmeVel.Resx;

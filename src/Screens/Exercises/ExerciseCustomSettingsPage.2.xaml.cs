@@ -1,12 +1,4 @@
 using System;
-using SolmeVel.Core;
-using SolmeVel.Core.Collections.Cache;
-using SolmeVel.Core.Helpers;
-using SolmeVel.Core.Logging;
-using SolmeVel.Core.Settings;
-using SolmeVel.Resources.Languages;
-using SolmeVel.Tables;
-using SolmeVel.Translator;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 
 using Acr.UserDialogs;
 using SolmeVel.Constants;
-using SolmeVel.Data;
 using SolmeVel.Helpers;
 using SolmeVel.Layout;
 using SolmeVel.Resx;

@@ -8,7 +8,6 @@ using System.Globalization;
 #if __IOS__ || __ANDROID__
 using SolmeVel.Constants;
 #endif
-using SolmeVel.Data;
 using SolmeVel.Layout;
 using SolmeVel.Resx;
 using SolmeVel.Resx;
@@ -17,22 +16,18 @@ using OxyPlot;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using SolmeVel.Screens;
-using SolmeVel.SolmeVel_Work;
 using FFImageLoading.Forms;
 using System.Diagnostics;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Plugin.Connectivity;
-using SolmeVel.NetworkMobile;
 using SolmeVel.Constants;
 using SolmeVelWebApiSharedModel;
 using Newtonsoft.Json;
 using OxyPlot.Series;
 using Rg.Plugins.Popup.Extensions;
-using SolmeVel.Screens.Account;
 using OxyPlot.Axes;
 using Acr.UserDialogs;
 using Plugin.LatestVersion;
-using SolmeVel.Screens.Help;
 
 
 

@@ -10,7 +10,6 @@ using SolmeVel.Controls;
 using SolmeVel.Helpers;
 using SolmeVel.Layout;
 using SolmeVel.Message;
-using SolmeVel.Renderers;
 using SolmeVel.Resx;
 using SolmeVel.Screens.History;
 using SolmeVel.Screens.Workouts;
@@ -23,7 +22,6 @@ using Rg.Plugins.Popup.Extensions;
 using SendBirdXamarin;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using SolmeVel.Screens.Workouts.Create;
 
 namespace SolmeVel.Screens.Me
 {

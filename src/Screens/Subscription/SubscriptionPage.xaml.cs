@@ -5,7 +5,6 @@ using SolmeVel.Resx;
 using SolmeVel.Dependencies;
 using SolmeVel.Message;
 using SolmeVel.Helpers;
-using SolmeVel.Screens.Settings;
 using SolmeVel.Screens.User;
 using SolmeVelWebApiSharedModel;
 

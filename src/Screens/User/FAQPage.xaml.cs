@@ -11,7 +11,6 @@ using SolmeVel.Helpers;
 using SolmeVel.Layout;
 using System.Runtime.CompilerServices;
 using Microsoft.AppCenter.Crashes;
-using Microsoft.AppCenter.Analytics;
 using SendBird;
 using System.Collections.Generic;
 using Acr.UserDialogs;

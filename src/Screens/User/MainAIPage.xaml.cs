@@ -16,7 +16,6 @@ using SolmeVel.Screens.Workouts;
 using Plugin.Connectivity.Abstractions;
 using Xamarin.Essentials;
 using Xamarin.Forms.PancakeView;
-using Settings = SolmeVel.Constants.Settings;
 
 namespace SolmeVel.Screens.User
 {

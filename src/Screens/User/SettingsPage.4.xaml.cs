@@ -1,5 +1,4 @@
 using System;
-using SolmeVel.ApiClients;
 using SolmeVel.Constants;
 using SolmeVel.Layout;
 using Xamarin.Forms;

@@ -3,7 +3,6 @@ using Plugin.Connectivity;
 using System;
 using System.Net.Http;
 using Xamarin.Forms;
-using drsvg;
 using Newtonsoft.Json;
 using System.Net.Http.Headers;
 using SolmeVel.Message;

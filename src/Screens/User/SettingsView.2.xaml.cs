@@ -14,7 +14,6 @@ using Plugin.Connectivity;
 using SolmeVel.Services.Repositories;
 using SolmeVel.Models.DbModels;
 using SolmeVel.Services;
-using SolmeVel.Clients;
 using SolmeVel.Message;
 using SolmeVel.Models.Requests;
 using SolmeVelWebApiSharedModel;

@@ -6,15 +6,9 @@ using SolmeVel.Message;
 using SolmeVel.Resx;
 using SolmeVel.Helpers;
 using SolmeVel.Dependencies;
-using SolmeVel.DAL;
-using SolmeVel.WebAPI;
 using SolmeVel.Services;
-using SolmeVel.Dto;
-using SolmeVel.Dto.Models;
 using Plugin.Connectivity;
-using SolmeVel.ServiceAgents;
 using SolmeVel.Screens.Subscription;
-using SolmeVel.Screens.WebView;
 
 
 namespace SolmeVel.Screens.Workouts

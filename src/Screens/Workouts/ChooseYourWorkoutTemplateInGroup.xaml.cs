@@ -18,7 +18,6 @@ using SolmeVel.Controls;
 using SolmeVel.Resx;
 using SolmeVel.Services;
 using Plugin.Toast;
-using SolmeVel.Features;
 
 namespace SolmeVel.Screens.Workouts
 {	

@@ -11,7 +11,6 @@ using Acr.UserDialogs;
 using SolmeVel;
 using System.Collections.Generic;
 using Microsoft.AppCenter.Crashes;
-using Microsoft.AppCenter.Analytics;
 using SolmeVel.Layout;
 using SolmeVel.Message;
 using Plugin.Connectivity;

@@ -1,13 +1,8 @@
 using Acr.UserDialogs;
 using SolmeVel.Helpers;
-using SolmeVel.Helpers.Configs;
 using SolmeVel.Layout;
 using SolmeVel.Resx;
-using SolmeVel.Screens.CalendarView;
-using SolmeVel.Screens.CalendarView.Model;
-using SolmeVel.Validation;
 using SolmeVel.Views;
-using SolmeVel.Views.Tags;
 using SolmeVelWebApiSharedModel;
 using Plugin.Connectivity;
 using Plugin.GoogleClient.Shared;

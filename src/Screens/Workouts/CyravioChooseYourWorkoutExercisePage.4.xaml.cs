@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using Plugin.Connectivity;
-using SolmeVel.Styles;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Acr.UserDialogs;

@@ -2,7 +2,6 @@
 
 using SolmeVel.Helpers;
 using SolmeVel.Layout;
-using SolmeVel.Chart;
 using SolmeVel.Dependencies;
 using SolmeVel.Resx;
 using SolmeVel.Screens.Exercises;
@@ -19,7 +18,6 @@ using ExerciseModel = SolmeVel.Layout.ExerciseModel;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using SolmeVel.Screens.Home;
-using SolmeVel.Screens.SystemExercices;
 using SolmeVel.Screens.Workouts;
 using Microsoft.AppCenter.Crashes;
 using Plugin.Settings;

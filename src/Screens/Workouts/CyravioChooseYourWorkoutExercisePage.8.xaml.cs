@@ -1,8 +1,5 @@
 using System;
 using System.ComponentModel;
-using SolmeVel.Assets.Views;
-using SolmeVel.Assets.Views.ExerciseLog;
-using SolmeVel.Assets.Views.ExerciseLog.Cyravio;
 using SolmeVel.Layout;
 using SolmeVelWebApiSharedModel;
 using Rg.Plugins.Popup.Extensions;

@@ -2,7 +2,6 @@ using System.Linq;
 using SolmeVel.Cells;
 using SolmeVel.Converters;
 using SolmeVel.Layout;
-using SolmeVel.WebApi.Models;
 using FFImageLoading.Transformations;
 using Plugin.Connectivity;
 using Xamarin.Forms;

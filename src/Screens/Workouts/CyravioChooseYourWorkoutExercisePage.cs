@@ -1,16 +1,6 @@
 using SolmeVel.Constants;
-using SolmeVel.DataModels;
-using SolmeVel.Enums;
-using SolmeVel.Events;
 using SolmeVel.Helpers;
 using SolmeVel.Layout;
-using SolmeVel.Network.Models;
-using SolmeVel.Objects;
-using SolmeVel.Screens.Buddy;
-using SolmeVel.Screens.Nutrition;
-using SolmeVel.Screens.Social;
-using SolmeVel.Screens.Suppliments;
-using SolmeVel.Screens.WebScreens;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 using Newtonsoft.Json;
@@ -85,12 +75,12 @@ namespace SolmeVel.Screens.Workouts
             // A finished-workout row gets a white card with a wider side margin (8 instead of 4)
             // and tighter padding. The false trigger restores the normal margin and padding.
             frame.Triggers.Add(CreateDataTrigger(typeof(Frame), "IsFinishWorkoutExe", "true",
-                new Setter { Property = View.MarginProperty, Value = new Thickness(8, 10, 8, 0) },
+                new Setter { Property = Xamarin.Forms.View.MarginProperty, Value = new Thickness(8, 10, 8, 0) },
                 new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.White },
-                new Setter { Property = Layout.PaddingProperty, Value = new Thickness(15, 5, 15, 10) }));
+                new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(15, 5, 15, 10) }));
             frame.Triggers.Add(CreateDataTrigger(typeof(Frame), "IsFinishWorkoutExe", "false",
-                new Setter { Property = View.MarginProperty, Value = new Thickness(4, 10, 4, 0) },
-                new Setter { Property = Layout.PaddingProperty, Value = new Thickness(8, 10, 20, 10) }));
+                new Setter { Property = Xamarin.Forms.View.MarginProperty, Value = new Thickness(4, 10, 4, 0) },
+                new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(8, 10, 20, 10) }));
 
             var contentStack = new StackLayout();
 

@@ -70,11 +70,11 @@ namespace SolmeVel.Screens.Workouts
             // body image behind it shows only along the edges. The false trigger restores the
             // 4-unit margin and the header padding.
             frame.Triggers.Add(CreateDataTrigger(typeof(Frame), "IsFinishWorkoutExe", "true",
-                new Setter { Property = View.MarginProperty, Value = new Thickness(8, 10, 8, 0) },
+                new Setter { Property = Xamarin.Forms.View.MarginProperty, Value = new Thickness(8, 10, 8, 0) },
                 new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.White },
                 new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(15, 5, 15, 10) }));
             frame.Triggers.Add(CreateDataTrigger(typeof(Frame), "IsFinishWorkoutExe", "false",
-                new Setter { Property = View.MarginProperty, Value = new Thickness(4, 10, 4, 0) },
+                new Setter { Property = Xamarin.Forms.View.MarginProperty, Value = new Thickness(4, 10, 4, 0) },
                 new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(8, 10, 20, 10) }));
 
             var frameContent = new StackLayout();

@@ -6,8 +6,6 @@ using SolmeVel.Layout;
 using OxyPlot;
 using System.ComponentModel;
 using System.Linq;
-using WebApiSharedModel.Model.PostpublishModel;
-using WebApiSharedModel.Model.ResponseModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static SolmeVel.Constants.ConstWorkout;

@@ -6,8 +6,6 @@ using SolmeVel.Helpers;
 using SolmeVel.Layout;
 using SolmeVel.Message;
 using SolmeVel.Resx;
-using SolmeVel.Screens.WorkoutSummaries;
-using SolmeVel.Styles;
 using SolmeVelWebApiSharedModel;
 using Microsoft.AppCenter.Crashes;
 using Plugin.Settings;

@@ -82,7 +82,7 @@ namespace SolmeVel.Screens.Workouts
                         Value = "true",
                         Setters =
                         {
-                            new Setter { Property = View.MarginProperty, Value = new Thickness(8, 10, 8, 0) },
+                            new Setter { Property = Xamarin.Forms.View.MarginProperty, Value = new Thickness(8, 10, 8, 0) },
                             new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.White },
                             new Setter { Property = Frame.PaddingProperty, Value = new Thickness(15, 5, 15, 10) },
                         }
@@ -93,7 +93,7 @@ namespace SolmeVel.Screens.Workouts
                         Value = "false",
                         Setters =
                         {
-                            new Setter { Property = View.MarginProperty, Value = new Thickness(4, 10, 4, 0) },
+                            new Setter { Property = Xamarin.Forms.View.MarginProperty, Value = new Thickness(4, 10, 4, 0) },
                             new Setter { Property = Frame.PaddingProperty, Value = new Thickness(8, 10, 20, 10) },
                         }
                     }

@@ -2,7 +2,6 @@ using System;
 using Acr.UserDialogs;
 using SolmeVel.Helpers;
 using SolmeVel.Layout;
-using SolmeVel.Config;
 using SolmeVel.Resx;
 using SolmeVel.Screens.Workouts;
 using System.Threading.Tasks;

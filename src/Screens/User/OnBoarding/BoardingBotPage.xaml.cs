@@ -3,7 +3,6 @@ using Acr.UserDialogs;
 using SolmeVel.Cells;
 using SolmeVel.Constants;
 using SolmeVel.Controls;
-using SolmeVel.Controls.ViewCell;
 using SolmeVel.Layout;
 using SolmeVel.Services;
 using SegmentedControl.FormsPlugin.Abstractions;

@@ -1,4 +1,3 @@
-using SolmeVel.Db;
 using SolmeVel.Helpers;
 using SolmeVel.Layout;
 using SolmeVel.Message;

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using SolmeVel.CrossClasses;
 using SolmeVel.Resx;
 using SolmeVel.Helpers;
 using SolmeVel.Message;

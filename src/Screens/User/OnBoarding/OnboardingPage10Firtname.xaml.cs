@@ -1,9 +1,5 @@
 using System;
-using SolmeVel.Controls.Settings;
-using SolmeVel.Factories;
 using SolmeVel.Helpers;
-using SolmeVel.Helpers.Database;
-using SolmeVel.Helpers.Platform;
 using SolmeVel.Layout;
 using SolmeVel.Message;
 using SolmeVel.Resx;

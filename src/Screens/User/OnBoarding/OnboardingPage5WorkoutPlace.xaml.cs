@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using SolmeVel.Resx;
 using SolmeVel.Message;
-using SolmeVel.Rest;
 
 namespace SolmeVel.Screens.User.OnBoarding
 {
