@@ -2,8 +2,11 @@ using Xamarin.Forms;
 
 namespace SolmeVel
 {
-    // The tabs of the home shell.
+    // The tabs of the home shell: home, Me, chat, settings.
     public class MainTabbedPage : TabbedPage
     {
+        public MainTabbedPage()
+        {
+        }
     }
 }
