@@ -29,11 +29,24 @@ namespace Phone
         public override void Post(SendOrPostCallback d, object state)
         {
             Interlocked.Exchange(ref lastWork, DateTime.UtcNow.Ticks);
-            queue.Add((d, state, true));
+            Enqueue((d, state, true));
         }
 
         // A timer's tick: it runs on the main thread but does not keep the app from being idle.
-        public void PostTick(Action tick) => queue.Add((_ => tick(), null, false));
+        public void PostTick(Action tick) => Enqueue((_ => tick(), null, false));
+
+        // Once the phone is switched off (Stop), what is still posted (a timer, an animation, a
+        // late answer from the network) is dropped.
+        void Enqueue((SendOrPostCallback, object, bool) work)
+        {
+            try
+            {
+                queue.Add(work);
+            }
+            catch (InvalidOperationException) when (queue.IsAddingCompleted)
+            {
+            }
+        }
 
         public override void Send(SendOrPostCallback d, object state)
         {

@@ -17,6 +17,7 @@ namespace Phone
             public string Text;
             public Action Tap;
             public Action<string> Type;
+            public Action<int> Move;
         }
 
         readonly List<object> dialogs = new List<object>();
@@ -187,9 +188,9 @@ namespace Phone
             return text.ToString();
         }
 
-        string Add(string label, Action tap = null, Action<string> type = null)
+        string Add(string label, Action tap = null, Action<string> type = null, Action<int> move = null)
         {
-            targets.Add(new Target { Text = label, Tap = tap, Type = type });
+            targets.Add(new Target { Text = label, Tap = tap, Type = type, Move = move });
             return $"[{targets.Count}] {label}";
         }
 
@@ -261,6 +262,9 @@ namespace Phone
                 {
                     var group = items.GetGroup(g);
                     Line(text, indent, "-- " + (group.HeaderContent == null ? "" : CellText(group.HeaderContent)));
+                    // A header the user can tap (to open or close its group) shows its tappable parts.
+                    if (group.HeaderContent is ViewCell headerCell && headerCell.View != null)
+                        WalkInside(headerCell.View, text, indent + "    ");
                     for (int i = 0; i < group.Count; i++)
                         Row(list, text, indent, group[i], g, i);
                 }
@@ -277,9 +281,27 @@ namespace Phone
         void Row(ListView list, StringBuilder text, string indent, Cell cell, int group, int index)
         {
             Action tap = group < 0 ? (Action)(() => list.NotifyRowTapped(index, cell)) : () => list.NotifyRowTapped(group, index, cell);
-            Line(text, indent, Add("row: " + CellText(cell), tap));
+            // A list the user may reorder (SolmeVel.Effects.Sorting) lets its rows be dragged, as the
+            // phone's list does: the row's item moves in the list's items.
+            Action<int> move = group < 0 && SolmeVel.Effects.Sorting.GetIsSortable(list) ? (Action<int>)(to => MoveRow(list, index, to)) : null;
+            Line(text, indent, Add("row: " + CellText(cell), tap, move: move));
             if (cell is ViewCell viewCell && viewCell.View != null)
                 WalkInside(viewCell.View, text, indent + "    ");
+        }
+
+        static void MoveRow(ListView list, int from, int to)
+        {
+            var items = (System.Collections.IList)list.ItemsSource;
+            to = Math.Max(0, Math.Min(to, items.Count - 1));
+            var move = items.GetType().GetMethod("Move", new[] { typeof(int), typeof(int) });
+            if (move != null)
+            {
+                move.Invoke(items, new object[] { from, to });
+                return;
+            }
+            var item = items[from];
+            items.RemoveAt(from);
+            items.Insert(to, item);
         }
 
         // The controls inside a list row, each with its own number; the row's text is already shown.
@@ -426,6 +448,21 @@ namespace Phone
                 if (target.Type == null)
                     throw new ArgumentException($"'{what}' is not an entry.");
                 target.Type(value);
+            });
+            return Screen();
+        }
+
+        // Drags a row of a list the user may reorder to another place (1 is the top), found by its
+        // number or its text.
+        public string Move(string what, int position)
+        {
+            Loop.Invoke(() =>
+            {
+                Render();
+                var target = Find(what);
+                if (target.Move == null)
+                    throw new ArgumentException($"'{what}' can't be moved.");
+                target.Move(position - 1);
             });
             return Screen();
         }

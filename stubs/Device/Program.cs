@@ -6,7 +6,7 @@ namespace Phone
 {
     static class Program
     {
-        const string Help = @"commands: show | tap <number or text> | type <number or placeholder> = <text> | answer <button or text> | answer (cancels) | back | quit";
+        const string Help = @"commands: show | tap <number or text> | type <number or placeholder> = <text> | answer <button or text> | answer (cancels) | move <row number or text> to <place> | back | quit";
 
         static int Main(string[] args)
         {
@@ -46,6 +46,12 @@ namespace Phone
                             break;
                         case "answer":
                             Console.Write(phone.Answer(rest));
+                            break;
+                        case "move":
+                            var to = rest.LastIndexOf(" to ", StringComparison.Ordinal);
+                            if (to < 0 || !int.TryParse(rest.Substring(to + 4).Trim(), out var place))
+                                throw new ArgumentException("move <row number or text> to <place>");
+                            Console.Write(phone.Move(rest.Substring(0, to).Trim(), place));
                             break;
                         case "back":
                             Console.Write(phone.Back());

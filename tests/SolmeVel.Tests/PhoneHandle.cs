@@ -51,6 +51,7 @@ namespace SolmeVel.Tests
         public string Tap(string what) => (string)Call("Tap", what);
         public string Type(string what, string text) => (string)Call("Type", what, text);
         public string Answer(string answer) => (string)Call("Answer", answer);
+        public string Move(string what, int position) => (string)Call("Move", what, position);
         public string Back() => (string)Call("Back");
         // Runs a static async method of InApp inside this phone's app, on its main thread.
         public void RunInApp(string method)
