@@ -12,6 +12,7 @@ using SolmeVel.Message;
 using SolmeVelWebApiSharedModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace SolmeVel.Screens.Workouts
 {

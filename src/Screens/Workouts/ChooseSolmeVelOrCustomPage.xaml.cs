@@ -6,7 +6,6 @@ using SolmeVel.Message;
 using SolmeVel.Resx;
 using SolmeVel.Helpers;
 using SolmeVel.Dependencies;
-using SolmeVel.Services;
 using Plugin.Connectivity;
 using SolmeVel.Screens.Subscription;
 

@@ -397,7 +397,7 @@ namespace SolmeVel.Screens.Workouts
 
                 // Leaves this screen for the root only when the deleted program was the current
                 // one.
-                if (CurrentLog.Instance.CurrentWorkoutTemplateGroup.Id == model.Id)
+                if (CurrentLog.Instance.CurrentWorkoutTemplateGroup?.Id == model.Id)
                 {
                     await PagesFactory.PopToRootAsync();
                 }

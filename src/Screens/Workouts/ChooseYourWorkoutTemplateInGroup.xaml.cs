@@ -16,7 +16,6 @@ using SegmentedControl.FormsPlugin.Abstractions;
 using SolmeVel.Layout;
 using SolmeVel.Controls;
 using SolmeVel.Resx;
-using SolmeVel.Services;
 using Plugin.Toast;
 
 namespace SolmeVel.Screens.Workouts
@@ -322,6 +321,12 @@ namespace SolmeVel.Screens.Workouts
             catch (Exception)
             {
             }
+        }
+        // The rest timer in the slide menu shows the featured program's rest time, just stored
+        // in "timer_remaining".
+        void SetFeaturedTimer()
+        {
+            (SlideMenu as RightSideMasterPage)?.Refresh();
         }
         async Task UpdateWorkoutList()
         {

@@ -379,14 +379,14 @@ namespace SolmeVel.Screens.Workouts
             {
                 // Count - 2 is the page under this one, so the stack must hold at least two pages.
                 // Returns to the group list if that page is one, otherwise to the custom workout
-                // list.
+                // list, shown again so that it reloads without the deleted workout.
                 if (PagesFactory.GetNavigation().Navigation.NavigationStack[PagesFactory.GetNavigation().Navigation.NavigationStack.Count - 2] is ChooseYourWorkoutTemplateInGroup)
                 {
                     await PagesFactory.PopToPage<ChooseYourWorkoutTemplateInGroup>();
                 }
                 else
                 {
-                    await PagesFactory.PopToPage<ChooseYourCustomWorkoutPage>();
+                    await PagesFactory.PushAsync<ChooseYourCustomWorkoutPage>();
                 }
             }
         }
