@@ -28,7 +28,7 @@ namespace SolmeVel.Cells
                 if (Model == null)
                     return;
 
-                if (Model.UserId.ToLower().Equals("admin@mail.example"))
+                if (Model.UserId.ToLower().Equals(ChatConstants.CoachEmail))
                 {
                     imgOutProfilePic.IsVisible = true;
                     FrmProfile.IsVisible = false;
@@ -70,19 +70,19 @@ namespace SolmeVel.Cells
             if (message == null)
                 return;
 
-            if (!message.UserId.ToLower().Equals("admin@mail.example"))
+            if (!message.UserId.ToLower().Equals(ChatConstants.CoachEmail))
             {
                 var email = LocalDBManager.Instance.GetDBSetting("email").Value;
 
                 // Only when the signed-in account is the admin does the tap open a sheet; for
                 // anyone else it does nothing.
-                if (email.ToLower().Equals("admin@mail.example"))
+                if (email.ToLower().Equals(ChatConstants.CoachEmail))
                 {
                     // Read once when the sheet opens, so the sent message carries the state before
                     // the tap: true means unmute was chosen.
                     var IsMuted = App.MutedUserList.Contains(message.UserId);
 
-                    if (!message.UserId.ToLower().Equals("admin@mail.example"))
+                    if (!message.UserId.ToLower().Equals(ChatConstants.CoachEmail))
                     {
                         var actionSheetConfig = new ActionSheetConfig();
                         actionSheetConfig.Add("Get " + message.UserId, () =>

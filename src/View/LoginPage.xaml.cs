@@ -51,6 +51,8 @@ namespace SolmeVel.View
             var user = new MyMobileUser { Email = result.Result.userName, AccessToken = result.Result.access_token };
             Service.Settings.Settings.User = user;
             CrossSettings.Current.AddOrUpdateValue(SettingsConst.UserKey, JsonConvert.SerializeObject(user));
+            // The pages read the signed-in user's email from the local settings.
+            LocalDBManager.Instance.SetDBSetting("email", user.Email);
             AppCenter.SetUserId(user.Email);
             Application.Current.MainPage = new MainHomePage();
         }

@@ -87,8 +87,10 @@ namespace Acr.UserDialogs
         {
             if (busyPage != null)
                 busyPage.IsBusy = false;
-            busyPage = PageOnScreen();
-            busyPage.IsBusy = true;
+            // Before the app shows its first page there is nothing to show it on.
+            busyPage = Application.Current?.MainPage == null ? null : PageOnScreen();
+            if (busyPage != null)
+                busyPage.IsBusy = true;
         });
 
         public void HideLoading() => OnMainThread(() =>

@@ -197,12 +197,8 @@ namespace Phone
 
         static TapGestureRecognizer TapOf(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
 
-        static void SendTap(View view, TapGestureRecognizer tap)
-        {
-            if (tap.Command?.CanExecute(tap.CommandParameter) ?? false)
-                tap.Command.Execute(tap.CommandParameter);
-            tap.SendTapped(view);
-        }
+        // Runs the recognizer's command (SendTapped does, when it can execute) and its Tapped.
+        static void SendTap(View view, TapGestureRecognizer tap) => tap.SendTapped(view);
 
         void Walk(Element element, StringBuilder text, string indent)
         {
@@ -217,6 +213,9 @@ namespace Phone
                     if (string.IsNullOrWhiteSpace(words))
                         return;
                     Line(text, indent, tap == null ? words : Add(words, () => SendTap(label, tap)));
+                    // A link inside the text (a span the user can tap) has a number of its own.
+                    foreach (var span in label.FormattedText?.Spans.Where(s => s.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) ?? Enumerable.Empty<Span>())
+                        Line(text, indent + "    ", Add("link: " + span.Text, () => SendTap(label, span.GestureRecognizers.OfType<TapGestureRecognizer>().First())));
                     return;
                 case Button button:
                     Line(text, indent, Add($"({button.Text})" + (button.IsEnabled ? "" : " disabled"), ((IButtonController)button).SendClicked));

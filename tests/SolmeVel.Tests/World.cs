@@ -35,6 +35,17 @@ namespace SolmeVel.Tests
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("SOLMEVEL_API", Api);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+            // A new chat service too: the SendBird stand-in keeps one per process, in this data.
+            AppDomain.CurrentDomain.SetData("SendBird.ChatService", null);
+        }
+
+        // The phones started next are the one named: another phone, with a storage of its own
+        // (null: the first one). The web API and the chat service are the same for all.
+        public void UsePhone(string name)
+        {
+            var folder = name == null ? data : Path.Combine(data, name);
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
         }
 
         public void Register(string email, string password, int last4 = 0)
@@ -61,7 +72,7 @@ namespace SolmeVel.Tests
             var phone = StartPhone();
             phone.Type("Tap to enter your email", email);
             phone.Type("Tap to enter your password", password);
-            Assert.Contains("== MainTabbedPage ==", phone.Tap("Log in"));
+            Assert.Contains("tabs: ", phone.Tap("Log in"));
             return phone;
         }
 

@@ -65,7 +65,7 @@ namespace SolmeVel.Screens.User
 
         void NewBindingContextChanged()
         {
-            if (App.IsV1User || LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("coach@mail.example"))
+            if (App.IsV1User || LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
             {
                 try
                 {
@@ -115,7 +115,7 @@ namespace SolmeVel.Screens.User
             if (LocalDBManager.Instance.GetDBSetting("email") == null) {
                 return;
             }
-            if (App.IsV1User || LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("coach@mail.example"))
+            if (App.IsV1User || LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
             {
                 ChatMainView.IsVisible = true;
                 SupportMainView.IsVisible = false;
@@ -143,7 +143,7 @@ namespace SolmeVel.Screens.User
                 }
                 else
                 {
-                    if (!LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("coach@mail.example"))
+                    if (!LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
                     {
                         SendBirdClient.Connect(LocalDBManager.Instance.GetDBSetting("email").Value, Connect_Handler);
                     }
@@ -252,14 +252,14 @@ namespace SolmeVel.Screens.User
         {
             try
             {
-                GroupChannel.CreateChannelWithUserIds(new List<string> { "coach@mail.example" }, true, "Support", null, null, HandleGroupChannelCreateHandler);
+                GroupChannel.CreateChannelWithUserIds(new List<string> { ChatConstants.CoachEmail }, true, "Support", null, null, HandleGroupChannelCreateHandler);
 
                 if (groupChannelsList.Count == 1)
                 {
                     return;
                 }
 
-                if (App.IsV1User || LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("coach@mail.example"))
+                if (App.IsV1User || LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
                 {
                     Messages msg = new Messages();
                     msg.Message = AppResources.TapHereFor11Chat;
@@ -289,7 +289,7 @@ namespace SolmeVel.Screens.User
                         {
                             Message = msgReceived.Message,
                             ProfileUrl = msgReceived.Sender.ProfileUrl,
-                            Nickname = LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("coach@mail.example") && !msgReceived.Sender.UserId.ToLower().Equals("coach@mail.example") ? msgReceived.Sender.Nickname + " " + msgReceived.Sender.UserId : msgReceived.Sender.Nickname,
+                            Nickname = LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail) && !msgReceived.Sender.UserId.ToLower().Equals(ChatConstants.CoachEmail) ? msgReceived.Sender.Nickname + " " + msgReceived.Sender.UserId : msgReceived.Sender.Nickname,
                             UserId = msgReceived.Sender.UserId,
                             CreatedAt = msgReceived.CreatedAt
                         });
@@ -313,7 +313,7 @@ namespace SolmeVel.Screens.User
                         {
                             Message = msg.Message,
                             ProfileUrl = msg.Sender.ProfileUrl,
-                            Nickname = LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("coach@mail.example") && !msg.Sender.UserId.ToLower().Equals("coach@mail.example") ? msg.Sender.Nickname + " " + msg.Sender.UserId : msg.Sender.Nickname,
+                            Nickname = LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail) && !msg.Sender.UserId.ToLower().Equals(ChatConstants.CoachEmail) ? msg.Sender.Nickname + " " + msg.Sender.UserId : msg.Sender.Nickname,
                             UserId = msg.Sender.UserId,
                             CreatedAt = msg.CreatedAt
                         });
@@ -367,7 +367,7 @@ namespace SolmeVel.Screens.User
                 openChannel = channels.First();
                 mPrevMessageListQuery = openChannel.CreatePreviousMessageListQuery();
 
-                if (LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("coach@mail.example"))
+                if (LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
                 {
                     mMutedUserListQuery = openChannel.CreateMutedUserListQuery();
                     mMutedUserListQuery.Next(GetMutedUserList_handler);
@@ -430,7 +430,7 @@ namespace SolmeVel.Screens.User
 
             supportUrl = channel.Url;
 
-            if (App.IsV1User || LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("coach@mail.example"))
+            if (App.IsV1User || LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
             {
                 if (App.IsFromNotificaion)
                 {
@@ -452,7 +452,7 @@ namespace SolmeVel.Screens.User
                         return;
                     }
                     openSupportChannel = groupChannel;
-                    if (LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("coach@mail.example"))
+                    if (LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
@@ -515,7 +515,7 @@ namespace SolmeVel.Screens.User
                     if(messageList.Count > 0 && string.IsNullOrEmpty(messageList.Last().UserId)){
                         return;
                     }
-                    if (messageList.Count == 1 && !LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("coach@mail.example"))
+                    if (messageList.Count == 1 && !LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
                     {
                         string defaultMessage = "";
 
@@ -535,7 +535,7 @@ namespace SolmeVel.Screens.User
                             Message = defaultMessage,
                             ProfileUrl = messageList.First().ProfileUrl,
                             Nickname = "Sam",
-                            UserId = "coach@mail.example",
+                            UserId = ChatConstants.CoachEmail,
                             CreatedAt = messageList.First().CreatedAt
                         });
                         lstSupportChats.ItemsSource = messageList;
@@ -563,7 +563,7 @@ namespace SolmeVel.Screens.User
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
-                if (!LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("coach@mail.example"))
+                if (!LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
                 {
                     CurrentLog.Instance.ChannelUrl = supportUrl;
                     await PagesFactory.PushAsync<SupportPage>();
@@ -578,7 +578,7 @@ namespace SolmeVel.Screens.User
 
         async void LstView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            if (!LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("coach@mail.example"))
+            if (!LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
             {
                 if (((Messages)e.Item).ChatType == ChannelType.Group)
                 {
@@ -623,7 +623,7 @@ namespace SolmeVel.Screens.User
                         {
                             Message = userMsg.Message,
                             UserId = userMsg.Sender.UserId,
-                            Nickname = LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("coach@mail.example") && !userMsg.Sender.UserId.ToLower().Equals("coach@mail.example") ? userMsg.Sender.Nickname + " (" + userMsg.Sender.UserId + ")" : userMsg.Sender.Nickname,
+                            Nickname = LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail) && !userMsg.Sender.UserId.ToLower().Equals(ChatConstants.CoachEmail) ? userMsg.Sender.Nickname + " (" + userMsg.Sender.UserId + ")" : userMsg.Sender.Nickname,
                             ProfileUrl = userMsg.Sender.ProfileUrl,
                             CreatedAt = userMsg.CreatedAt
                         });
@@ -650,7 +650,7 @@ namespace SolmeVel.Screens.User
                             {
                                 Message = userMsg.Message,
                                 UserId = userMsg.Sender.UserId,
-                                Nickname = LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("coach@mail.example") && !userMsg.Sender.UserId.ToLower().Equals("coach@mail.example") ? userMsg.Sender.Nickname + " (" + userMsg.Sender.UserId + ")" : userMsg.Sender.Nickname,
+                                Nickname = LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail) && !userMsg.Sender.UserId.ToLower().Equals(ChatConstants.CoachEmail) ? userMsg.Sender.Nickname + " (" + userMsg.Sender.UserId + ")" : userMsg.Sender.Nickname,
                                 ProfileUrl = userMsg.Sender.ProfileUrl,
                                 CreatedAt = userMsg.CreatedAt
                             });
@@ -735,7 +735,7 @@ namespace SolmeVel.Screens.User
                 {
                     IsLoadMore = true;
                     bool isV1 = App.IsV1User;
-                    if (isV1 || LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("coach@mail.example"))
+                    if (isV1 || LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
                     {
                         GetMessages();
                     }
@@ -815,7 +815,7 @@ namespace SolmeVel.Screens.User
                         this.lstChats.ItemsSource = messageList;
                         this.lstChats.ScrollToFirst();
                     }
-                    if (messageList.Count == 2 && !LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("coach@mail.example"))
+                    if (messageList.Count == 2 && !LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
                     {
                         string defaultMessage = "";
 
@@ -835,7 +835,7 @@ namespace SolmeVel.Screens.User
                             Message = defaultMessage,
                             ProfileUrl = userMessage.Sender.ProfileUrl,
                             Nickname = "Sam",
-                            UserId = "coach@mail.example",
+                            UserId = ChatConstants.CoachEmail,
                             CreatedAt = userMessage.CreatedAt
                         });
                         lstSupportChats.ItemsSource = messageList;

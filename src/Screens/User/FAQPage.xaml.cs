@@ -81,7 +81,7 @@ namespace SolmeVel.Screens.User
                 }
 
                 List<string> userIds = new List<string>();
-                userIds.Add("coach@liftcoach.example");
+                userIds.Add(ChatConstants.CoachEmail);
 
                 // Passing true marks the channel as distinct, so the chat service returns the
                 // existing channel with this member rather than creating a new one.

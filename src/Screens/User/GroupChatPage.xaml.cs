@@ -47,7 +47,7 @@ namespace SolmeVel.Screens.User
         {
             // V1 users and the coach get the "1:1 support" button; everyone else gets "Group
             // chat", which pushes another instance of this page.
-            if (App.IsV1User || LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("coach@mail.example"))
+            if (App.IsV1User || LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
             {
                 try
                 {
@@ -292,7 +292,7 @@ namespace SolmeVel.Screens.User
 
                 // The distinct flag makes the service return the existing one-to-one channel with
                 // the coach rather than create another one on each load.
-                GroupChannel.CreateChannelWithUserIds(new List<string>() { "coach@mail.example" }, true, "Support", null, null, HandleGroupChannelCreateHandler);
+                GroupChannel.CreateChannelWithUserIds(new List<string>() { ChatConstants.CoachEmail }, true, "Support", null, null, HandleGroupChannelCreateHandler);
 
                 if (groupChannelsList.Count == 1)
                 {
@@ -327,7 +327,7 @@ namespace SolmeVel.Screens.User
             {
                 // The coach opens the inbox; other users open the support channel, whose URL is
                 // stored before the push.
-                if (!LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("coach@mail.example"))
+                if (!LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
                 {
                     CurrentLog.Instance.ChannelUrl = supportUrl;
                     await PagesFactory.PushAsync<SupportPage>(false);
@@ -374,7 +374,7 @@ namespace SolmeVel.Screens.User
         private async void LstView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             // Only items whose type is Group navigate; other messages ignore the tap.
-            if (!LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("coach@mail.example"))
+            if (!LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
             {
                 var item = (Helpers.Messages)e.Item;
                 if (item.ChatType == ChannelType.Group)

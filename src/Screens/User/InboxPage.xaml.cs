@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Acr.UserDialogs;
 using SolmeVel.Cells;
+using SolmeVel.Constants;
 using SolmeVel.Controls;
 using SolmeVel.Helpers;
 using SolmeVel.Layout;
@@ -16,7 +17,6 @@ using group = SendBird.GroupChannel;
 
 namespace SolmeVel.Screens.User
 {
-    [Xamarin.Forms.Xaml.XamlFilePathAttribute("Screens/User/InboxPage.xaml")]
     public partial class InboxPage : SolmeVelPage, IActiveAware
     {
         #region IActiveAware implementation
@@ -81,7 +81,7 @@ namespace SolmeVel.Screens.User
             {
                 if (CrossConnectivity.Current.IsConnected)
                 {
-                    if (LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("admin@app.example"))
+                    if (LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
                     {
                         SendBirdClient.Connect(LocalDBManager.Instance.GetDBSetting("email").Value, "YOUR_SENDBIRD_ACCESS_TOKEN", Connect_Handler);
                     }
@@ -128,7 +128,7 @@ namespace SolmeVel.Screens.User
                 {
                     return;
                 }
-                if (!LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("admin@app.example"))
+                if (!LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
                 {
 
                     Messages m = new Messages
@@ -194,7 +194,7 @@ namespace SolmeVel.Screens.User
 
         async void LstView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            if (!LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("admin@app.example"))
+            if (!LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
             {
                 if (((Messages)e.Item).ChatType == ChannelType.Group)
                 {

@@ -1,4 +1,5 @@
 using SolmeVel.Cells;
+using SolmeVel.Constants;
 using SolmeVel.Controls;
 using SolmeVel.Helpers;
 using SolmeVel.Message;
@@ -48,7 +49,7 @@ namespace SolmeVel.Screens.User
         async void LstView_ItemTapped(object sender, Xamarin.Forms.ItemTappedEventArgs e)
         {
             var username = LocalDBManager.Instance.GetDBSetting("email");
-            if (!username.Value.ToLower().Equals("coach@example.com"))
+            if (!username.Value.ToLower().Equals(ChatConstants.CoachEmail))
             {
                 if (((Messages)e.Item).ChatType == ChannelType.Group)
                 {
@@ -124,10 +125,10 @@ namespace SolmeVel.Screens.User
                 }
                                 
                 var username = LocalDBManager.Instance.GetDBSetting("email"); ;                
-                if (!username.Value.ToLower().Equals("coach@example.com"))
+                if (!username.Value.ToLower().Equals(ChatConstants.CoachEmail))
                 {
                     List<string> final = new List<string>();
-                    final.Add("coach@example.com");
+                    final.Add(ChatConstants.CoachEmail);
 
                     SendBird.GroupChannel.CreateChannelWithUserIds(final, true, "Support", null, null, HandleGroupChannelCreateHandler);
                     GroupChannelType groupChannel = new GroupChannelType() { Type = ChannelType.Group };

@@ -87,7 +87,7 @@ namespace SolmeVel.Screens.User
                     return;
                 }
 
-                if (!LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("support@coach.example"))
+                if (!LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
                 {
                     SendBirdClient.Connect(LocalDBManager.Instance.GetDBSetting("email").Value, Connect_Handler);
                 }
@@ -117,7 +117,7 @@ namespace SolmeVel.Screens.User
             }
         }
 
-        private void Connect_Handler(User user, SendBirdException e)
+        private void Connect_Handler(SendBird.User user, SendBirdException e)
         {
             if (e != null)
             {
@@ -159,13 +159,13 @@ namespace SolmeVel.Screens.User
 
                     openChannel = groupChannel;
 
-                    if (LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("support@coach.example"))
+                    if (LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             StackInfo.IsVisible = true;
 
-                            var target = groupChannel.Members.Where(x => x.UserId.ToLower() != "support@coach.example").FirstOrDefault();
+                            var target = groupChannel.Members.Where(x => x.UserId.ToLower() != ChatConstants.CoachEmail).FirstOrDefault();
 
                             ExtendedLabel lblMember = new ExtendedLabel()
                             {
@@ -230,7 +230,7 @@ namespace SolmeVel.Screens.User
                         return;
                     }
 
-                    if (messageList.Count == 1 && !LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("support@coach.example"))
+                    if (messageList.Count == 1 && !LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
                     {
                         string msgReply = "";
                         if (DateTime.Now.DayOfWeek == DayOfWeek.Saturday || DateTime.Now.DayOfWeek == DayOfWeek.Sunday)
@@ -242,7 +242,7 @@ namespace SolmeVel.Screens.User
                             msgReply = "Thanks for your message " + messageList.First().Nickname + ". I'm not online at the moment, but you can expect a response by " + AppThemeConstants.ChatTimeAgo(messageList.First().CreatedAt) + " tomorrow.";
                         }
                         
-                        messageList.Insert(0, new Messages() { Message = msgReply, ProfileUrl = messageList.First().ProfileUrl, Nickname = "Sam", UserId = "support@coach.example", CreatedAt = messageList.First().CreatedAt});
+                        messageList.Insert(0, new Messages() { Message = msgReply, ProfileUrl = messageList.First().ProfileUrl, Nickname = "Sam", UserId = ChatConstants.CoachEmail, CreatedAt = messageList.First().CreatedAt});
                         lstChats.ItemsSource = messageList;
                     }
 
@@ -303,7 +303,7 @@ namespace SolmeVel.Screens.User
                         lstChats.ScrollToFirst();
                     }
 
-                    if (messageList.Count == 2 && !LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals("support@coach.example"))
+                    if (messageList.Count == 2 && !LocalDBManager.Instance.GetDBSetting("email").Value.ToLower().Equals(ChatConstants.CoachEmail))
                     {
                         string msgReply = "";
                         if (DateTime.Now.DayOfWeek == DayOfWeek.Saturday || DateTime.Now.DayOfWeek == DayOfWeek.Sunday)
@@ -314,7 +314,7 @@ namespace SolmeVel.Screens.User
                         {
                             msgReply = "Thanks for your message " + userMessage.Sender.Nickname + ". I'm not online at the moment, but you can expect a response by " + DateTime.Now.ToString("hh:mm tt")  + " tomorrow.";
                         }
-                        messageList.Insert(0, new Messages() { Message = msgReply, ProfileUrl = userMessage.Sender.ProfileUrl, Nickname = "Sam", UserId = "support@coach.example", CreatedAt = userMessage.CreatedAt });
+                        messageList.Insert(0, new Messages() { Message = msgReply, ProfileUrl = userMessage.Sender.ProfileUrl, Nickname = "Sam", UserId = ChatConstants.CoachEmail, CreatedAt = userMessage.CreatedAt });
 
                         lstChats.ItemsSource = messageList;
                         lstChats.ScrollToFirst();

@@ -1,0 +1,180 @@
+// The chat with the coach: the group chat, 1:1 support, the coach's inbox, the help page and
+// muting, run from the app's start on phones that share the world's chat service.
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using SolmeVel.Helpers;
+using Xunit;
+
+namespace SolmeVel.Tests
+{
+    public static partial class InApp
+    {
+        // The first name the sign-up keeps on the phone (the accounts here are made on the web
+        // API directly): the email's name, "ana@example.com" gives "Ana".
+        public static Task FirstNameIsKept(Phone.Phone phone)
+        {
+            var email = LocalDBManager.Instance.GetDBSetting("email").Value;
+            LocalDBManager.Instance.SetDBSetting("firstname", char.ToUpper(email[0]) + email.Substring(1, email.IndexOf('@') - 1));
+            return Task.CompletedTask;
+        }
+
+        // The phone's store account subscribes, and the app checks it as the home page does.
+        public static async Task SubscribedAndChecked(Phone.Phone phone)
+        {
+            phone.Billing.SetSubscribedForTest(true);
+            Assert.True(await TrialCheck());
+            Assert.True(App.IsV1User);
+        }
+
+        // No page of the app opens the help page yet: the test opens it as a caller would.
+        public static Task OpenHelp(Phone.Phone phone) => PagesFactory.PushAsync<Screens.User.FAQPage>();
+    }
+
+    public class ChatTests
+    {
+        const string Coach = "coach@example.com";
+
+        // Signs up on the phone in use (the first name kept) and opens the app again, signed in.
+        static PhoneHandle SignedUp(World world, string email = "ana@example.com", string password = "secret1")
+        {
+            world.StartSignedIn(email, password).RunInApp(nameof(InApp.FirstNameIsKept));
+            return world.StartPhone();
+        }
+
+        // Taps the control shown as "[n] text" (a row's name, which the row's own text holds too).
+        static string TapExactly(PhoneHandle phone, string text) =>
+            phone.Tap(Regex.Match(phone.Screen(), @"\[(\d+)\] " + Regex.Escape(text) + "\n").Groups[1].Value);
+
+        static string Send(PhoneHandle phone, string text)
+        {
+            phone.Type("Type a message", text);
+            return phone.Tap("Send");
+        }
+
+        // The subscribed user posts in the group chat; the next time, as a subscriber, the chat
+        // tab is the group chat itself.
+        static PhoneHandle PostInGroupChat(PhoneHandle ana, string text)
+        {
+            ana.RunInApp(nameof(InApp.SubscribedAndChecked));
+            Assert.DoesNotContain("Welcome to group chat", ana.Tap("Group chat"));
+            Assert.Contains(text, Send(ana, text));
+            return ana;
+        }
+
+        [Fact]
+        public void A_subscribed_user_writes_in_the_group_chat_and_sees_the_message()
+        {
+            using (var world = new World())
+            {
+                var ana = SignedUp(world);
+                ana.RunInApp(nameof(InApp.SubscribedAndChecked));
+                var screen = ana.Tap("Group chat");
+                Assert.Contains("== GroupChatPage ==", screen);
+                Assert.DoesNotContain("-- dialog --", screen);
+                var before = Send(ana, "   ");
+                Assert.Equal(before, ana.Screen());
+                Assert.Contains("Ana | Deadlifts done, 3x5 at 100 kg", Send(ana, "Deadlifts done, 3x5 at 100 kg"));
+                screen = ana.Back();
+                Assert.Contains("(1:1 support)", screen);
+                Assert.Contains("Ana | Deadlifts done, 3x5 at 100 kg", screen);
+            }
+        }
+
+        [Fact]
+        public void A_user_without_a_subscription_is_offered_to_subscribe_or_to_chat_with_support()
+        {
+            using (var world = new World())
+            {
+                var ana = SignedUp(world);
+                Assert.Contains("Welcome to group chat! Sign up to unlock or continue preview.", ana.Tap("Group chat"));
+                Assert.Contains("== SubscriptionPage ==", ana.Answer("Sign up"));
+                Assert.Contains("Welcome to group chat!", ana.Back());
+                ana.Answer("Preview");
+                var screen = ana.Tap("()");
+                Assert.Contains("Group chat is for paying subscribers only. Chatting with support is free.", screen);
+                Assert.Contains("== SubscriptionPage ==", ana.Answer("Sign up to unlock"));
+                ana.Back();
+                ana.Answer("Preview");
+                ana.Tap("()");
+                screen = ana.Answer("Chat with support (free)");
+                Assert.Contains("== Support ==", screen);
+                Assert.Contains("Thanks for your message Ana.", Send(ana, "Is group chat worth it?"));
+            }
+        }
+
+        [Fact]
+        public void Support_answers_at_once_and_the_coach_finds_the_conversation_in_the_inbox()
+        {
+            using (var world = new World())
+            {
+                var ana = SignedUp(world);
+                var screen = Send(ana, "My left knee hurts on squats");
+                Assert.Contains("Ana | My left knee hurts on squats", screen);
+                Assert.Contains("Sam | Thanks for your message Ana. I'm not online at the moment", screen);
+
+                world.UsePhone("coach");
+                var coach = SignedUp(world, Coach, "coach1");
+                screen = coach.Tap("1:1 support");
+                Assert.Contains("== Support ==", screen);
+                screen = coach.Tap("My left knee hurts on squats");
+                Assert.Contains("Ana (ana@example.com)", screen);
+                Assert.DoesNotContain("Thanks for your message", screen);
+                Assert.Contains("Rest it for a week", Send(coach, "Rest it for a week"));
+
+                world.UsePhone(null);
+                screen = world.StartPhone().Screen();
+                Assert.True(screen.IndexOf("Coach | Rest it for a week") < screen.IndexOf("Ana | My left knee hurts on squats"));
+            }
+        }
+
+        [Fact]
+        public void The_help_page_opens_its_links_and_the_same_support_chat()
+        {
+            using (var world = new World())
+            {
+                var ana = SignedUp(world);
+                Send(ana, "Hello from the chat tab");
+                ana.RunInApp(nameof(InApp.OpenHelp));
+                Assert.Contains("[opens https://my.liftcoach.example/]", ana.Tap("link: Upload / import your program"));
+                Assert.Contains("[opens mailto:support@liftcoach.example?subject=Question about the app]", ana.Tap("link: Tap here to email support"));
+                var screen = ana.Tap("Tap here to chat 1-on-1 with support");
+                Assert.Contains("== Support ==", screen);
+                Assert.Contains("Ana | Hello from the chat tab", screen);
+                Assert.Contains("Ana | And from the help page", Send(ana, "And from the help page"));
+                Assert.Contains("== Help ==", ana.Back());
+                Assert.Contains("Ana | And from the help page", ana.Tap("Tap here to chat 1-on-1 with support"));
+            }
+        }
+
+        [Fact]
+        public void The_coach_mutes_a_user_who_then_cannot_write_until_unmuted()
+        {
+            using (var world = new World())
+            {
+                PostInGroupChat(SignedUp(world), "Hi everyone");
+
+                world.UsePhone("coach");
+                var coach = SignedUp(world, Coach, "coach1");
+                var screen = TapExactly(coach, "Ana (ana@example.com)");
+                Assert.Contains("Get email or mute ana@example.com?", screen);
+                coach.Answer("Mute ana@example.com");
+                Assert.Contains("Get email or unmute ana@example.com?", TapExactly(coach, "Ana (ana@example.com)"));
+                coach.Answer("Cancel");
+
+                world.UsePhone(null);
+                var ana = world.StartPhone();
+                ana.RunInApp(nameof(InApp.SubscribedAndChecked));
+                ana.Tap("Group chat");
+                Assert.DoesNotContain("Am I muted?", Send(ana, "Am I muted?"));
+
+                world.UsePhone("coach");
+                coach = world.StartPhone();
+                Assert.Contains("Get email or unmute ana@example.com?", TapExactly(coach, "Ana (ana@example.com)"));
+                coach.Answer("Unmute ana@example.com");
+
+                world.UsePhone(null);
+                PostInGroupChat(world.StartPhone(), "Back again");
+            }
+        }
+    }
+}
