@@ -107,7 +107,7 @@ namespace Phone
             for (int i = 0; i < 5; i++)
             {
                 Loop.WaitIdle(() => openDialogs > 0);
-                if (!Loop.Invoke(SyncScreen))
+                if (!Loop.Invoke(() => SyncScreen() | SyncRows()))
                     break;
             }
         }
@@ -144,6 +144,46 @@ namespace Phone
                     page.SendAppearing();
             }
             return true;
+        }
+
+        // A phone's list tells the app (ItemAppearing) when a row comes into view; here every row of
+        // a list on screen is in view. True when a row appeared.
+        bool SyncRows()
+        {
+            var appeared = false;
+            foreach (var list in ListsIn(Chain().Last()))
+            {
+                var seen = shownRows.GetOrCreateValue(list);
+                var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                var cells = new List<Cell>();
+                for (int i = 0; i < items.Count; i++)
+                {
+                    if (!list.IsGroupingEnabled)
+                        cells.Add(items[i]);
+                    else
+                        for (int g = 0, n = items.GetGroup(i).Count; g < n; g++)
+                            cells.Add(items.GetGroup(i)[g]);
+                }
+                foreach (var cell in cells.Where(c => c.BindingContext != null && seen.Add(c.BindingContext)))
+                {
+                    list.SendCellAppearing(cell);
+                    appeared = true;
+                }
+            }
+            return appeared;
+        }
+
+        // The items whose rows each list has shown.
+        readonly System.Runtime.CompilerServices.ConditionalWeakTable<ListView, HashSet<object>> shownRows = new System.Runtime.CompilerServices.ConditionalWeakTable<ListView, HashSet<object>>();
+
+        static IEnumerable<ListView> ListsIn(Element element)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+                return Enumerable.Empty<ListView>();
+            if (element is ListView list)
+                return new[] { list };
+            var children = element is ContentPage page ? new Element[] { page.Content } : ((IElementController)element).LogicalChildren.ToArray();
+            return children.Where(c => c != null).SelectMany(ListsIn);
         }
 
         // Runs work on the main thread, as the app's own code runs, and waits until it is done.

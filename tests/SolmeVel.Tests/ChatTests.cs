@@ -1,5 +1,6 @@
 // The chat with the coach: the group chat, 1:1 support, the coach's inbox, the help page and
 // muting, run from the app's start on phones that share the world's chat service.
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using SolmeVel.Helpers;
@@ -77,6 +78,20 @@ namespace SolmeVel.Tests
                 screen = ana.Back();
                 Assert.Contains("(1:1 support)", screen);
                 Assert.Contains("Ana | Deadlifts done, 3x5 at 100 kg", screen);
+            }
+        }
+
+        [Fact]
+        public void The_chat_tab_shows_the_whole_group_history_newest_first_a_page_at_a_time()
+        {
+            using (var world = new World())
+            {
+                var ana = SignedUp(world);
+                PostInGroupChat(ana, "Set 1");
+                for (int set = 2; set <= 12; set++)
+                    Send(ana, "Set " + set);
+                var sets = Regex.Matches(ana.Back(), @"Ana \| Set (\d+)\n").Select(m => int.Parse(m.Groups[1].Value));
+                Assert.Equal(Enumerable.Range(1, 12).Reverse(), sets);
             }
         }
 
