@@ -52,6 +52,11 @@ namespace SolmeVel.View
             Service.Settings.Settings.User = user;
             CrossSettings.Current.AddOrUpdateValue(SettingsConst.UserKey, JsonConvert.SerializeObject(user));
             AppCenter.SetUserId(user.Email);
+            // What the pages read of the account from the local settings.
+            LocalDBManager.Instance.SetDBSetting("email", result.Result.userName);
+            LocalDBManager.Instance.SetDBSetting("firstname", result.Result.firstName);
+            LocalDBManager.Instance.SetDBSetting("massunit", result.Result.massUnit);
+            LocalDBManager.Instance.SetDBSetting("creation_date", result.Result.creationDate.ToUniversalTime().Ticks.ToString(System.Globalization.CultureInfo.InvariantCulture));
             Application.Current.MainPage = new MainHomePage();
         }
     }

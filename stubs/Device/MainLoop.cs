@@ -29,11 +29,23 @@ namespace Phone
         public override void Post(SendOrPostCallback d, object state)
         {
             Interlocked.Exchange(ref lastWork, DateTime.UtcNow.Ticks);
-            queue.Add((d, state, true));
+            Add((d, state, true));
         }
 
         // A timer's tick: it runs on the main thread but does not keep the app from being idle.
-        public void PostTick(Action tick) => queue.Add((_ => tick(), null, false));
+        public void PostTick(Action tick) => Add((_ => tick(), null, false));
+
+        // Work that arrives once the phone is switched off (an awaited delay ending) is dropped.
+        void Add((SendOrPostCallback callback, object state, bool counts) item)
+        {
+            try
+            {
+                queue.Add(item);
+            }
+            catch (InvalidOperationException) when (queue.IsAddingCompleted)
+            {
+            }
+        }
 
         public override void Send(SendOrPostCallback d, object state)
         {

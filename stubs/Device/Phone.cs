@@ -242,6 +242,9 @@ namespace Phone
                 case ListView list:
                     WalkList(list, text, indent);
                     return;
+                case OxyPlot.Xamarin.Forms.PlotView plot:
+                    Line(text, indent, ChartText(plot));
+                    return;
             }
             if (tap != null)
                 Line(text, indent, Add("<" + Summary(element) + ">", () => SendTap(view, tap)));
@@ -319,11 +322,21 @@ namespace Phone
                     texts.Add(l.FormattedText?.ToString() ?? l.Text);
                 else if (e is Button b && !string.IsNullOrWhiteSpace(b.Text))
                     texts.Add($"({b.Text})");
+                else if (e is OxyPlot.Xamarin.Forms.PlotView plot)
+                    texts.Add(ChartText(plot));
                 foreach (var child in ((IElementController)e).LogicalChildren)
                     Collect(child);
             }
             Collect(element);
             return string.Join(" | ", texts);
+        }
+
+        // A chart as text: its title and the values of each of its series, in order.
+        static string ChartText(OxyPlot.Xamarin.Forms.PlotView plot)
+        {
+            var series = plot.Model?.Series.OfType<OxyPlot.Series.DataPointSeries>() ?? Enumerable.Empty<OxyPlot.Series.DataPointSeries>();
+            return "chart: " + plot.Model?.Title + string.Concat(series.Select(s =>
+                $" [{s.Title}{(string.IsNullOrEmpty(s.Title) ? "" : ": ")}{string.Join(", ", s.Points.Select(p => p.Y.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture)))}]"));
         }
 
         static void TypeInto(InputView input, string value)
@@ -427,6 +440,13 @@ namespace Phone
                     throw new ArgumentException($"'{what}' is not an entry.");
                 target.Type(value);
             });
+            return Screen();
+        }
+
+        // The phone's airplane mode: on, the app is told it has no connection.
+        public string Airplane(bool on)
+        {
+            Loop.Invoke(() => Plugin.Connectivity.CrossConnectivity.Current.AirplaneMode = on);
             return Screen();
         }
 

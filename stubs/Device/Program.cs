@@ -6,7 +6,7 @@ namespace Phone
 {
     static class Program
     {
-        const string Help = @"commands: show | tap <number or text> | type <number or placeholder> = <text> | answer <button or text> | answer (cancels) | back | quit";
+        const string Help = @"commands: show | tap <number or text> | type <number or placeholder> = <text> | answer <button or text> | answer (cancels) | back | airplane on|off | quit";
 
         static int Main(string[] args)
         {
@@ -49,6 +49,9 @@ namespace Phone
                             break;
                         case "back":
                             Console.Write(phone.Back());
+                            break;
+                        case "airplane":
+                            Console.Write(phone.Airplane(rest == "on"));
                             break;
                         case "quit":
                             phone.Dispose();

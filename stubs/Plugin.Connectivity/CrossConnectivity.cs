@@ -24,8 +24,20 @@ namespace Plugin.Connectivity
     public class ConnectivityService
     {
         EventHandler<ConnectivityChangedEventArgs> changed;
+        bool airplaneMode;
 
-        public bool IsConnected => NetworkInterface.GetAllNetworkInterfaces().Any(n =>
+        // The phone's airplane mode (its "airplane" command): the app is told it has no connection.
+        public bool AirplaneMode
+        {
+            get => airplaneMode;
+            set
+            {
+                airplaneMode = value;
+                OnAddressChanged(this, EventArgs.Empty);
+            }
+        }
+
+        public bool IsConnected => !airplaneMode && NetworkInterface.GetAllNetworkInterfaces().Any(n =>
             n.OperationalStatus == OperationalStatus.Up
             // Linux reports loopback's state as unknown.
             || n.NetworkInterfaceType == NetworkInterfaceType.Loopback && n.OperationalStatus != OperationalStatus.Down);

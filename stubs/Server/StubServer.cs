@@ -27,10 +27,10 @@ namespace SolmeVelServer
                     return new WebApiResult<LoginSuccessResult> { Ok = false, ErrorMessage = "An email and a password are needed." };
                 if (accounts.Create(model.EmailAddress, model.Firstname, model.Password, model.Last4) == null)
                     return new WebApiResult<LoginSuccessResult> { Ok = false, ErrorMessage = "This email already has an account." };
-                return SignIn(accounts, model.EmailAddress, model.Password);
+                return SignIn(store, model.EmailAddress, model.Password);
             });
 
-            app.MapPost("/api/UserAccounts/Login", (LoginModel model) => SignIn(accounts, model.Username, model.Password));
+            app.MapPost("/api/UserAccounts/Login", (LoginModel model) => SignIn(store, model.Username, model.Password));
 
             // Ok when an account has this email and these last 4 digits.
             app.MapPost("/api/UserAccounts/GetPersonLast4", (SearchLast4 search) =>
@@ -48,12 +48,14 @@ namespace SolmeVelServer
             return app;
         }
 
-        static WebApiResult<LoginSuccessResult> SignIn(Accounts accounts, string email, string password)
+        static WebApiResult<LoginSuccessResult> SignIn(Store store, string email, string password)
         {
-            var token = accounts.SignIn(email, password);
-            return token == null
-                ? new WebApiResult<LoginSuccessResult> { Ok = false, ErrorMessage = "The email and password do not match." }
-                : new WebApiResult<LoginSuccessResult> { Ok = true, Result = new LoginSuccessResult { access_token = token, userName = accounts.Find(email).Email } };
+            var token = store.Accounts.SignIn(email, password);
+            if (token == null)
+                return new WebApiResult<LoginSuccessResult> { Ok = false, ErrorMessage = "The email and password do not match." };
+            var user = store.UserFor(store.Accounts.Find(email));
+            lock (user)
+                return new WebApiResult<LoginSuccessResult> { Ok = true, Result = new LoginSuccessResult { access_token = token, userName = user.Account.Email, firstName = user.Account.Firstname, massUnit = user.MassUnit, creationDate = user.CreationDate } };
         }
     }
 }

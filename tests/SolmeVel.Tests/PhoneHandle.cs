@@ -52,6 +52,7 @@ namespace SolmeVel.Tests
         public string Type(string what, string text) => (string)Call("Type", what, text);
         public string Answer(string answer) => (string)Call("Answer", answer);
         public string Back() => (string)Call("Back");
+        public string Airplane(bool on) => (string)Call("Airplane", on);
         // Runs a static async method of InApp inside this phone's app, on its main thread.
         public void RunInApp(string method)
         {
