@@ -4,14 +4,12 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using SolmeVel.Constants;
-using SolmeVel.ViewModel;
 using FFImageLoading.Transformations;
 using SolmeVel.Layout;
 using SolmeVel.Resx;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Plugin.Settings;
-using SendBird;
 using OxyPlot;
 using Plugin.Connectivity;
 using Xamarin.Essentials;
@@ -22,7 +20,6 @@ using OxyPlot.Axes;
 using OxyPlot.Series;
 using OxyPlot.Xamarin.Forms;
 using SolmeVelWebApiSharedModel;
-using SolmeVel.Services;
 using Microsoft.AppCenter.Crashes;
 
 namespace SolmeVel

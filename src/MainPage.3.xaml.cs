@@ -4,8 +4,6 @@ using SolmeVel.Layout;
 using SolmeVel.Resx;
 using SolmeVel.Screens.History;
 using SolmeVel.Screens.Subscription;
-using SolmeVel.ViewModels;
-using SolmeVel.ViewModels.Main;
 using SolmeVelWebApiSharedModel;
 using FFImageLoading.Forms;
 using OxyPlot;
@@ -175,7 +173,7 @@ namespace SolmeVel
                 {
                     if (ok)
                     {
-                        openMail("Suggestions to improve for Dr. Muscle");
+                        openMail("Suggestions to improve for SolmeVel");
                     }
                 }
             };
@@ -195,7 +193,7 @@ namespace SolmeVel
                 {
                     if (ok)
                     {
-                        openMail("Bad experience with Dr. Muscle");
+                        openMail("Bad experience with SolmeVel");
                     }
                 }
             };

@@ -6,8 +6,6 @@ using Xamarin.Forms;
 
 using Rg.Plugins.Popup.Services;
 using SolmeVel.Layout;
-using SolmeVel.Services;
-using SolmeVel.Services.Model;
 using OxyPlot;
 using OxyPlot.Series;
 
@@ -15,6 +13,9 @@ namespace SolmeVel
 {
     public partial class MainPage : SolmeVelPage
     {
+        // Shows the averages kept from the last fetch, then fetches them again.
+        void LoadData() => FetchMainDataEx();
+
         private async void FetchMainDataEx()
         {
             try

@@ -5,8 +5,10 @@ namespace SolmeVel
     // The tabs of the home shell: home, Me, chat, settings.
     public class MainTabbedPage : TabbedPage
     {
-        public MainTabbedPage()
+        // The home tab is the coach's chat, or the dashboard for a home shell built with true.
+        public MainTabbedPage(bool dashboard = false)
         {
+            Children.Add(dashboard ? (Page)new MainPage() : new Screens.User.MainAIPage());
         }
     }
 }

@@ -1602,6 +1602,7 @@ namespace SolmeVel.Screens.User
                 {
                     await AddOptions("Start planned workout", BtnStartTodayWorkout_Clicked);
                 }
+                await AddOptions("Customize", BtnCustomize_Clicked);
             }
             catch (Exception ex)
             {
@@ -1807,6 +1808,7 @@ namespace SolmeVel.Screens.User
                 {
                     await AddOptions("Start planned workout", BtnStartTodayWorkout_Clicked);
                 }
+                await AddOptions("Customize", BtnCustomize_Clicked);
 
                 // Three items means stats card, chart and message. The list is scrolled back to
                 // the top so the stats stay in view.
@@ -2501,7 +2503,7 @@ namespace SolmeVel.Screens.User
                 {
                     if (ok)
                     {
-                        openMail("Suggestions to improve for Dr. Muscle");
+                        openMail("Suggestions to improve for SolmeVel");
                     }
                 }
             };
@@ -2523,7 +2525,7 @@ namespace SolmeVel.Screens.User
                 {
                     if (ok)
                     {
-                        openMail("Bad experience with Dr. Muscle");
+                        openMail("Bad experience with SolmeVel");
                     }
                 }
             };
