@@ -92,9 +92,9 @@ namespace SolmeVel
                 await UserDialogs.Instance.AlertAsync(Resx.AppResources.PleaseCheckInternetConnection, Resx.AppResources.ConnectionError);
                 return;
             }
-            // Only App.IsV1UserTrial users may start a workout. Everyone else is sent to the
-            // subscription page.
-            if (App.IsV1UserTrial)
+            // Only paying and trial users may start a workout (the trial check sets
+            // App.IsV1UserTrial). Everyone else is sent to the subscription page.
+            if (App.IsV1UserTrial || await CanGoFurther())
             {
                 if(upi != null)
                 {

@@ -1,6 +1,6 @@
 // Stand-in for the OxyPlot.Xamarin.Forms package (the Forms control that draws an OxyPlot chart),
 // which is not served here: PlotView is a Forms View holding its bindable Model (an OxyPlot.Core
-// PlotModel); a text phone draws no chart.
+// PlotModel); the phone shows its title and values as text.
 using Xamarin.Forms;
 
 namespace OxyPlot.Xamarin.Forms

@@ -167,7 +167,7 @@ namespace SolmeVel.Screens.User
                     {
                         var workoutDate = new DateTime(long.Parse(oldTime));
 
-                        if ((DateTime.Now - workoutDate).Minutes > 0)
+                        if ((DateTime.Now - workoutDate).TotalMinutes >= 1)
                         {
                             var timeSpan = DateTime.Now - workoutDate;
 
@@ -2020,7 +2020,7 @@ namespace SolmeVel.Screens.User
                         upi = await SolmeVelRestClient.Instance.GetUserProgramInfo();
                         if (upi != null)
                         {
-                            StartTodaysWorkout();
+                            DemoStartTodaysWorkout();
                             return;
                         }
                         else
@@ -2492,7 +2492,7 @@ namespace SolmeVel.Screens.User
         {
             CongPopupStack.IsVisible = false;
 
-            _firebase.LogEvent("Good, but could be improved", "rating_good");
+            _firebase.LogEvent("rating_good", "Good, but could be improved");
             ConfirmConfig ShowWelcomePopUp2 = new ConfirmConfig
             {
                 Title = $"{AppResources.SendUsAQuickEmail}",

@@ -1,0 +1,142 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using Xunit;
+
+namespace SolmeVel.Tests
+{
+    // The home shell: the coach's home page (the home tab), its workout start, its short-on-time
+    // and change-of-mind options, its summary after a workout, and the dashboard.
+    public class HomeTests
+    {
+        // The home page writes its chat a line at a time: the screen, once it shows all of texts.
+        static string WaitFor(PhoneHandle phone, params string[] texts)
+        {
+            var screen = phone.Screen();
+            for (var clock = Stopwatch.StartNew(); clock.Elapsed < TimeSpan.FromSeconds(20); screen = phone.Screen())
+            {
+                if (Array.TrueForAll(texts, screen.Contains))
+                    return screen;
+                Thread.Sleep(200);
+            }
+            foreach (var text in texts)
+                Assert.Contains(text, screen);
+            return screen;
+        }
+
+        const string StartA = "(Start workout ([Gym] Full-Body A))";
+
+        [Fact]
+        public void After_sign_in_home_greets_by_first_name_names_the_next_workout_and_shows_stats_and_chart_once_workouts_are_logged()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                WaitFor(phone, "== Welcome back Test! ==", "Looks like you have not worked out yet. Your first workout is [Gym] Full-Body A.", StartA);
+                phone.RunInApp(nameof(InApp.LogTwoWorkoutsAWeekApart));
+                WaitFor(phone, "Up next is [Gym] Full-Body A.");
+                var screen = WaitFor(world.StartPhone(), "== Welcome back Test! ==", "row:  +11% |  +50%", "row: chart: MAX STRENGTH [Max strength: 50.67, 57] [Work sets: 2, 3]",
+                    "- 2 workouts done\n- 4 workouts before you level up\n- 1,720 kg lifted\n- Most users like you improve 34% in 30 days", StartA);
+                Assert.Contains("Your last workout was 1 hour ago.", screen);
+            }
+        }
+
+        [Fact]
+        public void Start_workout_opens_todays_workout_in_the_trial_and_says_so_when_offline()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                WaitFor(phone, StartA);
+                phone.Airplane(true);
+                Assert.Contains("Please check your internet connection and try again.", phone.Tap("Start workout"));
+                phone.Answer("OK");
+                phone.Airplane(false);
+                Assert.Contains("[Gym] Full-Body A", phone.Tap("Start workout"));
+                phone.RunInApp(nameof(InApp.TodaysWorkoutIsOpen));
+            }
+        }
+
+        [Fact]
+        public void After_the_14_day_trial_start_workout_opens_the_subscription_page_unless_the_store_has_a_subscription()
+        {
+            using (var world = new World())
+            {
+                world.StartSignedIn().RunInApp(nameof(InApp.OutOfTheTrial));
+                var phone = world.StartPhone();
+                WaitFor(phone, StartA);
+                phone.Tap("Start workout");
+                phone.RunInApp(nameof(InApp.TheSubscriptionPageIsOpen));
+                phone.Back();
+                WaitFor(phone, "== Welcome back Test! ==");
+                phone.RunInApp(nameof(InApp.SubscribedInTheStore));
+                phone.Tap("Start workout");
+                phone.RunInApp(nameof(InApp.TodaysWorkoutIsOpen));
+            }
+        }
+
+        [Fact]
+        public void Short_on_time_starts_a_shorter_workout_and_changed_my_mind_offers_another_workout_stats_and_back()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                WaitFor(phone, "(Customize)");
+                phone.Tap("Customize");
+                phone.Tap("Short on time or tired today");
+                WaitFor(phone, "row: OK then, I suggest we take it easy", "(Start shorter workout)");
+                phone.Tap("I've changed my mind");
+                WaitFor(phone, "row: OK, what do you wanna do?", StartA, "(Choose another workout)", "(Email a human)", "(Back)");
+                Assert.Contains("== History ==", phone.Tap("Check my stats"));
+                phone.Back();
+                phone.Tap("Back");
+                WaitFor(phone, "(Short on time or tired today)");
+                phone.Tap("Short on time or tired today");
+                WaitFor(phone, "(Start shorter workout)");
+                phone.Tap("Start shorter workout");
+                phone.RunInApp(nameof(InApp.AShorterWorkoutIsOpen));
+            }
+        }
+
+        [Fact]
+        public void After_a_finished_workout_home_sums_it_up_and_names_the_next_workout()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                WaitFor(phone, StartA);
+                phone.RunInApp(nameof(InApp.FinishTheFirstWorkout));
+                var screen = WaitFor(phone, "== Nice work! ==", "row: Today, you did:\n- 25 minutes\n- 1 exercise\n- 3 work sets",
+                    "row: Well done! Your program will level up in 3 workouts. Your next workout is [Gym] Full-Body B.", "(View more stats)", "(Next workout)");
+                Assert.DoesNotContain("(Buy)", screen);
+            }
+        }
+
+        [Fact]
+        public void The_dashboard_shows_program_next_workout_both_charts_its_rating_prompt_and_its_offline_message()
+        {
+            using (var world = new World())
+            {
+                world.StartSignedIn().RunInApp(nameof(InApp.ADashboardUserOnDay11));
+                var phone = world.StartPhone();
+                WaitFor(phone, "== Welcome back Test! ==", "Program: [Gym] Full-Body Level 1", "Up next: [Gym] Full-Body A", "4 workouts before you level up",
+                    "chart: Try a workout to see", "chart: your progress in this chart", "Great! You have been working out for 11 days. How's your experience with SolmeVel?",
+                    "Welcome back!\nYour last workout was 11 days ago.");
+                phone.Answer("Cancel");
+                phone.Tap("Bad");
+                Assert.Contains("[opens mailto:support@workoutapp.example?subject=Bad experience with SolmeVel]", phone.Answer("Send email"));
+                Assert.DoesNotContain("How's your experience", phone.Screen());
+                phone.RunInApp(nameof(InApp.LogTwoWorkoutsAWeekApart));
+                phone = world.StartPhone();
+                var screen = WaitFor(phone, "chart: MAX STRENGTH [0, 50.67, 57]", "chart: WORK SETS [2, 3]", "Max strength: +6.33 kg (11.11%)", "2 workouts done");
+                Assert.DoesNotContain("How's your experience", screen);
+                phone.Airplane(true);
+                Assert.Contains("Please check your internet connection and try again.", phone.Tap("Start [Gym] Full-Body A"));
+                phone.Answer("OK");
+                phone.Airplane(false);
+                phone.Tap("Start [Gym] Full-Body A");
+                phone.RunInApp(nameof(InApp.TodaysWorkoutIsOpen));
+            }
+        }
+    }
+}
