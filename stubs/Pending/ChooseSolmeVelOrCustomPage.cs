@@ -1,5 +1,5 @@
 // A placeholder for the page that chooses a program or workout (Screens/Workouts, area "Programs
-// and workouts") while its own files are kept out of the build. SolmeVel.csproj drops this file
+// and workouts") while its own files are kept out of the build. src/SolmeVel.csproj drops this file
 // once the page is in.
 using SolmeVel.Layout;
 using Xamarin.Forms;

@@ -1,6 +1,6 @@
 // A placeholder for the workout in progress (Screens/Workouts, area "The workout in progress")
 // while its own files are kept out of the build: it names the workout the home page started
-// (CurrentLog). SolmeVel.csproj drops this file once the page is in.
+// (CurrentLog). src/SolmeVel.csproj drops this file once the page is in.
 using SolmeVel.Layout;
 using Xamarin.Forms;
 
