@@ -6,7 +6,7 @@ namespace Phone
 {
     static class Program
     {
-        const string Help = @"commands: show | tap <number or text> | type <number or placeholder> = <text> | answer <button or text> | answer (cancels) | move <row number or text> to <place> | back | quit";
+        const string Help = @"commands: show | tap <number or text> | type <number or placeholder> = <text> | answer <button or text> | answer (cancels) | move <row number or text> to <place> | back | airplane on|off | quit";
 
         static int Main(string[] args)
         {
@@ -55,6 +55,9 @@ namespace Phone
                             break;
                         case "back":
                             Console.Write(phone.Back());
+                            break;
+                        case "airplane":
+                            Console.Write(phone.Airplane(rest == "on"));
                             break;
                         case "quit":
                             phone.Dispose();

@@ -10,15 +10,6 @@ namespace SolmeVel.Tests
 {
     public static partial class InApp
     {
-        // The first name the sign-up keeps on the phone (the accounts here are made on the web
-        // API directly): the email's name, "ana@example.com" gives "Ana".
-        public static Task FirstNameIsKept(Phone.Phone phone)
-        {
-            var email = LocalDBManager.Instance.GetDBSetting("email").Value;
-            LocalDBManager.Instance.SetDBSetting("firstname", char.ToUpper(email[0]) + email.Substring(1, email.IndexOf('@') - 1));
-            return Task.CompletedTask;
-        }
-
         // The phone's store account subscribes, and the app checks it as the home page does.
         public static async Task SubscribedAndChecked(Phone.Phone phone)
         {
@@ -35,11 +26,18 @@ namespace SolmeVel.Tests
     {
         const string Coach = "coach@example.com";
 
-        // Signs up on the phone in use (the first name kept) and opens the app again, signed in.
+        // Signs in on the phone in use, then opens the app again, signed in, on the chat tab.
         static PhoneHandle SignedUp(World world, string email = "ana@example.com", string password = "secret1")
         {
-            world.StartSignedIn(email, password).RunInApp(nameof(InApp.FirstNameIsKept));
-            return world.StartPhone();
+            world.StartSignedIn(email, password);
+            return ChatTab(world.StartPhone());
+        }
+
+        // The phone, on the home shell's chat tab.
+        static PhoneHandle ChatTab(PhoneHandle phone)
+        {
+            phone.Tap("Chat");
+            return phone;
         }
 
         // Taps the control shown as "[n] text" (a row's name, which the row's own text holds too).
@@ -137,7 +135,7 @@ namespace SolmeVel.Tests
                 Assert.Contains("Rest it for a week", Send(coach, "Rest it for a week"));
 
                 world.UsePhone(null);
-                screen = world.StartPhone().Screen();
+                screen = ChatTab(world.StartPhone()).Screen();
                 Assert.True(screen.IndexOf("Coach | Rest it for a week") < screen.IndexOf("Ana | My left knee hurts on squats"));
             }
         }
@@ -177,18 +175,18 @@ namespace SolmeVel.Tests
                 coach.Answer("Cancel");
 
                 world.UsePhone(null);
-                var ana = world.StartPhone();
+                var ana = ChatTab(world.StartPhone());
                 ana.RunInApp(nameof(InApp.SubscribedAndChecked));
                 ana.Tap("Group chat");
                 Assert.DoesNotContain("Am I muted?", Send(ana, "Am I muted?"));
 
                 world.UsePhone("coach");
-                coach = world.StartPhone();
+                coach = ChatTab(world.StartPhone());
                 Assert.Contains("Get email or unmute ana@example.com?", TapExactly(coach, "Ana (ana@example.com)"));
                 coach.Answer("Unmute ana@example.com");
 
                 world.UsePhone(null);
-                PostInGroupChat(world.StartPhone(), "Back again");
+                PostInGroupChat(ChatTab(world.StartPhone()), "Back again");
             }
         }
     }

@@ -26,6 +26,9 @@ namespace SolmeVel.Tests
 
         static System.Collections.Generic.IReadOnlyList<Page> Stack => Application.Current.MainPage.Navigation.NavigationStack;
 
+        // The page on top of the app's navigation stack.
+        static Page Top => Stack.Last();
+
         public static async Task PagesFactoryPushesShowsAgainAndPops(Phone.Phone phone)
         {
             await PagesFactory.PushAsync<FirstPage>();

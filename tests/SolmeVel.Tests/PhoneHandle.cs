@@ -53,6 +53,7 @@ namespace SolmeVel.Tests
         public string Answer(string answer) => (string)Call("Answer", answer);
         public string Move(string what, int position) => (string)Call("Move", what, position);
         public string Back() => (string)Call("Back");
+        public string Airplane(bool on) => (string)Call("Airplane", on);
         // Runs a static async method of InApp inside this phone's app, on its main thread.
         public void RunInApp(string method)
         {

@@ -340,7 +340,6 @@ namespace SolmeVel.Tests
 
     public static partial class InApp
     {
-        static Page Top => Application.Current.MainPage.Navigation.NavigationStack.Last();
 
         // What the home page's workouts button does: the trial check (run as the home page loads),
         // then the page to choose a program.

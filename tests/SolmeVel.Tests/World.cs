@@ -48,10 +48,12 @@ namespace SolmeVel.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
         }
 
+        // A new account; its first name is the email's name ("ana@example.com" is Ana).
         public void Register(string email, string password, int last4 = 0)
         {
+            var firstname = char.ToUpper(email[0]) + email.Substring(1, email.IndexOf('@') - 1);
             using (var client = new HttpClient())
-                client.PostAsJsonAsync(Api + "api/UserAccounts/Register", new RegisterModel { EmailAddress = email, Password = password, Firstname = "Test", Last4 = last4 }).GetAwaiter().GetResult().EnsureSuccessStatusCode();
+                client.PostAsJsonAsync(Api + "api/UserAccounts/Register", new RegisterModel { EmailAddress = email, Password = password, Firstname = firstname, Last4 = last4 }).GetAwaiter().GetResult().EnsureSuccessStatusCode();
         }
 
         // Starts the app on the phone, as after switching the phone on; a running one is shut first.

@@ -167,7 +167,7 @@ namespace SolmeVel.Screens.User
                     {
                         var workoutDate = new DateTime(long.Parse(oldTime));
 
-                        if ((DateTime.Now - workoutDate).Minutes > 0)
+                        if ((DateTime.Now - workoutDate).TotalMinutes >= 1)
                         {
                             var timeSpan = DateTime.Now - workoutDate;
 
@@ -1602,6 +1602,7 @@ namespace SolmeVel.Screens.User
                 {
                     await AddOptions("Start planned workout", BtnStartTodayWorkout_Clicked);
                 }
+                await AddOptions("Customize", BtnCustomize_Clicked);
             }
             catch (Exception ex)
             {
@@ -1807,6 +1808,7 @@ namespace SolmeVel.Screens.User
                 {
                     await AddOptions("Start planned workout", BtnStartTodayWorkout_Clicked);
                 }
+                await AddOptions("Customize", BtnCustomize_Clicked);
 
                 // Three items means stats card, chart and message. The list is scrolled back to
                 // the top so the stats stay in view.
@@ -2018,7 +2020,7 @@ namespace SolmeVel.Screens.User
                         upi = await SolmeVelRestClient.Instance.GetUserProgramInfo();
                         if (upi != null)
                         {
-                            StartTodaysWorkout();
+                            DemoStartTodaysWorkout();
                             return;
                         }
                         else
@@ -2490,7 +2492,7 @@ namespace SolmeVel.Screens.User
         {
             CongPopupStack.IsVisible = false;
 
-            _firebase.LogEvent("Good, but could be improved", "rating_good");
+            _firebase.LogEvent("rating_good", "Good, but could be improved");
             ConfirmConfig ShowWelcomePopUp2 = new ConfirmConfig
             {
                 Title = $"{AppResources.SendUsAQuickEmail}",
@@ -2501,7 +2503,7 @@ namespace SolmeVel.Screens.User
                 {
                     if (ok)
                     {
-                        openMail("Suggestions to improve for Dr. Muscle");
+                        openMail("Suggestions to improve for SolmeVel");
                     }
                 }
             };
@@ -2523,7 +2525,7 @@ namespace SolmeVel.Screens.User
                 {
                     if (ok)
                     {
-                        openMail("Bad experience with Dr. Muscle");
+                        openMail("Bad experience with SolmeVel");
                     }
                 }
             };
