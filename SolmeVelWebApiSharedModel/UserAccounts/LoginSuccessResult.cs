@@ -4,5 +4,6 @@ namespace SolmeVelWebApiSharedModel.UserAccounts
     {
         public string access_token { get; set; }
         public string userName { get; set; }
+        public string firstName { get; set; }
     }
 }

@@ -52,6 +52,18 @@ namespace SolmeVel.View
             Service.Settings.Settings.User = user;
             CrossSettings.Current.AddOrUpdateValue(SettingsConst.UserKey, JsonConvert.SerializeObject(user));
             AppCenter.SetUserId(user.Email);
+            // The pages read the signed-in account from the phone's settings; a phone signed in
+            // for the first time starts with the account's starting settings (kg, 5 to 12 reps).
+            LocalDBManager.Instance.SetDBSetting("email", user.Email);
+            LocalDBManager.Instance.SetDBSetting("firstname", result.Result.firstName);
+            if (LocalDBManager.Instance.GetDBSetting("massunit") == null)
+                LocalDBManager.Instance.SetDBSetting("massunit", "kg");
+            if (LocalDBManager.Instance.GetDBSetting("reprange") == null)
+            {
+                LocalDBManager.Instance.SetDBSetting("reprange", "BuildMuscle");
+                LocalDBManager.Instance.SetDBSetting("repsminimum", "5");
+                LocalDBManager.Instance.SetDBSetting("repsmaximum", "12");
+            }
             Application.Current.MainPage = new MainHomePage();
         }
     }

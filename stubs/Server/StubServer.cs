@@ -53,7 +53,7 @@ namespace SolmeVelServer
             var token = accounts.SignIn(email, password);
             return token == null
                 ? new WebApiResult<LoginSuccessResult> { Ok = false, ErrorMessage = "The email and password do not match." }
-                : new WebApiResult<LoginSuccessResult> { Ok = true, Result = new LoginSuccessResult { access_token = token, userName = accounts.Find(email).Email } };
+                : new WebApiResult<LoginSuccessResult> { Ok = true, Result = new LoginSuccessResult { access_token = token, userName = accounts.Find(email).Email, firstName = accounts.Find(email).Firstname } };
         }
     }
 }
