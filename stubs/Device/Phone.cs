@@ -61,6 +61,7 @@ namespace Phone
                 DependencyService.RegisterSingleton<SolmeVel.Dependencies.IVersionInfoService>(new VersionInfo());
                 DependencyService.RegisterSingleton<SolmeVel.Dependencies.IKillAppService>(new KillApp(phone));
                 DependencyService.RegisterSingleton<SolmeVel.IKeyboardHelper>(new Keyboard());
+                DependencyService.RegisterSingleton<SolmeVel.Localize.ILocalize>(new Localize());
                 MessagingCenter.Subscribe<Application, string>(phone, "Toast", (app, text) => phone.Notice($"[toast] {text}"));
                 MessagingCenter.Subscribe<Page, AlertArguments>(phone, Page.AlertSignalName, (p, a) => phone.Open(a));
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(phone, Page.ActionSheetSignalName, (p, a) => phone.Open(a));

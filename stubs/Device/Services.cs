@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using SolmeVel;
 using SolmeVel.Dependencies;
 using SolmeVel.Helpers;
+using SolmeVel.Localize;
 
 namespace Phone
 {
@@ -59,6 +60,16 @@ namespace Phone
         readonly Phone phone;
         public KillApp(Phone phone) => this.phone = phone;
         public void ExitApp() => phone.End("[the app closed itself]");
+    }
+
+    // The phone's language: the app's main thread takes the culture the app chooses.
+    class Localize : ILocalize
+    {
+        public void SetLocale(System.Globalization.CultureInfo ci)
+        {
+            System.Globalization.CultureInfo.CurrentCulture = ci;
+            System.Globalization.CultureInfo.CurrentUICulture = ci;
+        }
     }
 
     class Keyboard : IKeyboardHelper
