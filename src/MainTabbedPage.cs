@@ -7,6 +7,7 @@ namespace SolmeVel
     {
         public MainTabbedPage()
         {
+            Children.Add(new Screens.User.SettingsPage());
         }
     }
 }

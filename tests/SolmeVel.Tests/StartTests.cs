@@ -36,8 +36,8 @@ namespace SolmeVel.Tests
                 var phone = world.StartPhone();
                 phone.Type("Tap to enter your email", "ana@example.com");
                 phone.Type("Tap to enter your password", "secret1");
-                Assert.Contains("== MainTabbedPage ==", phone.Tap("Log in"));
-                Assert.Contains("== MainTabbedPage ==", world.StartPhone().Screen());
+                Assert.Contains("tabs: ", phone.Tap("Log in"));
+                Assert.Contains("tabs: ", world.StartPhone().Screen());
             }
         }
 

@@ -61,7 +61,7 @@ namespace SolmeVel.Tests
             var phone = StartPhone();
             phone.Type("Tap to enter your email", email);
             phone.Type("Tap to enter your password", password);
-            Assert.Contains("== MainTabbedPage ==", phone.Tap("Log in"));
+            Assert.Contains("tabs: ", phone.Tap("Log in"));
             return phone;
         }
 

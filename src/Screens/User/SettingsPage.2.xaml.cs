@@ -123,9 +123,6 @@ namespace SolmeVel.Screens.User
                 }
                 catch (Exception e)
                 { }
-                // The label must be read here, before CurrentWorkoutTemplate is set to null on the
-                // next line.
-                var previousWorkout = CurrentLog.Instance.CurrentWorkoutTemplate.Label;
                 CurrentLog.Instance.CurrentWorkoutTemplate = null;
                 CurrentLog.Instance.WorkoutTemplateCurrentExercise = null;
                 CurrentLog.Instance.WorkoutStarted = false;
@@ -461,6 +458,8 @@ namespace SolmeVel.Screens.User
             {
                 MassUnit = unit
             });
+            // The plates list follows the unit, so SaveEquipments writes it under the same unit.
+            GeneratePlatesArray(unit == "kg" ? "PlatesKg" : "PlatesLb");
         }
         async void UpdateBackOffSet()
         {
@@ -532,13 +531,13 @@ namespace SolmeVel.Screens.User
 
         void OnCancelClicked(System.Object sender, System.EventArgs e)
         {
-            // Relies on the button's parent StackLayout having at least four StackLayout children.
+            // Relies on the button's parent StackLayout having at least four children.
             // Children 0–2 are hidden and child 3 is shown.
             var stackLayout = (StackLayout)((Button)sender).Parent;
-            ((StackLayout)stackLayout.Children[0]).IsVisible = false;
-            ((StackLayout)stackLayout.Children[1]).IsVisible = false;
-            ((StackLayout)stackLayout.Children[2]).IsVisible = false;
-            ((StackLayout)stackLayout.Children[3]).IsVisible = true;
+            stackLayout.Children[0].IsVisible = false;
+            stackLayout.Children[1].IsVisible = false;
+            stackLayout.Children[2].IsVisible = false;
+            stackLayout.Children[3].IsVisible = true;
         }
         void OnContextMenuClicked(System.Object sender, System.EventArgs e)
         {
@@ -547,17 +546,17 @@ namespace SolmeVel.Screens.User
             // System plates show only children 0 and 1. User plates also show child 2.
             if (model.IsSystemPlates)
             {
-                ((StackLayout)stackLayout.Children[0]).IsVisible = true;
-                ((StackLayout)stackLayout.Children[1]).IsVisible = true;
-                ((StackLayout)stackLayout.Children[2]).IsVisible = false;
-                ((StackLayout)stackLayout.Children[3]).IsVisible = false;
+                stackLayout.Children[0].IsVisible = true;
+                stackLayout.Children[1].IsVisible = true;
+                stackLayout.Children[2].IsVisible = false;
+                stackLayout.Children[3].IsVisible = false;
             }
             else
             {
-                ((StackLayout)stackLayout.Children[0]).IsVisible = true;
-                ((StackLayout)stackLayout.Children[1]).IsVisible = true;
-                ((StackLayout)stackLayout.Children[2]).IsVisible = true;
-                ((StackLayout)stackLayout.Children[3]).IsVisible = false;
+                stackLayout.Children[0].IsVisible = true;
+                stackLayout.Children[1].IsVisible = true;
+                stackLayout.Children[2].IsVisible = true;
+                stackLayout.Children[3].IsVisible = false;
             }
 
         }

@@ -4,8 +4,6 @@ using SolmeVel.Layout;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using SolmeVel.Helpers;
-using SolmeVel.Models;
-using SolmeVel.Services;
 using SolmeVelWebApiSharedModel;
 
 namespace SolmeVel.Screens.User

@@ -30,6 +30,22 @@ namespace SolmeVel.Screens.User
         public ObservableCollection<PlateModel> platesItems = new ObservableCollection<PlateModel>();
         public ObservableCollection<DumbellModel> dumbellsItems = new ObservableCollection<DumbellModel>();
 
+        bool _isActive;
+        public event EventHandler IsActiveChanged;
+
+        public bool IsActive
+        {
+            get => _isActive;
+            set
+            {
+                if (_isActive != value)
+                {
+                    _isActive = value;
+                    IsActiveChanged?.Invoke(this, EventArgs.Empty);
+                }
+            }
+        }
+
         public SettingsPage()
         {
             InitializeComponent();
@@ -37,9 +53,11 @@ namespace SolmeVel.Screens.User
             this.Title = "Settings";
 
             PlatesListView.ItemsSource = platesItems;
+            PlatesListView.ItemTemplate = CreateSettingsItemTemplate();
             PlatesListView.ItemTapped += PlatesListView_ItemTapped;
 
             DumbbellsListView.ItemsSource = dumbellsItems;
+            DumbbellsListView.ItemTemplate = CreateSettingsItemTemplate();
             DumbbellsListView.ItemTapped += DumbbellsListView_ItemTapped;
 
             // Kg and lb work as a radio pair. Setting one switch from the other's handler raises
@@ -210,7 +228,7 @@ namespace SolmeVel.Screens.User
                             // That call stores Plate true, shows the list and syncs equipment, so
                             // the return skips the rest here.
                             PlatesSwitch.IsToggled = true;
-                            LocalDBManager.Instance.SetDBSetting("Dumbbell", "true");
+                            LocalDBManager.Instance.SetDBSetting("Plate", "true");
                             return;
                         }
                     }
@@ -265,7 +283,7 @@ namespace SolmeVel.Screens.User
             {
                 if (DumbbellsSwitch.IsToggled)
                 {
-                    DumbbellsListView.IsVisible = false;
+                    DumbbellsListView.IsVisible = true;
                     LocalDBManager.Instance.SetDBSetting("Dumbbell", "true");
                 }
                 else

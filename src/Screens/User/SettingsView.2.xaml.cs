@@ -1,7 +1,6 @@
 using System;
 using SolmeVel.Helpers;
 using System.Globalization;
-using SolmeVel.Models.Responses;
 using SolmeVel.Constants;
 using Plugin.Settings;
 using System.Collections.Generic;
@@ -11,11 +10,7 @@ using System.Text.RegularExpressions;
 using Acr.UserDialogs;
 using System.Collections.ObjectModel;
 using Plugin.Connectivity;
-using SolmeVel.Services.Repositories;
-using SolmeVel.Models.DbModels;
-using SolmeVel.Services;
 using SolmeVel.Message;
-using SolmeVel.Models.Requests;
 using SolmeVelWebApiSharedModel;
 
 namespace SolmeVel.Screens.User
@@ -279,10 +274,6 @@ namespace SolmeVel.Screens.User
         }
 
 
-
-        ObservableCollection<PlateModel> platesItems = new ObservableCollection<PlateModel>();
-
-        ObservableCollection<DumbellModel> dumbellsItems = new ObservableCollection<DumbellModel>();
 
         private async void GeneratePlatesArray(string weightType)
         {

@@ -35,8 +35,10 @@ namespace SolmeVel.Screens.User
             // Both lists are bound to observable collections, so items added to them later appear
             // without rebinding.
             PlatesListView.ItemsSource = platesItems;
+            PlatesListView.ItemTemplate = LoadDataTemplate();
             PlatesListView.ItemTapped += PlatesListView_ItemTapped;
             DumbbellsListView.ItemsSource = dumbellsItems;
+            DumbbellsListView.ItemTemplate = LoadDataTemplate();
             DumbbellsListView.ItemTapped += DumbbellsListView_ItemTapped;
 
             KgSwitch.Toggled += (sender, e) =>
