@@ -54,6 +54,13 @@ namespace SolmeVel.Tests
         // The account pays for a subscription: only a test's own call does this.
         public void MakeV1(string email) => server.Services.GetRequiredService<Store>().GrantPaidSubscription(email);
 
+        // What the web API stand-in keeps for the account: what the app sent it.
+        public UserData ServerUser(string email)
+        {
+            var store = server.Services.GetRequiredService<Store>();
+            return store.UserFor(store.Accounts.Find(email));
+        }
+
         // A new account, signed in on the phone through the login page.
         public PhoneHandle StartSignedIn(string email = "ana@example.com", string password = "secret1")
         {

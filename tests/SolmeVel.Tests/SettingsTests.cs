@@ -1,0 +1,289 @@
+// The settings tab and the subscription page, run from a signed-in phone as a user would.
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using SolmeVel.Helpers;
+using SolmeVel.Layout;
+using SolmeVel.Screens.Subscription;
+using SolmeVel.Screens.User;
+using Xamarin.Forms;
+using Xunit;
+
+namespace SolmeVel.Tests
+{
+    public class SettingsTests
+    {
+        const string Email = "ana@example.com";
+
+        // The number of the nth control shown after the line that reads label (a label, or a list
+        // row with its own number).
+        static string After(string screen, string label, int nth = 1)
+        {
+            var lines = screen.Split('\n').Select(l => l.TrimEnd('\r')).ToList();
+            var at = lines.FindIndex(l => l.Trim() == label || l.EndsWith("] " + label));
+            Assert.True(at >= 0, $"'{label}' is not on screen:\n{screen}");
+            return lines.Skip(at + 1).Select(l => Regex.Match(l, @"^\s*\[(\d+)\]")).Where(m => m.Success).Skip(nth - 1).First().Groups[1].Value;
+        }
+
+        static string Toggle(PhoneHandle phone, string label) => phone.Tap(After(phone.Screen(), label));
+
+        static bool IsOn(string screen, string label) => screen.Contains($"[{After(screen, label)}] [on]");
+
+        static string TypeAfter(PhoneHandle phone, string label, string text) => phone.Type(After(phone.Screen(), label), text);
+
+        // The server calls of a switch are not awaited by the app: wait for them.
+        static void Eventually(Func<bool> sent)
+        {
+            for (var i = 0; i < 100 && !sent(); i++)
+                Thread.Sleep(50);
+            Assert.True(sent());
+        }
+
+        [Fact]
+        public void Switched_settings_are_kept_on_the_phone_sent_to_the_server_and_read_back_after_a_restart()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                Assert.Contains("== Settings ==", phone.Screen());
+                Toggle(phone, "Lbs");
+                Toggle(phone, "12-20 reps");
+                Assert.Contains("Pyramid sets increase reps from set to set", phone.Tap("Pyramid"));
+                Toggle(phone, "30-min mode");
+                Toggle(phone, "Back-off set");
+                Toggle(phone, "Cardio");
+                Toggle(phone, "Female");
+                Toggle(phone, "Deutsch");
+                var user = world.ServerUser(Email);
+                Eventually(() => user.MassUnit == "lb" && user.RepsMinimum == 12 && user.RepsMaximum == 20 && user.IsNormalSet == null
+                    && user.IsQuickMode && user.IsBackOffSet == false && user.IsCardio);
+
+                var screen = world.StartPhone().Screen();
+                Assert.True(IsOn(screen, "Lbs") && !IsOn(screen, "Kg"));
+                Assert.True(IsOn(screen, "12-20 reps") && !IsOn(screen, "5-12 reps"));
+                Assert.Contains("Pyramid sets increase reps from set to set", screen);
+                Assert.True(IsOn(screen, "30-min mode") && !IsOn(screen, "Back-off set") && IsOn(screen, "Cardio"));
+                Assert.True(IsOn(screen, "Female") && !IsOn(screen, "Male"));
+                Assert.True(IsOn(screen, "Deutsch") && !IsOn(screen, "English"));
+            }
+        }
+
+        [Fact]
+        public void Work_sets_warm_ups_and_increments_are_saved_only_within_their_rules()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                var user = world.ServerUser(Email);
+                TypeAfter(phone, "Work sets per exercise", "1");
+                Assert.Contains("At least 2 work sets", phone.Tap("Save work sets"));
+                phone.Answer("Ok");
+                Assert.Null(user.SetCount);
+                TypeAfter(phone, "Work sets per exercise", "4");
+                phone.Tap("Save work sets");
+                TypeAfter(phone, "Warm-up sets", "3");
+                phone.Tap("Save warm-ups");
+                Assert.Equal(4, user.SetCount);
+                Assert.Equal(3, user.Warmups);
+
+                TypeAfter(phone, "Increments", "2,5");
+                TypeAfter(phone, "Min weight", "60");
+                TypeAfter(phone, "Max weight", "40");
+                Assert.Contains("The min value should not be greater than the max value.", phone.Tap("Save increments"));
+                phone.Answer("OK");
+                Assert.Null(user.Min);
+                TypeAfter(phone, "Max weight", "100");
+                phone.Tap("Save increments");
+                Assert.Equal(2.5m, user.Increments.Kg);
+                Assert.Equal(60m, user.Min.Kg);
+                Assert.Equal(100m, user.Max.Kg);
+
+                var screen = world.StartPhone().Screen();
+                Assert.Contains("[Work sets: 4]", screen);
+                Assert.Contains($"[{After(screen, "Warm-up sets")}] [Tap to set: 3]", screen);
+                Assert.Contains($"[{After(screen, "Increments")}] [Tap to set: 2.5", screen);
+                Assert.Contains("[Min weight: 60", screen);
+                Assert.Contains("[Max weight: 100", screen);
+            }
+        }
+
+        [Fact]
+        public void Custom_reps_refuse_a_minimum_above_the_maximum_and_are_sent_when_saved()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                var screen = Toggle(phone, "Custom");
+                for (var i = 0; i < 7; i++)
+                    screen = phone.Tap(After(screen, "Max"));
+                Assert.Contains("Please increase max reps to increase min reps further.", phone.Tap(After(screen, "Min", 2)));
+                screen = phone.Answer("OK");
+                Assert.Contains("Please decrease min reps to decrease max reps further.", phone.Tap(After(screen, "Max")));
+                screen = phone.Answer("OK");
+                for (var i = 0; i < 3; i++)
+                    screen = phone.Tap(After(screen, "Max", 2));
+                phone.Tap("Save custom reps");
+                var user = world.ServerUser(Email);
+                Assert.Equal(5, user.RepsMinimum);
+                Assert.Equal(8, user.RepsMaximum);
+
+                screen = world.StartPhone().Screen();
+                Assert.True(IsOn(screen, "Custom"));
+                Assert.Matches(@"Min\n\[\d+\] \(-\)\n5\n.*\nMax\n\[\d+\] \(-\)\n8\n", screen);
+            }
+        }
+
+        [Fact]
+        public void Plates_and_dumbbells_both_off_offer_the_bodyweight_program()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                var user = world.ServerUser(Email);
+                Toggle(phone, "Only exercises for my equipment");
+                Toggle(phone, "Dumbbells");
+                Eventually(() => user.Equipment.IsEquipmentEnabled && !user.Equipment.IsDumbbellEnabled && user.Equipment.IsPlateEnabled);
+                Assert.Contains("No plates no dumbbells? No problem!", Toggle(phone, "Plates"));
+                Assert.True(IsOn(phone.Answer("Cancel"), "Plates"));
+
+                phone = world.StartPhone();
+                var screen = phone.Screen();
+                Assert.True(IsOn(screen, "Plates") && !IsOn(screen, "Dumbbells"));
+                Toggle(phone, "Plates");
+                screen = phone.Answer("Bodyweight");
+                Assert.Contains("Got it Test!", screen);
+                Assert.Contains("Your next workout will be Bodyweight 1.", screen);
+                phone.Answer("OK");
+                Assert.Equal(12645, user.NextWorkoutId);
+                Assert.False(user.Equipment.IsPlateEnabled || user.Equipment.IsDumbbellEnabled);
+                screen = world.StartPhone().Screen();
+                Assert.False(IsOn(screen, "Plates") || IsOn(screen, "Dumbbells"));
+            }
+        }
+
+        [Fact]
+        public void The_plates_list_follows_the_unit_and_keeps_added_and_edited_plates()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                var screen = Toggle(phone, "Only exercises for my equipment");
+                Assert.Contains("row: 20 x 1.25 kg", screen);
+                Assert.Contains("row: Tap to enter new dumbbell", screen);
+                phone.Tap("Tap to enter new plates");
+                Assert.Contains("Add plate count", phone.Answer("15.5"));
+                Assert.DoesNotContain("15.5", phone.Answer("0"));
+                phone.Tap("Tap to enter new plates");
+                phone.Answer("15.5");
+                Assert.Contains("row: 4 x 15.5 kg", phone.Answer("4"));
+
+                screen = Toggle(phone, "Lbs");
+                Assert.Contains("row: 20 x 45 lbs", screen);
+                Assert.DoesNotContain("15.5", screen);
+                screen = Toggle(phone, "Kg");
+                Assert.Contains("row: 4 x 15.5 kg", screen);
+
+                screen = phone.Tap(After(screen, "row: 20 x 25 kg | ( ... )"));
+                Assert.Contains("row: 20 x 25 kg | (Cancel) | (Edit)\n", screen);
+                phone.Tap("Cancel");
+                screen = phone.Tap(After(phone.Screen(), "row: 4 x 15.5 kg | ( ... )"));
+                Assert.Contains("row: 4 x 15.5 kg | (Cancel) | (Edit) | (Delete)", screen);
+                Assert.Contains("Edit plate weight", phone.Tap("Edit"));
+                phone.Answer("17.5");
+                Assert.Contains("row: 6 x 17.5 kg", phone.Answer("6"));
+
+                screen = world.StartPhone().Screen();
+                Assert.Contains("row: 6 x 17.5 kg", screen);
+                Assert.Contains("row: 20 x 45 lbs", world.StartPhone().Tap(After(screen, "Lbs")));
+            }
+        }
+
+        [Fact]
+        public void The_workout_reminder_keeps_a_valid_time()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                Assert.Contains("== Workout reminder ==", phone.Tap("Workout reminder"));
+                phone.Type("Time (HH:mm)", "7:75");
+                Assert.Contains("Enter a time such as 18:30.", phone.Tap("Remind me"));
+                phone.Answer("OK");
+                phone.Type("Time (HH:mm)", "7:15");
+                Assert.Contains("== Settings ==", phone.Tap("Remind me"));
+                Assert.Contains("[Time (HH:mm): 07:15]", world.StartPhone().Tap("Workout reminder"));
+            }
+        }
+
+        [Fact]
+        public void A_language_chosen_on_the_languages_page_is_kept_and_shown_by_the_settings()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                phone.RunInApp(nameof(InApp.OpenTheLanguagesPage));
+                Assert.Contains("== Select language ==", phone.Screen());
+                Assert.Contains("== Settings ==", phone.Tap("French"));
+                Assert.True(IsOn(world.StartPhone().Screen(), "Français"));
+            }
+        }
+
+        [Fact]
+        public void The_subscription_page_offers_both_plans_and_buying_leaves_the_user_without_access()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                phone.RunInApp(nameof(InApp.OpenTheSubscriptionPage));
+                var screen = phone.Screen();
+                Assert.Contains("Sign up for SolmeVel", screen);
+                Assert.Contains("(Sign up monthly)", screen);
+                Assert.Contains("(Sign up annual)", screen);
+                screen = phone.Tap("Sign up monthly");
+                Assert.Contains("[store: purchases are not available on this phone]", screen);
+                Assert.Contains("(Sign up monthly)", screen);
+                Assert.Contains("[store: purchases are not available on this phone]", phone.Tap("Sign up annual"));
+                Assert.Contains("[opens mailto:support@fitness-coach.example?subject=Subscription", phone.Tap("Email support"));
+                Assert.Contains("[opens http://fitness-coach.example/news/terms/]", phone.Tap("Terms of Use"));
+                Assert.Contains("[opens http://fitness-coach.example/news/privacy/]", phone.Tap("Privacy Policy"));
+                phone.RunInApp(nameof(InApp.PastTheTrialTheCheckStillFails));
+                Assert.Empty(world.ServerUser(Email).Subscriptions);
+            }
+        }
+
+        [Fact]
+        public void With_a_store_subscription_the_page_says_the_user_has_access()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                phone.RunInApp(nameof(InApp.SubscribeInTheStoreAndOpenTheSubscriptionPage));
+                var screen = phone.Screen();
+                Assert.Contains("(You already have access)", screen);
+                Assert.Contains("Thank you!", screen);
+                Assert.DoesNotContain("Sign up annual", screen);
+            }
+        }
+    }
+
+    public static partial class InApp
+    {
+        public static Task OpenTheSubscriptionPage(Phone.Phone phone) => PagesFactory.PushAsync<SubscriptionPage>();
+
+        public static Task SubscribeInTheStoreAndOpenTheSubscriptionPage(Phone.Phone phone)
+        {
+            phone.Billing.SetSubscribedForTest(true);
+            return PagesFactory.PushAsync<SubscriptionPage>();
+        }
+
+        public static Task OpenTheLanguagesPage(Phone.Phone phone) => Application.Current.MainPage.Navigation.PushModalAsync(new LanguagesPage());
+
+        public static async Task PastTheTrialTheCheckStillFails(Phone.Phone phone)
+        {
+            LocalDBManager.Instance.SetDBSetting("creation_date", DateTime.UtcNow.AddDays(-20).Ticks.ToString());
+            Assert.False(await new SolmeVelPage().CanGoFurther());
+            Assert.False(App.IsV1User);
+        }
+    }
+}
