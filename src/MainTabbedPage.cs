@@ -10,6 +10,7 @@ namespace SolmeVel
         {
             Children.Add(dashboard ? (Page)new MainPage() : new Screens.User.MainAIPage());
             Children.Add(new Screens.User.ChatPage());
+            Children.Add(new Screens.User.SettingsPage());
         }
     }
 }

@@ -51,14 +51,18 @@ namespace SolmeVel.View
             var user = new MyMobileUser { Email = result.Result.userName, AccessToken = result.Result.access_token };
             Service.Settings.Settings.User = user;
             CrossSettings.Current.AddOrUpdateValue(SettingsConst.UserKey, JsonConvert.SerializeObject(user));
-            // The pages read the signed-in user's email from the local settings.
-            LocalDBManager.Instance.SetDBSetting("email", user.Email);
             AppCenter.SetUserId(user.Email);
             // What the pages read of the account from the local settings.
             LocalDBManager.Instance.SetDBSetting("email", result.Result.userName);
             LocalDBManager.Instance.SetDBSetting("firstname", result.Result.firstName);
             LocalDBManager.Instance.SetDBSetting("massunit", result.Result.massUnit);
             LocalDBManager.Instance.SetDBSetting("creation_date", result.Result.creationDate.ToUniversalTime().Ticks.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            if (LocalDBManager.Instance.GetDBSetting("reprange") == null)
+            {
+                LocalDBManager.Instance.SetDBSetting("reprange", "BuildMuscle");
+                LocalDBManager.Instance.SetDBSetting("repsminimum", "5");
+                LocalDBManager.Instance.SetDBSetting("repsmaximum", "12");
+            }
             Application.Current.MainPage = new MainHomePage();
         }
     }
