@@ -164,7 +164,7 @@ namespace SolmeVel
                             // on an empty list, and this line is outside the try.
                             CurrentLog.Instance.WorkoutTemplateCurrentExercise = nextWorkout.Exercises.First();
                             CurrentLog.Instance.WorkoutStarted = true;
-                            await PagesFactory.PushAsync<Screens.Workouts.ChooseYourWorkoutExercisePage>();
+                            await PagesFactory.PushAsync<Screens.Workouts.CyravioChooseYourWorkoutExercisePage>();
                         }
                         else
                         {
@@ -302,7 +302,7 @@ namespace SolmeVel
                                 CurrentLog.Instance.CurrentWorkoutTemplate = nextWorkout;
                                 CurrentLog.Instance.WorkoutTemplateCurrentExercise = nextWorkout.Exercises.First();
                                 CurrentLog.Instance.WorkoutStarted = true;
-                                await PagesFactory.PushAsync<Screens.Workouts.ChooseYourWorkoutExercisePage>();
+                                await PagesFactory.PushAsync<Screens.Workouts.CyravioChooseYourWorkoutExercisePage>();
                             }
                             else
                             {

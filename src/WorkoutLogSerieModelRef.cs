@@ -8,7 +8,7 @@ namespace SolmeVel
     public class WorkoutLogSerieModelRef : WorkoutLogSerieModelEx
     {
         string setTitle, setNo, headerImage, headerTitle, exerciseName;
-        bool isFinished, isFirstWorkSet, isActive, isNext, isLastSet, isUnilateral, isFirstSide, isBodyweight, isEditing, isSizeChanged, isLastWarmupSet, isHeaderCell, isExerciseFinished, isTimeBased, isNormalset;
+        bool isFinished, isFirstWorkSet, isActive, isNext, isLastSet, isUnilateral, isFirstSide, isBodyweight, isEditing, isSizeChanged, isLastWarmupSet, isHeaderCell, isExerciseFinished, isTimeBased, isNormalset, showWorkTimer, isBackOffSet, isNextBackOffSet;
 
         bool Set<T>(ref T field, T value, [CallerMemberName] string name = null)
         {
@@ -39,6 +39,24 @@ namespace SolmeVel
         public bool IsExerciseFinished { get => isExerciseFinished; set => Set(ref isExerciseFinished, value); }
         public bool IsTimeBased { get => isTimeBased; set => Set(ref isTimeBased, value); }
         public bool IsNormalset { get => isNormalset; set => Set(ref isNormalset, value); }
+        public bool ShowWorkTimer { get => showWorkTimer; set => Set(ref showWorkTimer, value); }
+        public bool IsBackOffSet { get => isBackOffSet; set => Set(ref isBackOffSet, value); }
+        public bool IsNextBackOffSet { get => isNextBackOffSet; set => Set(ref isNextBackOffSet, value); }
+
+        // The recommendation's weight increments, for rounding the set's weight.
+        public MultiUnityWeight Increments { get; set; }
+
+        // Where the set stands in its exercise, for finding the set to go to (the workout list's
+        // snap): its exercise, its number, its mini set and parent set, its kind ("normal", ...)
+        // and set style, whether it is done and whether it is the one to go to.
+        public long ExerciseRef { get; set; }
+        public int SetNumber { get; set; }
+        public int MiniSetNumber { get; set; }
+        public int ParentSetNumber { get; set; }
+        public string WorkSetTypeRef { get; set; }
+        public string SetStyle { get; set; }
+        public bool IsCompleted { get; set; }
+        public bool IsSnapTarget { get; set; }
 
         // The weight in the user's unit ("massunit"), as the row's entry shows and edits it.
         [Newtonsoft.Json.JsonIgnore]

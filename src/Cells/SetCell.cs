@@ -9,8 +9,9 @@ namespace SolmeVel.Cells
     // One set of an exercise in a workout: its title, its number, the reps and the weight. The set
     // to do now (IsNext) has both in fields and a "Save set" button; a saved set shows them as
     // text. The page hears of the set through MessagingCenter: SaveSetMessage when it is saved
-    // (or, from "Finish exercise" on the last set, when the exercise is done), and
-    // UpdateSetTitleMessage once the first work set's reps in reserve are known.
+    // (or, from "Finish exercise" on the last set, when the exercise is done),
+    // WeightRepsUpdatedMessage when its reps or weight were edited, and UpdateSetTitleMessage once
+    // the first work set's reps in reserve are known.
     public class SetCell : ViewCell
     {
         readonly Label headerLabel, titleLabel, setNoLabel, valuesLabel;
@@ -32,6 +33,8 @@ namespace SolmeVel.Cells
             repsEntry.SetBinding(Entry.TextProperty, nameof(WorkoutLogSerieModelRef.Reps));
             weightEntry = new Entry { Keyboard = Keyboard.Numeric, WidthRequest = 90 };
             weightEntry.SetBinding(Entry.TextProperty, nameof(WorkoutLogSerieModelRef.WeightDouble));
+            repsEntry.Unfocused += (sender, e) => Edited();
+            weightEntry.Unfocused += (sender, e) => Edited();
 
             saveButton = new Button { Text = "Save set" };
             saveButton.Clicked += (sender, e) => SaveSet();
@@ -93,6 +96,12 @@ namespace SolmeVel.Cells
                 valuesLabel.Text += " (done)";
             saveButton.IsVisible = editable;
             finishButton.IsVisible = set.IsLastSet && set.IsFinished && !set.IsEditing && !set.IsExerciseFinished;
+        }
+
+        void Edited()
+        {
+            if (set != null)
+                MessagingCenter.Send(new WeightRepsUpdatedMessage { model = set }, nameof(WeightRepsUpdatedMessage));
         }
 
         void SaveSet()

@@ -29,11 +29,24 @@ namespace Phone
         public override void Post(SendOrPostCallback d, object state)
         {
             Interlocked.Exchange(ref lastWork, DateTime.UtcNow.Ticks);
-            queue.Add((d, state, true));
+            Add((d, state, true));
         }
 
         // A timer's tick: it runs on the main thread but does not keep the app from being idle.
-        public void PostTick(Action tick) => queue.Add((_ => tick(), null, false));
+        public void PostTick(Action tick) => Add((_ => tick(), null, false));
+
+        // Work that comes once the phone is switched off (an answer from the server coming back
+        // late, a timer's tick) is dropped.
+        void Add((SendOrPostCallback, object, bool) work)
+        {
+            try
+            {
+                queue.Add(work);
+            }
+            catch (InvalidOperationException) when (queue.IsAddingCompleted)
+            {
+            }
+        }
 
         public override void Send(SendOrPostCallback d, object state)
         {

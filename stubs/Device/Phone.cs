@@ -71,6 +71,8 @@ namespace Phone
             {
                 phone.App = createApp();
                 Application.Current = phone.App;
+                // A page shown modally (a popup) is on screen at once: a dialog it opens right away shows.
+                phone.App.ModalPushed += (sender, e) => e.Modal.IsPlatformEnabled = true;
                 phone.App.SendStart();
             });
             phone.Settle();
@@ -113,17 +115,21 @@ namespace Phone
         }
 
         // The pages on screen, outermost first: the top modal page or the main page, then the
-        // current page of each container inside it.
+        // current page of each container inside it. Popups (Rg.Plugins.Popup) are drawn over the
+        // page under them, which stays on screen: they come last.
         List<Page> Chain()
         {
             var modal = App.NavigationProxy.ModalStack;
-            var page = modal.Count > 0 ? modal[modal.Count - 1] : App.MainPage;
+            var popups = modal.Reverse().TakeWhile(p => p is Rg.Plugins.Popup.Pages.PopupPage).Reverse().ToList();
+            var under = modal.Count - popups.Count;
+            var page = under > 0 ? modal[under - 1] : App.MainPage;
             var chain = new List<Page>();
             while (page != null && !chain.Contains(page))
             {
                 chain.Add(page);
                 page = page is FlyoutPage flyout ? flyout.Detail : (page as IPageContainer<Page>)?.CurrentPage;
             }
+            chain.AddRange(popups);
             return chain;
         }
 
@@ -175,6 +181,8 @@ namespace Phone
             }
             var chain = Chain();
             var top = chain.Last();
+            if (top is Rg.Plugins.Popup.Pages.PopupPage)
+                chain = new List<Page> { top };
             foreach (var tabbed in chain.OfType<TabbedPage>())
                 text.AppendLine("tabs: " + string.Join("  ", tabbed.Children.Select(tab =>
                     Add(tab.Title + (tab == tabbed.CurrentPage ? "*" : ""), tap: () => tabbed.CurrentPage = tab))));
@@ -261,6 +269,8 @@ namespace Phone
                 {
                     var group = items.GetGroup(g);
                     Line(text, indent, "-- " + (group.HeaderContent == null ? "" : CellText(group.HeaderContent)));
+                    if (group.HeaderContent is ViewCell headerCell && headerCell.View != null)
+                        WalkInside(headerCell.View, text, indent + "    ");
                     for (int i = 0; i < group.Count; i++)
                         Row(list, text, indent, group[i], g, i);
                 }

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace SolmeVel.Tests
 {
-    public static class InApp
+    public static partial class InApp
     {
         class CountingPage : SolmeVelPage
         {

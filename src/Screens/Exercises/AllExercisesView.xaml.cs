@@ -224,7 +224,7 @@ namespace SolmeVel.Screens.Exercises
 						Device.BeginInvokeOnMainThread(
 						async () =>
 						{
-							await PagesFactory.PushAsync<SolmeVel.Screens.Workouts.ChooseYourWorkoutExercisePage>(false);
+							await PagesFactory.PushAsync<SolmeVel.Screens.Workouts.CyravioChooseYourWorkoutExercisePage>(false);
 							CurrentLog.Instance.SwapContext = null;
 						});
 					}

@@ -116,7 +116,7 @@ namespace SolmeVel.Screens.Exercises
                             //to next
                             if (CurrentLog.Instance.WorkoutStarted)
                             {
-                                await PagesFactory.PushAsync<ChooseYourWorkoutExercisePage>();
+                                await PagesFactory.PushAsync<CyravioChooseYourWorkoutExercisePage>();
                             }
                             else
                             {
@@ -136,7 +136,7 @@ namespace SolmeVel.Screens.Exercises
                 //to next
                 if (CurrentLog.Instance.WorkoutStarted)
                 {
-                    await PagesFactory.PushAsync<ChooseYourWorkoutExercisePage>();
+                    await PagesFactory.PushAsync<CyravioChooseYourWorkoutExercisePage>();
                 }
                 else
                 {

@@ -36,7 +36,7 @@ namespace SolmeVel.Screens.Workouts
 		{
 			if (ok)
 			{
-				SavingExcercise();
+				FinishWorkout_Tapped(this, EventArgs.Empty);
 			}
 		}
 

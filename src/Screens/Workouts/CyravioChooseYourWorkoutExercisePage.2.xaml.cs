@@ -88,7 +88,7 @@ namespace SolmeVel.Screens.Workouts
             {
                 if (IsFromMePage())
                 {
-                    ChangeWorkout();
+                    ConfirmChangeWorkout();
 				}
 				else
                 {
@@ -305,7 +305,7 @@ namespace SolmeVel.Screens.Workouts
 										{
 											if (ok)
 											{
-                                                SavingExcercise();
+                                                FinishWorkout_Tapped(this, EventArgs.Empty);
 											}
 										}
 									};
@@ -572,7 +572,7 @@ namespace SolmeVel.Screens.Workouts
 							{
                                 // Saving happens only on OK. Cancel leaves the exercise
                                 // unfinished.
-                                PushToDataServer(model);
+                                FinishExercise(model);
 							}
 						}
 					};

@@ -17,12 +17,10 @@ using System.ComponentModel;
 using ExerciseModel = SolmeVel.Layout.ExerciseModel;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
-using SolmeVel.Screens.Home;
 using SolmeVel.Screens.Workouts;
 using Microsoft.AppCenter.Crashes;
 using Plugin.Settings;
 using Plugin.Toast;
-using Toast = SolmeVel.Dependencies.Toast;
 
 #endregion
 
@@ -205,7 +203,7 @@ namespace SolmeVel.Screens.Workouts
         {
             try
             {
-                ExerciseWorkSetsModel m = (ExerciseWorkSetsModel) ((ViewCell) sender).BindingContext;
+                ExerciseWorkSetsModel m = (ExerciseWorkSetsModel) ((Button) sender).CommandParameter;
                 DBSettingModel setStyleSetting = LocalDBManager.Instance.GetDBSetting("SetStyle");
                 string setStyle = setStyleSetting.Value;
                 String exId = String.Format("{0}", (m.Id));
@@ -297,7 +295,7 @@ namespace SolmeVel.Screens.Workouts
         {
             try
             {
-                ExerciseWorkSetsModel m = (ExerciseWorkSetsModel) ((ViewCell) sender).BindingContext;
+                ExerciseWorkSetsModel m = (ExerciseWorkSetsModel) ((Button) sender).CommandParameter;
                 DBSettingModel setStyleSetting = LocalDBManager.Instance.GetDBSetting("SetStyle");
                 string setStyle = setStyleSetting.Value;
                 String exId = String.Format("{0}", (m.Id));
@@ -428,7 +426,7 @@ namespace SolmeVel.Screens.Workouts
         {
             try
             {
-                ExerciseWorkSetsModel m = (ExerciseWorkSetsModel) ((ViewCell) sender).BindingContext;
+                ExerciseWorkSetsModel m = (ExerciseWorkSetsModel) ((Button) sender).CommandParameter;
                 // Restore undoes the swap whose target is this exercise in the current workout.
                 // First throws when no such swap exists, so nothing is removed.
                 SwapExerciseContext swapExerciseContext =

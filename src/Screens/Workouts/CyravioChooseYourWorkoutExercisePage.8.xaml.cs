@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SolmeVel.Screens.Workouts
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CyravioChooseYourWorkoutExercisePage : SolmeVelPage, INotifyPropertyChanged
     {
         /// <summary>

@@ -243,6 +243,7 @@ namespace SolmeVel.Screens.Workouts
             var listTap = new TapGestureRecognizer();
             listTap.Tapped += ListTapped;
             ExerciseListView.GestureRecognizers.Add(listTap);
+            ExerciseListView.ItemTapped += ExerciseListView_ItemTapped;
             NavGrid.Children.Add(ExerciseListView);
 
             var navContainer = new StackLayout

@@ -18,7 +18,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SolmeVel.Screens.Workouts
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CyravioChooseYourWorkoutExercisePage : SolmeVelPage, INotifyPropertyChanged
     {
         private ViewCell CreateExerciseCell()
@@ -248,7 +247,7 @@ namespace SolmeVel.Screens.Workouts
             };
             Grid.SetRow(saveWorkoutButton, 0);
             Grid.SetColumn(saveWorkoutButton, 0);
-            saveWorkoutButton.Clicked += SaveWorkoutButton_Clicked;
+            saveWorkoutButton.Clicked += (sender, e) => ConfirmFinishAndSave();
             // Dark text is used while the orange image is hidden, and white text once it shows, so
             // the label stays readable on either background.
             saveWorkoutButton.Triggers.Add(CreateDataTrigger(typeof(SolmeVelButton), "IsFinished", "false",

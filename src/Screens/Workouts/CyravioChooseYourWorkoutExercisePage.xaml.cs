@@ -386,7 +386,7 @@ namespace SolmeVel.Screens.Workouts
 							{
 								// The exercise is sent only if the user confirms. Cancel leaves
 								// everything unchanged.
-								PushToDataServer(item);
+								FinishExercise(item);
 							}
 						};
 						// Will display a native platform alert/action sheet/toast

@@ -3,8 +3,8 @@ using Xamarin.Forms;
 namespace SolmeVel.Screens.Workouts
 {
     /// <summary>
-    /// Chooses the group header template for the exercise list; only WorkoutExercise items are
-    /// inspected, everything else gets the regular template.
+    /// Chooses the group header template for the exercise list: the footer template for the
+    /// finish tile, the regular template for everything else.
     /// </summary>
     public class CyravioHeaderDataTemplateSelector : DataTemplateSelector
     {
@@ -14,13 +14,9 @@ namespace SolmeVel.Screens.Workouts
 
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
         {
-            if (item is WorkoutExercise workoutExercise)
+            if (item is ExerciseWorkSetsModel workoutExercise)
             {
-                // Exact, case-sensitive match on three instruction keys; any other key, including
-                // null, falls through to the regular template.
-                if (workoutExercise.Exercise.InstructionsResourceKey == "body_none" ||
-                    workoutExercise.Exercise.InstructionsResourceKey == "body_run" ||
-                    workoutExercise.Exercise.InstructionsResourceKey == "body_swim")
+                if (workoutExercise.IsFinishWorkoutExe)
                 {
                     return FooterExerciseTemplate;
                 }

@@ -12,7 +12,6 @@ using static SolmeVel.Constants.ConstWorkout;
 
 namespace SolmeVel.Screens.Workouts
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CyravioSingleExercisePage : SolmeVelPage, INotifyPropertyChanged
     {
         private DataTemplate RegularTemplate;
@@ -25,11 +24,8 @@ namespace SolmeVel.Screens.Workouts
 
         public CyravioSingleExercisePage()
         {
-            // Must run first: it creates ExerciseListView and fills Resources, so the template
-            // lookups below would otherwise fail.
+            // Creates ExerciseListView with its templates from Resources.
             InitializeComponent();
-            ExerciseListView.ItemTemplate = (DataTemplate)Resources["SetDataTemplateSelector"];
-            ExerciseListView.GroupHeaderTemplate = (DataTemplate)Resources["cyravioHeaderDataTemplateSelector"];
 
             IOSConstant.DisabelSlideBack(this);
         }
@@ -43,8 +39,8 @@ namespace SolmeVel.Screens.Workouts
         {
             var pageBackground = new Color(0.8470588326454163, 0.8470588326454163, 0.8470588326454163, 1d);
 
-            RegularTemplate = new DataTemplate();
-            HeaderTemplate = new DataTemplate();
+            RegularTemplate = new DataTemplate(LoadExerciseCellTemplate);
+            HeaderTemplate = new DataTemplate(LoadDataTemplate);
 
             Resources = new ResourceDictionary();
             Resources.Add("CyravioRegularTemplate", RegularTemplate);
