@@ -11,7 +11,8 @@ namespace SolmeVel.Cells
     // text. The page hears of the set through MessagingCenter: SaveSetMessage when it is saved
     // (or, from "Finish exercise" on the last set, when the exercise is done),
     // WeightRepsUpdatedMessage when its reps or weight were edited, and UpdateSetTitleMessage once
-    // the first work set's reps in reserve are known.
+    // the first work set's reps in reserve are known (the page may then change the sets after it,
+    // so CellUpdateMessage follows to show them again).
     public class SetCell : ViewCell
     {
         readonly Label headerLabel, titleLabel, setNoLabel, valuesLabel;
@@ -139,6 +140,7 @@ namespace SolmeVel.Cells
                 {
                     saved.RIR = value;
                     MessagingCenter.Send(new UpdateSetTitleMessage { model = saved }, nameof(UpdateSetTitleMessage));
+                    MessagingCenter.Send(new CellUpdateMessage(), nameof(CellUpdateMessage));
                 });
             }
             config.SetCancel("Skip");

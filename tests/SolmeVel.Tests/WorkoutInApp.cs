@@ -31,6 +31,74 @@ namespace SolmeVel.Tests
             await PagesFactory.PushAsync<CyravioSingleExercisePage>(false);
         }
 
+        // What the swap picker (ChooseYourCustomExercisePage, not in this build yet) does when an
+        // exercise is tapped while a swap is under way: Dumbbell Bench Press takes the place of
+        // the exercise being swapped, and the workout page is shown again.
+        public static async Task PickDumbbellBenchPressForTheSwap(Phone.Phone phone)
+        {
+            var swap = CurrentLog.Instance.SwapContext;
+            Assert.NotNull(swap);
+            var target = await SolmeVelRestClient.Instance.GetExercise(new SolmeVelWebApiSharedModel.GetExerciseRequest { ExerciseId = 202 });
+            swap.TargetExerciseId = target.Id;
+            swap.Label = target.Label;
+            swap.IsBodyweight = target.IsBodyweight;
+            App.Current.SwapExericesContexts.Swaps.Add(swap);
+            App.Current.SwapExericesContexts.SaveContexts();
+            await PagesFactory.PushAsync<CyravioChooseYourWorkoutExercisePage>(false);
+            CurrentLog.Instance.SwapContext = null;
+        }
+
+        // What editing the workout in progress does (AddExercisesToWorkoutPage, then
+        // ChooseWorkoutExerciseOrder's save; neither is in this build yet): Plank is added at the
+        // end and the workout page is shown again.
+        public static async Task AddPlankInTheWorkoutEditor(Phone.Phone phone)
+        {
+            Assert.True(CurrentLog.Instance.IsAddingExerciseLocally);
+            var template = CurrentLog.Instance.CurrentWorkoutTemplate;
+            template.Exercises.Add(await SolmeVelRestClient.Instance.GetExercise(new SolmeVelWebApiSharedModel.GetExerciseRequest { ExerciseId = 242 }));
+            CurrentLog.Instance.WorkoutsByExercise[template.Id] = template.Exercises;
+            App.Current.WorkoutListContexts.WorkoutsByExercise = CurrentLog.Instance.WorkoutsByExercise;
+            App.Current.WorkoutListContexts.SaveContexts();
+            CurrentLog.Instance.IsAddedExercises = true;
+            await PagesFactory.PopToPage<CyravioChooseYourWorkoutExercisePage>(false);
+        }
+
+        static string workoutSummary;
+
+        // Home's side of the finished workout: it hears FinishWorkoutMessage.
+        public static Task HearTheWorkoutSummary(Phone.Phone phone)
+        {
+            MessagingCenter.Subscribe<Message.FinishWorkoutMessage>(phone, nameof(Message.FinishWorkoutMessage), message => workoutSummary = message.PopupMessage);
+            return Task.CompletedTask;
+        }
+
+        // The finished workout reached the server: its sets, and the program moved on to its next
+        // workout with one workout less before level-up, as the summary home heard says.
+        public static async Task TheWorkoutIsSavedAndTheProgramMovedOn(Phone.Phone phone)
+        {
+            var squat = (await SolmeVelRestClient.Instance.GetLastExerciseHistory(221)).First().Exercises.Single().Sets;
+            Assert.Contains(squat, s => s.IsWarmups && s.Reps == 7 && s.Weight.Kg == 30);
+            Assert.Contains(squat, s => !s.IsWarmups && s.Reps == 8 && s.Weight.Kg == 62.5m);
+            var program = await SolmeVelRestClient.Instance.GetUserProgramInfo();
+            Assert.Equal("[Gym] Full-Body B", program.NextWorkoutTemplate.Label);
+            Assert.Equal(3, program.RecommendedProgram.RemainingToLevelUp);
+            Assert.StartsWith("Well done! You are 1 workout closer to new exercises. Your program will level up in 3 workouts.", workoutSummary);
+            Assert.Null(CurrentLog.Instance.CurrentWorkoutTemplate);
+        }
+
+        // Bench Press was last trained 12 days ago, Barbell Row 6 days ago.
+        public static async Task BenchPressTwelveAndBarbellRowSixDaysAgo(Phone.Phone phone)
+        {
+            SolmeVelWebApiSharedModel.WorkoutLogSerieModel Set(long exercise, int days) => new SolmeVelWebApiSharedModel.WorkoutLogSerieModel
+            {
+                Exercice = new SolmeVelWebApiSharedModel.ExerciceModel { Id = exercise },
+                Reps = 8,
+                Weight = new SolmeVelWebApiSharedModel.MultiUnityWeight(100, "kg"),
+                LogDate = System.DateTime.UtcNow.AddDays(-days)
+            };
+            Assert.True((await SolmeVelRestClient.Instance.AddWorkoutLogSerieList(new System.Collections.Generic.List<SolmeVelWebApiSharedModel.WorkoutLogSerieModel> { Set(201, 12), Set(201, 12), Set(211, 6), Set(211, 6) })).Result);
+        }
+
         // The tips the workout page shows once (today's workout, saving sets) were seen before.
         public static Task TipsAlreadySeen(Phone.Phone phone)
         {

@@ -308,8 +308,8 @@ namespace SolmeVel.Screens.Workouts
                                         // These times are set a day back before the dialog is
                                         // shown, so this happens whether the user accepts or
                                         // declines. Failures are ignored.
-                                        LocalDBManager.Instance.SetDBReco("NbRepsGeneratedTime" + CurrentLog.Instance.WorkoutTemplateCurrentExercise.Id + "Normal", DateTime.Now.AddDays(-1) + "");
-                                        LocalDBManager.Instance.SetDBReco("NbRepsGeneratedTime" + CurrentLog.Instance.WorkoutTemplateCurrentExercise.Id + "RestPause", DateTime.Now.AddDays(-1) + "");
+                                        LocalDBManager.Instance.SetDBReco("NbRepsGeneratedTime" + m.Id + "Normal", DateTime.Now.AddDays(-1) + "");
+                                        LocalDBManager.Instance.SetDBReco("NbRepsGeneratedTime" + m.Id + "RestPause", DateTime.Now.AddDays(-1) + "");
                                     }
                                     catch (Exception)
                                     {

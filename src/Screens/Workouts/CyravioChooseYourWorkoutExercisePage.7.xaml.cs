@@ -331,10 +331,10 @@ namespace SolmeVel.Screens.Workouts
 										try
 										{
 											// Backdates the generation time by one day for both
-											// set styles of the template's current exercise,
-											// before the user answers.
-											LocalDBManager.Instance.SetDBReco("NbRepsGeneratedTime" + CurrentLog.Instance.WorkoutTemplateCurrentExercise.Id.ToString() + "Normal", DateTime.Now.AddDays(-1).ToString());
-											LocalDBManager.Instance.SetDBReco("NbRepsGeneratedTime" + CurrentLog.Instance.WorkoutTemplateCurrentExercise.Id.ToString() + "RestPause", DateTime.Now.AddDays(-1).ToString());
+											// set styles of this exercise, before the user
+											// answers.
+											LocalDBManager.Instance.SetDBReco("NbRepsGeneratedTime" + nextExer.Id.ToString() + "Normal", DateTime.Now.AddDays(-1).ToString());
+											LocalDBManager.Instance.SetDBReco("NbRepsGeneratedTime" + nextExer.Id.ToString() + "RestPause", DateTime.Now.AddDays(-1).ToString());
 
 										}
 										catch (Exception vbv)

@@ -1,0 +1,226 @@
+using System.Threading;
+using Xunit;
+
+namespace SolmeVel.Tests
+{
+    // The workout in progress, reached as the home page's "Start workout" reaches it (InApp).
+    public class WorkoutTests
+    {
+        // A signed-in phone on today's workout ("[Gym] Full-Body A": Squat, Bench Press, Barbell
+        // Row, Crunch), the page's tips already seen.
+        static PhoneHandle OnTodaysWorkout(World world, string start = nameof(InApp.StartTodaysWorkout))
+        {
+            var phone = world.StartSignedIn();
+            phone.RunInApp(nameof(InApp.TipsAlreadySeen));
+            phone.RunInApp(start);
+            return phone;
+        }
+
+        // The screen once it shows text: the page's tips open a moment after what shows them.
+        static string Shown(PhoneHandle phone, string text)
+        {
+            var screen = phone.Screen();
+            for (int i = 0; i < 20 && !screen.Contains(text); i++)
+            {
+                Thread.Sleep(100);
+                screen = phone.Screen();
+            }
+            Assert.Contains(text, screen);
+            return screen;
+        }
+
+        // Squat, new to the user, set up at 60 kg: 2 warm-ups and 3 work sets of 8 x 60 kg.
+        static string SquatSetUp(PhoneHandle phone)
+        {
+            Assert.Contains("How much can you Squat very easily 6 times?", phone.Tap("Squat"));
+            return phone.Answer("60");
+        }
+
+        [Fact]
+        public void Todays_workout_shows_its_exercises_and_an_exercise_is_set_up_logged_and_finished()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                phone.RunInApp(nameof(InApp.StartTodaysWorkout));
+                var screen = Shown(phone, "These are today's exercises.");
+                Assert.Contains("[Gym] Full-Body A", screen);
+                Assert.Contains("-- 4 of 4 | Crunch", screen);
+                phone.Answer("Got it");
+                Assert.Contains("Squat setup", phone.Tap("Squat"));
+                Assert.DoesNotContain("row:", phone.Answer("sixty"));
+                phone.Tap("Squat");
+                screen = phone.Answer("60");
+                Assert.Contains("2 warm-ups, 3 work sets—let's warm up: | SET 1/5 | (Save set)", screen);
+                Assert.Contains("SET 3/5 | 8 reps x 60.00 kg", screen);
+                Shown(phone, "Save your sets");
+                phone.Answer("Got it");
+                phone.Type("reps:", "7");
+                phone.Tap("Save set");
+                phone.Tap("Hide");
+                Assert.Contains("SET 1/5 | 7 reps x 30.00 kg (done)", phone.Screen());
+                phone.Tap("Save set");
+                phone.Tap("Hide");
+                phone.Tap("Save set");
+                phone.Answer("Skip");
+                phone.Tap("Hide");
+                phone.Tap("Save set");
+                phone.Tap("Hide");
+                Assert.Contains("All sets done—finish exercise?", phone.Tap("Save set"));
+                Assert.Contains("== EndExercisePage ==", phone.Answer("Finish exercise"));
+                phone.Back();
+                Assert.Contains("SET 9/9 | 8 reps x 60.00 kg (done)", phone.Tap("Squat"));
+            }
+        }
+
+        [Fact]
+        public void An_exercise_is_swapped_and_restored_exercises_are_added_and_one_is_skipped()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTodaysWorkout(world);
+                SquatSetUp(phone);
+                Assert.DoesNotContain("row:", phone.Tap("Squat"));
+                phone.Tap("8");
+                Assert.Contains("== ChooseYourCustomExercisePage ==", phone.Tap("Swap"));
+                phone.RunInApp(nameof(InApp.PickDumbbellBenchPressForTheSwap));
+                Assert.Contains("-- 2 of 4 | Dumbbell Bench Press", phone.Screen());
+                phone.Tap("8");
+                Assert.Contains("-- 2 of 4 | Bench Press", phone.Tap("Restore"));
+                Assert.Contains("Add or remove exercises and reorder on the fly.", phone.Tap("Edit workout"));
+                Assert.Contains("== AddExercisesToWorkoutPage ==", phone.Answer("Got it"));
+                phone.RunInApp(nameof(InApp.AddPlankInTheWorkoutEditor));
+                Assert.Contains("-- 5 of 5 | Plank", phone.Screen());
+            }
+        }
+
+        [Fact]
+        public void Deload_and_challenge_from_the_row_menu_build_the_sets_again()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTodaysWorkout(world);
+                SquatSetUp(phone);
+                phone.Tap("Edit");
+                Assert.Contains("Deload?", phone.Tap("Deload"));
+                var screen = phone.Answer("Deload");
+                Assert.Contains("Attention: today is a deload. | 2 warm-ups, 1 work sets", screen);
+                Assert.Contains("SET 3/3 | 8 reps x 55.00 kg", screen);
+                phone.Tap("Challenge");
+                screen = phone.Answer("Challenge");
+                Assert.Contains("Today is a challenge | 2 warm-ups, 3 work sets", screen);
+                Assert.Contains("SET 5/5 | 9 reps x 60.00 kg", screen);
+            }
+        }
+
+        [Fact]
+        public void After_a_set_the_rest_timer_counts_down_and_the_plate_calculator_loads_the_weight()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTodaysWorkout(world);
+                SquatSetUp(phone);
+                var screen = phone.Tap("Save set");
+                Assert.Contains("== Rest timer ==", screen);
+                Assert.Contains("4 x 47.50 kg", screen);
+                Assert.Contains("Bar 20 kg, each side: 1 x 10, 1 x 2.5, 1 x 1.25", screen);
+                Thread.Sleep(1500);
+                Assert.DoesNotContain("\n40", phone.Screen().Replace("\r", ""));
+                phone.Tap("Hide");
+                phone.Tap("Save set");
+                phone.Tap("Hide");
+                phone.Type("kg:", "62.5");
+                screen = phone.Tap("plate.png");
+                Assert.Contains("62.5 kg", screen);
+                Assert.Contains("Bar 20 kg, each side: 1 x 20, 1 x 1.25", screen);
+                Assert.Contains("SET 3/5 | (Save set)", phone.Tap("Close"));
+            }
+        }
+
+        [Fact]
+        public void Finishing_the_workout_saves_it_moves_the_program_on_and_sends_home_the_summary()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTodaysWorkout(world);
+                phone.RunInApp(nameof(InApp.HearTheWorkoutSummary));
+                SquatSetUp(phone);
+                phone.Type("reps:", "7");
+                phone.Tap("Save set");
+                phone.Tap("Hide");
+                phone.Tap("Save set");
+                phone.Tap("Hide");
+                phone.Type("kg:", "62.5");
+                phone.Tap("Save set");
+                phone.Answer("2");
+                phone.Tap("Hide");
+                phone.Tap("Save set");
+                phone.Tap("Hide");
+                phone.Tap("Save set");
+                phone.Answer("Finish exercise");
+                phone.Back();
+                Assert.Contains("Finish and save [Gym] Full-Body A?", phone.Tap("Finish and save workout"));
+                Assert.Contains("== MainTabbedPage ==", phone.Answer("Finish and save"));
+                phone.RunInApp(nameof(InApp.TheWorkoutIsSavedAndTheProgramMovedOn));
+            }
+        }
+
+        [Fact]
+        public void The_demo_workout_shows_the_same_list()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTodaysWorkout(world, nameof(InApp.StartTheDemoWorkout));
+                var screen = phone.Screen();
+                Assert.Contains("== CyravioDemoWorkoutExercisePage ==", screen);
+                Assert.Contains("-- 1 of 4 | Squat", screen);
+                Assert.Contains("-- 4 of 4 | Crunch", screen);
+                Assert.Contains("SET 3/5 | 8 reps x 60.00 kg", SquatSetUp(phone));
+            }
+        }
+
+        [Fact]
+        public void No_reps_left_on_the_first_work_set_lightens_the_sets_after_it()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTodaysWorkout(world);
+                SquatSetUp(phone);
+                foreach (var _ in new[] { 1, 2 })
+                {
+                    phone.Tap("Save set");
+                    phone.Tap("Hide");
+                }
+                Assert.Contains("How many more reps could you have done?", phone.Tap("Save set"));
+                var screen = phone.Answer("0");
+                Assert.Contains("8 x 55.00 kg", screen);
+                screen = phone.Tap("Hide");
+                Assert.Contains("Ok, that was hard. Now let's try: | SET 4/5 | (Save set)", screen);
+                Assert.Contains("SET 5/5 | 8 reps x 55.00 kg", screen);
+            }
+        }
+
+        [Fact]
+        public void A_long_break_offers_a_light_session_and_a_shorter_one_an_extra_set()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                phone.RunInApp(nameof(InApp.BenchPressTwelveAndBarbellRowSixDaysAgo));
+                phone.RunInApp(nameof(InApp.TipsAlreadySeen));
+                phone.RunInApp(nameof(InApp.StartTodaysWorkout));
+                Assert.Contains("The last time you trained Back was 6 days ago", phone.Tap("Barbell Row"));
+                Assert.Contains("SET 6/6 | 9 reps x 100.00 kg", phone.Answer("+1 set"));
+                Assert.Contains("The last time you trained chest was 12 days ago", phone.Tap("Bench Press"));
+                Assert.Contains("SET 3/5 | 9 reps x 100.00 kg", phone.Answer("Cancel"));
+                // Asked again on a new start of the workout, a light session is lighter.
+                phone.Back();
+                phone.RunInApp(nameof(InApp.StartTodaysWorkout));
+                phone.Tap("Bench Press");
+                var screen = phone.Answer("Light session");
+                Assert.Contains("This a light session", screen);
+                Assert.Contains("SET 3/5 | 8 reps x 87.50 kg", screen);
+            }
+        }
+    }
+}
