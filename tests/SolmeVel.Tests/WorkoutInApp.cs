@@ -86,6 +86,13 @@ namespace SolmeVel.Tests
             Assert.Null(CurrentLog.Instance.CurrentWorkoutTemplate);
         }
 
+        // Bench Press trained on its own reached the server: its warm-up of 6 x 25 kg.
+        public static async Task BenchPressIsOnTheServer(Phone.Phone phone)
+        {
+            var sets = (await SolmeVelRestClient.Instance.GetLastExerciseHistory(201)).First().Exercises.Single().Sets;
+            Assert.Contains(sets, s => s.IsWarmups && s.Reps == 6 && s.Weight.Kg == 25);
+        }
+
         // Bench Press was last trained 12 days ago, Barbell Row 6 days ago.
         public static async Task BenchPressTwelveAndBarbellRowSixDaysAgo(Phone.Phone phone)
         {

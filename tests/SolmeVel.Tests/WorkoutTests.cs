@@ -180,6 +180,22 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void An_exercise_trained_on_its_own_is_set_up_logged_and_saved()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTodaysWorkout(world, nameof(InApp.TrainBenchPressOnItsOwn));
+                Assert.Contains("Bench Press setup", phone.Tap("Bench Press"));
+                Assert.Contains("SET 3/5 | 8 reps x 50.00 kg", phone.Answer("50"));
+                phone.Tap("Save set");
+                phone.Tap("Hide");
+                Assert.Contains("Finish and save workout?", phone.Tap("Finish and save workout"));
+                Assert.Contains("== EndExercisePage ==", phone.Answer("Finish and save"));
+                phone.RunInApp(nameof(InApp.BenchPressIsOnTheServer));
+            }
+        }
+
+        [Fact]
         public void No_reps_left_on_the_first_work_set_lightens_the_sets_after_it()
         {
             using (var world = new World())
