@@ -5,6 +5,9 @@ namespace SolmeVel
     // The tabs of the home shell: home, Me, chat, settings.
     public class MainTabbedPage : TabbedPage
     {
+        // The set the workout list goes to next (null when none).
+        public static WorkoutLogSerieModelRef ActiveSet { get; set; }
+
         // The home tab is the coach's chat, or the dashboard for a home shell built with true.
         public MainTabbedPage(bool dashboard = false)
         {

@@ -221,7 +221,7 @@ namespace SolmeVel.Screens.Workouts
                     if (data != null && data.RecommendedProgram != null && data.RecommendedProgram.RemainingToLevelUp > 0)
                     {
                         popUpMessage +=
-                            $"Well done! {AppResources.YouAre1WorkoutCloserToNewExercisesYourProgramWillLevelUpIn} {data.RecommendedProgram.RemainingToLevelUp} {(data.RecommendedProgram.RemainingToLevelUp > 1 ? AppResources.WorkoutsFullStop : "workout.")} I suggest at least 24 hours for recovery. You can take time off now :)";
+                            $"Well done! {AppResources.YouAre1WorkoutCloserToNewExercisesYourProgramWillLevelUpIn} {data.RecommendedProgram.RemainingToLevelUp} {(data.RecommendedProgram.RemainingToLevelUp > 1 ? AppResources.WorkoutsFullStop : "workout.")} I suggest at least 24 hours for recovery. You can take time off now :) {{NextWorkout}}";
                     }
 
                     // The message is sent before leaving the page, so it goes out even if the
