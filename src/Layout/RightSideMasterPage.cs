@@ -5,7 +5,7 @@ using Xamarin.Forms;
 namespace SolmeVel.Layout
 {
     // The slide menu on the right of each page: the rest timer, with the seconds to rest (the
-    // setting "timer_remaining") and a button that starts or stops it.
+    // setting "timer_remaining") and a button that starts or stops it, and the way to the help page.
     public class RightSideMasterPage : SlideMenuView
     {
         readonly Entry secondsEntry;
@@ -29,13 +29,20 @@ namespace SolmeVel.Layout
             startStopButton = new Button { TextColor = Color.White, BackgroundColor = Color.Transparent };
             startStopButton.Clicked += StartStop_Clicked;
 
+            var helpButton = new Button { Text = "Help", TextColor = Color.White, BackgroundColor = Color.Transparent };
+            helpButton.Clicked += async (sender, e) =>
+            {
+                HostPage()?.HideMenu();
+                await Helpers.PagesFactory.PushAsync<Screens.User.FAQPage>();
+            };
+
             var closeButton = new Button { Text = "Close", TextColor = Color.White, BackgroundColor = Color.Transparent };
             closeButton.Clicked += (sender, e) => HostPage()?.HideMenu();
 
             Content = new StackLayout
             {
                 Padding = new Thickness(20, 30, 20, 20),
-                Children = { secondsEntry, startStopButton, closeButton }
+                Children = { secondsEntry, startStopButton, helpButton, closeButton }
             };
         }
 

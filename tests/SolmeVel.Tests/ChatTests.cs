@@ -17,9 +17,6 @@ namespace SolmeVel.Tests
             Assert.True(await TrialCheck());
             Assert.True(App.IsV1User);
         }
-
-        // No page of the app opens the help page yet: the test opens it as a caller would.
-        public static Task OpenHelp(Phone.Phone phone) => PagesFactory.PushAsync<Screens.User.FAQPage>();
     }
 
     public class ChatTests
@@ -147,7 +144,9 @@ namespace SolmeVel.Tests
             {
                 var ana = SignedUp(world);
                 Send(ana, "Hello from the chat tab");
-                ana.RunInApp(nameof(InApp.OpenHelp));
+                ana.Tap("Welcome back Ana!");
+                ana.Tap("Buy");
+                Assert.Contains("== Help ==", ana.Tap("Help"));
                 Assert.Contains("[opens https://my.liftcoach.example/]", ana.Tap("link: Upload / import your program"));
                 Assert.Contains("[opens mailto:support@liftcoach.example?subject=Question about the app]", ana.Tap("link: Tap here to email support"));
                 var screen = ana.Tap("Tap here to chat 1-on-1 with support");
