@@ -38,6 +38,12 @@ namespace SolmeVel.Service
             {
                 return Post<WebApiResult<LoginSuccessResult>>("api/UserAccounts/Login", login);
             }
+
+            // A new account, signed in: the answer is the sign-in's, or the server's reason why not.
+            public static WebApiResult<LoginSuccessResult> UserAccountsRegister(RegisterModel register)
+            {
+                return Post<WebApiResult<LoginSuccessResult>>("api/UserAccounts/Register", register);
+            }
         }
     }
 }

@@ -4,7 +4,6 @@ using SolmeVel.Cells;
 using SolmeVel.Constants;
 using SolmeVel.Controls;
 using SolmeVel.Layout;
-using SolmeVel.Services;
 using SegmentedControl.FormsPlugin.Abstractions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
