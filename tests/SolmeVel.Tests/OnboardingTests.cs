@@ -31,9 +31,14 @@ namespace SolmeVel.Tests
         }
 
         // From the login page to the first name, as a man who is more advanced.
-        static string AnswerAsMan(PhoneHandle phone, string years, string place, string increments, string unit)
+        static string AnswerAsMan(PhoneHandle phone, string years, string place, string increments, string unit, string language = null)
         {
             Assert.Contains("Are you a...", phone.Tap("Create new account"));
+            if (language != null)
+            {
+                phone.Tap("Language");
+                Assert.Contains($"<Language: | {language}>", phone.Tap(language));
+            }
             phone.Tap("Man");
             phone.Tap("Big");
             Assert.Contains("Please choose a goal.", phone.Tap("No, choose another goal"));
@@ -66,7 +71,7 @@ namespace SolmeVel.Tests
             using (var world = new World())
             {
                 var phone = world.StartPhone();
-                AnswerAsMan(phone, "1-3 years", "Home gym (basic equipment)", "5", "Lbs");
+                AnswerAsMan(phone, "1-3 years", "Home gym (basic equipment)", "5", "Lbs", "German");
                 phone.Tap("I understand");
                 phone.Type("Tap to enter your first name", "Dan");
                 Assert.Contains("Create account with email", phone.Tap("Next"));
@@ -84,7 +89,7 @@ namespace SolmeVel.Tests
                 phone = world.StartPhone();
                 WaitFor(phone, "== Welcome back Dan! ==");
                 var screen = phone.Tap("Settings");
-                Assert.True(IsOn(screen, "Lbs") && IsOn(screen, "5-12 reps") && IsOn(screen, "Only exercises for my equipment") && IsOn(screen, "Plates") && !IsOn(screen, "Pulley"));
+                Assert.True(IsOn(screen, "Deutsch") && IsOn(screen, "Lbs") && IsOn(screen, "5-12 reps") && IsOn(screen, "Only exercises for my equipment") && IsOn(screen, "Plates") && !IsOn(screen, "Pulley"));
                 Assert.Contains("[Tap to set: 5.00]", screen);
             }
         }
