@@ -2,6 +2,7 @@
 // start is a fresh app process: nothing static is left over from an earlier start or test.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
 
@@ -61,7 +62,8 @@ namespace SolmeVel.Tests
             Call("Run", (Func<System.Threading.Tasks.Task>)(() => (System.Threading.Tasks.Task)inApp.Invoke(null, new[] { phone })));
         }
 
-        public int Crashes => (int)phone.GetType().GetProperty("Crashes").PropertyType.GetProperty("Count").GetValue(phone.GetType().GetProperty("Crashes").GetValue(phone));
+        // What crashed the app, if anything did.
+        public string[] Crashes => ((System.Collections.Generic.IEnumerable<Exception>)phone.GetType().GetProperty("Crashes").GetValue(phone)).Select(e => e.ToString()).ToArray();
 
         public void Dispose()
         {

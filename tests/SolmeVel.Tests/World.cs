@@ -93,7 +93,7 @@ namespace SolmeVel.Tests
             var crashes = phone.Crashes;
             phone.Dispose();
             phone = null;
-            Assert.Equal(0, crashes);
+            Assert.True(crashes.Length == 0, string.Join("\n", crashes));
         }
 
         public void Dispose()

@@ -458,8 +458,12 @@ namespace SolmeVel.Screens.User
             {
                 MassUnit = unit
             });
-            // The plates list follows the unit, so SaveEquipments writes it under the same unit.
-            GeneratePlatesArray(unit == "kg" ? "PlatesKg" : "PlatesLb");
+            // The plates list follows the unit, so SaveEquipments writes it under the same unit. The
+            // page's first load switches the unit before it writes the default plates, and builds
+            // the list itself once they are written.
+            var plates = unit == "kg" ? "PlatesKg" : "PlatesLb";
+            if (LocalDBManager.Instance.GetDBSetting(plates) != null)
+                GeneratePlatesArray(plates);
         }
         async void UpdateBackOffSet()
         {
