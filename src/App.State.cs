@@ -48,6 +48,9 @@ namespace SolmeVel
         public static int BodypartId { get; set; }
         public static int Days { get; set; }
 
+        // What the app tells of the user's training besides the web API's calls (AppApi).
+        public static AppApi Api { get; } = new AppApi();
+
         // Shows page on the app's navigation stack, over the home shell.
         public static async Task SetMainPage(Page page)
         {

@@ -12,10 +12,7 @@ using SolmeVel.Constants;
 using SolmeVel.Controls;
 using SolmeVel.Converters;
 using SolmeVel.Layout;
-using SolmeVel.Models.Tables;
 using SolmeVel.Services;
-using SolmeVel.Services.Interfaces;
-using SolmeVel.UIServices.Interfaces;
 using SolmeVel.UIServices.Navigation;
 
 namespace SolmeVel.Cells
@@ -316,7 +313,7 @@ namespace SolmeVel.Cells
 			{
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				HorizontalTextAlignment = TextAlignment.Center,
-				Text = "Kgs",
+				Text = UnitsService.GetWeightUnit() == "kg" ? "Kgs" : "Lbs",
 				WidthRequest = 130,
 				FontSize = 14,
 				TextColor = Color.White
@@ -393,7 +390,7 @@ namespace SolmeVel.Cells
 			{
 				VerticalOptions = LayoutOptions.Center,
 				HorizontalOptions = LayoutOptions.Center,
-				Text = "",
+				Text = "Save set",
 				TextColor = darkColor,
 				BackgroundColor = Color.Transparent,
 				IsEnabled = false,
@@ -532,7 +529,7 @@ namespace SolmeVel.Cells
 
 			LblMassUnit = new Label
 			{
-				Text = "Kgs",
+				Text = UnitsService.GetWeightUnit() == "kg" ? "Kgs" : "Lbs",
 				HorizontalOptions = LayoutOptions.Start,
 				FontSize = 11,
 				Margin = new Thickness(0, -4, 0, 0),

@@ -1820,6 +1820,12 @@ namespace SolmeVel.Resx {
             }
         }
         
+        internal static string DefaultIntervalSet {
+            get {
+                return ResourceManager.GetString("DefaultIntervalSet", resourceCulture);
+            }
+        }
+        
         internal static string ConnectionError {
             get {
                 return ResourceManager.GetString("ConnectionError", resourceCulture);

@@ -1,27 +1,21 @@
 using System;
-using SolmeVelWebApiSharedModel.Model;
 using Acr.UserDialogs;
 using SolmeVel.Resx;
-using SolmeVel.Shared.Helpers;
 using SolmeVel.Service;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using SolmeVel.Services;
 using Xamarin.Essentials;
-using Account = SolmeVelWebApiSharedModel.JsonModel.Account;
 using Microsoft.AppCenter.Crashes;
 using SolmeVel.Helpers;
-using SolmeVel.Bodyparts;
 using SolmeVel.Constants;
 using Xamarin.Forms.Xaml;
-using SolmeVel.Enum;
 using XFShapeView;
 using SolmeVel.Layout;
 using FFImageLoading.Forms;
 
 namespace SolmeVel.Views
 {
-    using SolmeVel.Resources.Languages;
     using System.Net.Http;
     using Rg.Plugins.Popup.Pages;
 

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
-using SolmeVelWebAPI;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -10,16 +9,13 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using SolmeVel.Screens;
 using SolmeVelWebApiSharedModel;
-using SolmeVel.Modules;
-using SolmeVel.Services.Prism;
-using SolmeVel.Modules.Settings;
-using Microsoft.AppCenter.Analytics;
 using SolmeVel.Layout;
 using SolmeVel.Resx;
 using SolmeVel.Helpers;
 using SolmeVel.Converters;
 using Xamarin.Forms.Xaml;
 using SolmeVel.Screens.Workouts;
+using SolmeVel.Screens.Demo;
 
 namespace SolmeVel.Views
 {
@@ -38,6 +34,8 @@ namespace SolmeVel.Views
         {
             this.InitializeComponent();
             BindingContext = new DemoWorkoutViewModel();
+            LblWorkoutName.Text = AppResources.TryAWorkout;
+            ExerciseListView.SetBinding(Xamarin.Forms.ListView.ItemsSourceProperty, "CurrentTrainingData.Exercises");
             System.Diagnostics.Debug.WriteLine("Wut");
 
             (BindingContext as DemoWorkoutViewModel).Subscribe(TrainingViewModel.SetCompletedMessage, _ =>
@@ -100,9 +98,9 @@ namespace SolmeVel.Views
                 exercise2.InvokePropertyChanged(nameof(MeTemp.Temp));
                 exercise3.InvokePropertyChanged(nameof(MeTemp.Temp));
                 exercise4.InvokePropertyChanged(nameof(MeTemp.Temp));
-                await Navigation.PushAsync(new ExercisePage(new ExerciseDataModel(exercise1)));
+                await Navigation.PushModalAsync(new DemoPage2(new ExerciseDataModel(exercise1)));
                 var input = Navigation.ModalStack[0];
-                while (input is TrainingPage == false) input = Navigation.ModalStack[0];
+                while (input is DemoPage == false) input = Navigation.ModalStack[0];
 
                 // The outer task is not awaited, so the popup closes before Populate runs; the
                 // 1500 ms delay lets the pushed pages settle first, and Populate and the pops run
@@ -112,9 +110,9 @@ namespace SolmeVel.Views
                     await Task.Delay(1500);
                     Device.BeginInvokeOnMainThread(async() =>
                     {
-                        await (Navigation.ModalStack[0] as TrainingPage).Populate();
+                        await (Navigation.ModalStack[0] as DemoPage).Populate();
                         // Pops every modal above index 0 without animation, leaving only the
-                        // TrainingPage; the 300 ms pause gives Populate's layout time to finish.
+                        // training page; the 300 ms pause gives Populate's layout time to finish.
                         await Task.Delay(300);
                         while (Navigation.ModalStack.Count > 1) await Navigation.ModalStack[1].Navigation.PopModalAsync(false);
                     });
@@ -257,7 +255,7 @@ namespace SolmeVel.Views
             Grid.SetRow(ExerciseListView, 3);
             Grid.SetColumn(ExerciseListView, 0);
             Grid.SetColumnSpan(ExerciseListView, 2);
-            ExerciseListView.SetBinding(Xamarin.Forms.ListView.HeaderProperty, new Binding());
+            ExerciseListView.SetBinding(Xamarin.Forms.ListView.HeaderProperty, new Binding("."));
             ExerciseListView.ItemTemplate = setSelector;
             ExerciseListView.Footer = "";
             ExerciseListView.GroupHeaderTemplate = headerSelector;

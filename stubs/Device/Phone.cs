@@ -290,6 +290,10 @@ namespace Phone
                     return;
                 case ListView list:
                     WalkList(list, text, indent);
+                    // A list that hears a tap anywhere on it (a recognizer of its own) can be
+                    // tapped as a whole; it comes after its rows.
+                    if (tap != null)
+                        Line(text, indent, Add("<list>", () => SendTap(list, tap)));
                     return;
                 case OxyPlot.Xamarin.Forms.PlotView plot:
                     Line(text, indent, ChartText(plot));

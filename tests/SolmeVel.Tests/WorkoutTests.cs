@@ -180,7 +180,8 @@ namespace SolmeVel.Tests
                 Assert.Contains("== CyravioDemoWorkoutExercisePage ==", screen);
                 Assert.Contains("-- 1 of 4 | Squat", screen);
                 Assert.Contains("-- 4 of 4 | Crunch", screen);
-                Assert.Contains("SET 3/5 | 8 reps x 60.00 kg", SquatSetUp(phone));
+                // A tap on an exercise starts the demo (DemoTests).
+                Assert.Contains("== DemoWorkoutPage ==", phone.Tap("Squat"));
             }
         }
 

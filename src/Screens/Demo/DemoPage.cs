@@ -24,8 +24,6 @@ namespace SolmeVel.Screens.Demo
 
 	using SolmeVel.Constants;
 
-	using SolmeVel.Tools;
-
 	using Acr.UserDialogs;
 
 
@@ -33,8 +31,6 @@ namespace SolmeVel.Screens.Demo
 	using SolmeVel.Cells;
 
 	using SolmeVel.Converters;
-
-	using SolmeVel.Store.Drm;
 
 	using OxyPlot.Xamarin.Forms;
 
@@ -44,6 +40,12 @@ namespace SolmeVel.Screens.Demo
 
 
 	using Xamarin.Essentials;
+
+	using ResourceLoader = SolmeVel.Helpers.ResourceLoader;
+
+	using GradientStop = Xamarin.Forms.PancakeView.GradientStop;
+
+	using GradientStopCollection = Xamarin.Forms.PancakeView.GradientStopCollection;
 
 	public partial class DemoPage : SolmeVel.Layout.SolmeVelPage, INotifyPropertyChanged {
 

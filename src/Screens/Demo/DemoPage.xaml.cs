@@ -4,7 +4,6 @@ using SolmeVel.Constants;
 using SolmeVel.Converters;
 using SolmeVel.Layout;
 using SolmeVel.Screens.Workouts;
-using SolmeVel.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 

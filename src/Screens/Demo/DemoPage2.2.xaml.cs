@@ -2,22 +2,16 @@ using System;
 using System.ComponentModel;
 using Acr.UserDialogs;
 using SolmeVel.Constants;
-using SolmeVel.Data.Servers;
 using SolmeVel.Helpers;
 using SolmeVel.Layout;
-using SolmeVel.Modals;
 using SolmeVel.Resx;
-using SolmeVel.Screens.Account;
-using SolmeVel.Screens.Newsfeed;
-using SolmeVel.Screens.Past;
 using SolmeVel.Services;
-using SolmeVelWebApiReader;
-using SolmeVelWebApiReader.DataAccess;
 using Plugin.Connectivity;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.PancakeView;
 using Xamarin.Forms.Xaml;
+using ResourceLoader = SolmeVel.Helpers.ResourceLoader;
 
 namespace SolmeVel.Screens.Demo
 {

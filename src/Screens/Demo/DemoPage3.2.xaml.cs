@@ -1,13 +1,8 @@
 using Xamarin.Forms;
-using SolmeVel.API;
 using SolmeVel.Layout;
-using SolmeVel.Models;
-using SolmeVel.ViewModels;
 using SolmeVel.Helpers;
 using static SolmeVel.Helpers.ResourceLoader;
-using SolmeVel.Extensions;
 using System.ComponentModel;
-using SolmeVel.Common;
 using SolmeVelWebApiSharedModel;
 using SolmeVel.Screens.Workouts;
 
@@ -484,7 +479,7 @@ namespace SolmeVel.Screens.Demo
 				// The cell gets its own name scope so "StackSets" can be looked up inside this row
 				// only. Every row built from this template registers the same name, and a shared
 				// scope would throw on the second registration.
-				var nameScope = new Xamarin.Forms.Internals.NameScope();
+				Xamarin.Forms.Internals.INameScope nameScope = new Xamarin.Forms.Internals.NameScope();
 				Xamarin.Forms.Internals.NameScope.SetNameScope(viewCell, nameScope);
 				nameScope.RegisterName("StackSets", finishAndSaveStackLayout);
 

@@ -1,13 +1,9 @@
 using Acr.UserDialogs;
-using SolmeVel.Baskets;
 using SolmeVel.Cells;
 using SolmeVel.Converters;
 using SolmeVel.Helpers;
 using SolmeVel.Layout;
-using SolmeVel.Painters;
 using SolmeVel.Screens.Workouts;
-using SolmeVel.ViewModels;
-using SolmeVel.ViewModels.DTO;
 using SolmeVelWebApiSharedModel;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;

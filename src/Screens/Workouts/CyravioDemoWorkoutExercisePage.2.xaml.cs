@@ -6,6 +6,7 @@ using FFImageLoading.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
+using ResourceLoader = SolmeVel.Helpers.ResourceLoader;
 
 namespace SolmeVel.Screens.Workouts
 {
@@ -17,7 +18,7 @@ namespace SolmeVel.Screens.Workouts
             var cell = new ViewCell { Height = 115 };
             // Each cell gets its own name scope, so the "StackSets" name registered below can be
             // resolved per cell without clashing with other cells using the same template.
-            var nameScope = new NameScope();
+            INameScope nameScope = new NameScope();
             NameScope.SetNameScope(cell, nameScope);
             // Registered before any content exists, so the handler fires for every item this cell
             // is given, including on reuse.

@@ -1,0 +1,108 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+
+namespace SolmeVel.Tests
+{
+    // The demo workout a new user is shown: from home's walkthrough after sign-up ("View program"),
+    // today's workout as demo cards; a tap on one starts the demo (DemoWorkoutPage over DemoPage).
+    public class DemoTests
+    {
+        // The screen once it shows text: the demo's training page is filled a moment after the tap.
+        static string Shown(PhoneHandle phone, string text)
+        {
+            var screen = phone.Screen();
+            for (int i = 0; i < 40 && !screen.Contains(text); i++)
+            {
+                Thread.Sleep(100);
+                screen = phone.Screen();
+            }
+            Assert.Contains(text, screen);
+            return screen;
+        }
+
+        // A new account, signed in; sign-up's end shows the walkthrough, whose "View program" opens
+        // the demo workout.
+        static PhoneHandle OnTheDemoWorkout(World world)
+        {
+            var phone = world.StartSignedIn();
+            phone.RunInApp(nameof(InApp.SignUpFinishes));
+            Shown(phone, "Custom program ready!");
+            return phone;
+        }
+
+        // The demo started from the demo workout's first card, on its training page: the first
+        // exercise (Dumbbell Fly) open on its sets, the set to do first.
+        static string DemoStarted(PhoneHandle phone)
+        {
+            var screen = phone.Tap("Squat");
+            Assert.Contains("== DemoWorkoutPage ==", screen);
+            Assert.Contains("Try a workout", screen);
+            screen = phone.Tap("list");
+            Assert.Contains("== DemoPage2 ==", screen);
+            Assert.Contains("-- Dumbbell Fly", screen);
+            return Shown(phone, "== DemoPage ==");
+        }
+
+        static int Count(string screen, string text) => Regex.Matches(screen, Regex.Escape(text)).Count;
+
+        [Fact]
+        public void A_new_user_opens_the_demo_workout_sees_its_cards_and_logs_a_demo_set()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTheDemoWorkout(world);
+                var screen = phone.Answer("View program");
+                Assert.Contains("== CyravioDemoWorkoutExercisePage ==", screen);
+                Assert.Contains("-- 1 of 4 | Squat", screen);
+                screen = DemoStarted(phone);
+                Assert.Contains("-- Interval set", screen);
+                Assert.Equal(3, Count(screen, "-- Test"));
+                // Dumbbell Fly's first set, open: [6] its reps, [8] less weight, [9] its weight.
+                Assert.Contains("[8] ()", screen);
+                Assert.Contains("[9] [: 0]", phone.Tap("8"));
+                phone.Type("6", "8");
+                Assert.Contains("[9] [: 0]", phone.Type("9", "1x"));
+                phone.Type("9", "12.5");
+                screen = phone.Tap("Save set");
+                Assert.Contains("[toast] Saved a set for Dumbbell Fly", screen);
+                Assert.Contains("row: SET 1 | 8 | Reps | * | 12.5 | Kgs", screen);
+                Assert.Contains("row: SET 3 | Reps | Kgs | Save set", screen);
+                screen = phone.Tap("Finish and save workout");
+                Assert.Contains("== DemoPage3 ==", screen);
+                Assert.Contains("row: SET 1 | 8 | Reps | * | 12.5 | Kgs", screen);
+                Assert.Contains("== CyravioDemoWorkoutExercisePage ==", phone.Back());
+            }
+        }
+
+        [Fact]
+        public void The_demo_starts_over_each_time_and_a_card_opens_and_closes_on_its_sets()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTheDemoWorkout(world);
+                phone.Answer("View program");
+                DemoStarted(phone);
+                phone.Back();
+                var screen = DemoStarted(phone);
+                Assert.Equal(1, Count(screen, "-- Dumbbell Fly"));
+                Assert.Equal(3, Count(screen, "-- Test"));
+                Assert.Equal(1, Count(screen, "row: SET 1"));
+                screen = phone.Tap("Dumbbell Fly");
+                Assert.DoesNotContain("row:", screen);
+                Assert.Contains("row: SET 2 | 5 | Secs", phone.Tap("Interval set"));
+            }
+        }
+
+        [Fact]
+        public void The_demo_sets_rules()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                phone.RunInApp(nameof(InApp.DemoSetsFollowTheirRules));
+            }
+        }
+    }
+}
