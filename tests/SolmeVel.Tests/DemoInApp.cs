@@ -2,24 +2,13 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SolmeVel.Message;
 using SolmeVel.Services;
-using Xamarin.Forms;
 using Xunit;
 
 namespace SolmeVel.Tests
 {
     public static partial class InApp
     {
-        // What the end of sign-up does (the onboarding's welcome page, not in this build yet):
-        // home hears that a new account is set up, and shows its walkthrough.
-        public static Task SignUpFinishes(Phone.Phone phone)
-        {
-            App.IsNewUser = true;
-            MessagingCenter.Send(new SignupFinishMessage(), "SignupFinishMessage");
-            return Task.CompletedTask;
-        }
-
         // The sets of a demo exercise: text that is no number is put back, saving a set opens the
         // next, a set added after the last is the one to do, finishing with a set left leaves it
         // undone; the sets of an earlier demo are the previous session's.

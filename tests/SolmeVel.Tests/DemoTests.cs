@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
@@ -13,7 +12,7 @@ namespace SolmeVel.Tests
         static string Shown(PhoneHandle phone, string text)
         {
             var screen = phone.Screen();
-            for (int i = 0; i < 40 && !screen.Contains(text); i++)
+            for (int i = 0; i < 100 && !screen.Contains(text); i++)
             {
                 Thread.Sleep(100);
                 screen = phone.Screen();
@@ -22,12 +21,25 @@ namespace SolmeVel.Tests
             return screen;
         }
 
-        // A new account, signed in; sign-up's end shows the walkthrough, whose "View program" opens
-        // the demo workout.
+        // A new user, from the login page through the onboarding's questions to an account: home
+        // then shows its walkthrough, whose "View program" opens the demo workout.
         static PhoneHandle OnTheDemoWorkout(World world)
         {
-            var phone = world.StartSignedIn();
-            phone.RunInApp(nameof(InApp.SignUpFinishes));
+            var phone = world.StartPhone();
+            phone.Tap("Create new account");
+            phone.Tap("Woman");
+            phone.Tap("Full-figured");
+            phone.Tap("Yes, I can gain weight easily");
+            phone.Tap("Yes");
+            phone.Tap("Yes, I'm a beginner");
+            phone.Tap("Kg");
+            phone.Tap("Got it");
+            phone.Tap("I understand");
+            phone.Type("Tap to enter your first name", "Eve");
+            phone.Tap("Next");
+            phone.Type("Tap to enter your email", "eve@example.com");
+            phone.Type("Tap to create your password", "secret1");
+            phone.Tap("Create account");
             Shown(phone, "Custom program ready!");
             return phone;
         }
@@ -36,7 +48,7 @@ namespace SolmeVel.Tests
         // exercise (Dumbbell Fly) open on its sets, the set to do first.
         static string DemoStarted(PhoneHandle phone)
         {
-            var screen = phone.Tap("Squat");
+            var screen = phone.Tap("Bodyweight Squat");
             Assert.Contains("== DemoWorkoutPage ==", screen);
             Assert.Contains("Try a workout", screen);
             screen = phone.Tap("list");
@@ -55,7 +67,7 @@ namespace SolmeVel.Tests
                 var phone = OnTheDemoWorkout(world);
                 var screen = phone.Answer("View program");
                 Assert.Contains("== CyravioDemoWorkoutExercisePage ==", screen);
-                Assert.Contains("-- 1 of 4 | Squat", screen);
+                Assert.Contains("-- 1 of 4 | Bodyweight Squat", screen);
                 screen = DemoStarted(phone);
                 Assert.Contains("-- Interval set", screen);
                 Assert.Equal(3, Count(screen, "-- Test"));
@@ -91,7 +103,7 @@ namespace SolmeVel.Tests
                 Assert.Equal(1, Count(screen, "row: SET 1"));
                 screen = phone.Tap("Dumbbell Fly");
                 Assert.DoesNotContain("row:", screen);
-                Assert.Contains("row: SET 2 | 5 | Secs", phone.Tap("Interval set"));
+                Assert.Contains("row: SET 2 | 12 | Secs", phone.Tap("Interval set"));
             }
         }
 
