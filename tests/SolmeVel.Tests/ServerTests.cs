@@ -37,7 +37,7 @@ namespace SolmeVel.Tests
         public void Dispose()
         {
             http.Dispose();
-            server.StopAsync().GetAwaiter().GetResult();
+            server.DisposeAsync().AsTask().GetAwaiter().GetResult();
         }
 
         string SignUp(string email = "ana@example.com")

@@ -104,7 +104,7 @@ namespace SolmeVel.Tests
             }
             finally
             {
-                server.StopAsync().GetAwaiter().GetResult();
+                server.DisposeAsync().AsTask().GetAwaiter().GetResult();
                 Directory.Delete(data, true);
             }
         }
