@@ -12,8 +12,16 @@ namespace SolmeVel
         public MainTabbedPage(bool dashboard = false)
         {
             Children.Add(dashboard ? (Page)new MainPage() : new Screens.User.MainAIPage());
+            Children.Add(new Screens.Me.MeCombinePage());
             Children.Add(new Screens.User.ChatPage());
             Children.Add(new Screens.User.SettingsPage());
+        }
+
+        // The Me tab loads its data before it is shown (OnBeforeShow), also when the user taps it.
+        protected override void OnCurrentPageChanged()
+        {
+            base.OnCurrentPageChanged();
+            (CurrentPage as Screens.Me.MeCombinePage)?.OnBeforeShow();
         }
     }
 }

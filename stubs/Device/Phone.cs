@@ -151,7 +151,26 @@ namespace Phone
                 if (!before.Contains(page))
                     page.SendAppearing();
             }
+            // As the platform draws them, the views on screen are laid out on the phone's screen:
+            // they have sizes (Width, Height).
+            var screen = Device.Info.ScaledScreenSize;
+            foreach (var page in chain)
+                Draw(page);
+            foreach (var page in chain.Where(p => p.Parent is Application || App.NavigationProxy.ModalStack.Contains(p)))
+            {
+                page.Layout(new Rectangle(0, 0, screen.Width, screen.Height));
+                page.ForceLayout();
+            }
             return true;
+        }
+
+        // The platform has drawn the element and the views inside it.
+        static void Draw(Element element)
+        {
+            if (element is VisualElement visual)
+                visual.IsPlatformEnabled = true;
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                Draw(child);
         }
 
         // A phone's list tells the app (ItemAppearing) when a row comes into view; here every row of
@@ -294,6 +313,13 @@ namespace Phone
                 case OxyPlot.Xamarin.Forms.PlotView plot:
                     Line(text, indent, ChartText(plot));
                     return;
+                case Picker picker:
+                    Line(text, indent, Add($"[picker: {picker.SelectedItem}]", type: value => Pick(picker, value)) + " of: " + string.Join(" | ", picker.Items));
+                    return;
+                case SegmentedControl.FormsPlugin.Abstractions.SegmentedControl segments:
+                    Line(text, indent, "segments: " + string.Join("  ", segments.Children.Select((option, i) =>
+                        Add(option.Text + (i == segments.SelectedSegment ? "*" : ""), () => segments.SelectedSegment = i))));
+                    return;
             }
             if (tap != null)
                 Line(text, indent, Add("<" + Summary(element) + ">", () => SendTap(view, tap)));
@@ -416,6 +442,20 @@ namespace Phone
             input.SetValue(VisualElement.IsFocusedPropertyKey, false);
         }
 
+        // Picks an item of a picker, by its text or its number (1 is the first), as the user does:
+        // the picker takes the focus, the item is chosen, the picker loses the focus.
+        static void Pick(Picker picker, string value)
+        {
+            var index = picker.Items.ToList().FindIndex(item => string.Equals(item, value.Trim(), StringComparison.OrdinalIgnoreCase));
+            if (index < 0 && int.TryParse(value, out var number) && number >= 1 && number <= picker.Items.Count)
+                index = number - 1;
+            if (index < 0)
+                throw new ArgumentException($"The picker has no item '{value}'.");
+            picker.SetValue(VisualElement.IsFocusedPropertyKey, true);
+            picker.SelectedIndex = index;
+            picker.SetValue(VisualElement.IsFocusedPropertyKey, false);
+        }
+
         void RenderDialog(object dialog, StringBuilder text)
         {
             text.AppendLine("-- dialog --");
@@ -499,7 +539,8 @@ namespace Phone
             return Screen();
         }
 
-        // Types into an entry, found by its number or by its placeholder.
+        // Types into an entry, found by its number or by its placeholder; in a picker, picks the item
+        // of that text.
         public string Type(string what, string value)
         {
             Loop.Invoke(() =>

@@ -185,13 +185,15 @@ namespace SolmeVelServer
             app.Post<DeleteWorkoutLogExerciseModel>("DeleteUserWorkoutLogExercise", (user, m) =>
                 Api.Done(user.Sets.RemoveAll(s => LogId(user.Day(s.LogDate)) == m.WorkoutLogId && s.ExerciseId == m.WorkoutLogExerciseId) > 0));
 
-            // The exercise's sessions, newest first, each with its sets in the order logged.
+            // The exercise's sessions, newest first, each with its workout log's id and its sets in
+            // the order logged.
             app.Post<ExerciceModel>("GetLastExerciseHistory", (user, m) =>
             {
                 if (!catalogue.Knows(user, m.Id))
                     throw Api.NotFound("Exercise " + m.Id);
                 return Sessions(user, m.Id).AsEnumerable().Reverse().Select(s => new HistoryModel
                 {
+                    WorkoutLogId = LogId(s.Day),
                     Exercises = new List<HistoryExerciseModel>
                     {
                         new HistoryExerciseModel { Sets = s.Sets.Select(x => Model(catalogue, user, x)).ToList(), TotalWeight = Kg(s.Sets.Sum(x => x.Kg * x.Reps)) }

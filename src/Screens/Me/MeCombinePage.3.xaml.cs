@@ -4,7 +4,6 @@ using System.Linq;
 using Xamarin.Forms;
 using XFShapeView;
 using System.Collections.Generic;
-using SolmeVel.Screens.Home;
 using Acr.UserDialogs;
 using SolmeVel.Screens.History;
 using SolmeVelWebApiSharedModel;
@@ -13,7 +12,6 @@ using SolmeVel.Resx;
 using OxyPlot;
 using OxyPlot.Xamarin.Forms;
 using Newtonsoft.Json;
-using SolmeVel.Services;
 using FFImageLoading;
 using FFImageLoading.Transformations;
 using System.Net.Http;
@@ -184,30 +182,7 @@ namespace SolmeVel.Screens.Me
         async void GetDefaultChartAsync(GetUserWorkoutLogAverageResponse workoutLogAverage) {            
             try
             {
-                // The summary labels stay visible only while the App context holds no workouts.
-                // This overrides any visibility a caller set just before.
-                lblWorkoutsDone.IsVisible = (((App)Application.Current).UserWorkoutContexts.workouts == null);
-                lblLiftedCount.IsVisible = (((App)Application.Current).UserWorkoutContexts.workouts == null);
-                // If Sets is null, the loop throws after Clear, leaving seriesModel empty and the
-                // chart source unchanged.
-                var workouts = workoutLogAverage.Sets;
-                seriesModel.Clear();
-                foreach (var w in workouts) {                    
-                    seriesModel.Add(new ChartDataModel()
-                    {
-                        DateInt = seriesModel.Count + 1,
-                        WorkoutTitle = w.WorkoutLog.WorkoutTemplateLabel,
-                        Weight = (w.WorkoutLog.TotalSetVolume.Weight.Kg * w.WorkoutLog.TotalSetVolume.ExerciseCount).ToString("0"),
-                        Date = w.WorkoutLog.CreatedDate.ToLocalTime(),
-                        DateString = DateString(w.WorkoutLog.CreatedDate.ToLocalTime())
-                    });
-                }
-                defaultChart.ItemsSourceWorkout = seriesModel;
-                defaultChart.WorkoutSeries.XBindingPath = "DateInt";
-                defaultChart.WorkoutSeries.YBindingPath = "Weight";
-                // Fires the selection handler with empty args so the selection display matches the
-                // new data.
-                OnChartSelectionTapped(defaultChart.WorkoutSeries, new ChartSelectionEventArgs());
+                await ShowChart(workoutLogAverage);
             }
             catch (Exception e) {                
             }

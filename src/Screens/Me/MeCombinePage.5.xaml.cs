@@ -35,7 +35,7 @@ namespace SolmeVel.Screens.Me
 {
     public partial class MeCombinePage : SolmeVelPage
     {
-        private async Task ShowChart()
+        private async Task ShowChart(GetUserWorkoutLogAverageResponse workoutLogAverage)
         {
             try
             {

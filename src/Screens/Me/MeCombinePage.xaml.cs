@@ -19,7 +19,6 @@ using FFImageLoading;
 using Newtonsoft.Json;
 using Plugin.LatestVersion;
 using Rg.Plugins.Popup.Extensions;
-using SendBirdXamarin;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -458,13 +458,13 @@ namespace SolmeVel.Screens.Workouts
 
         /// <summary>
         /// True when a MeCombinePage is anywhere in the navigation stack, not only just below this
-        /// page.
+        /// page, or is the tab shown at its root.
         /// </summary>
         private bool IsFromMePage()
         {
             bool checkPage = false;
             foreach (Page page in Navigation.NavigationStack)
-                if (page is Screens.Me.MeCombinePage)
+                if (page is Screens.Me.MeCombinePage || (page as TabbedPage)?.CurrentPage is Screens.Me.MeCombinePage)
                 {
                     checkPage = true;
                     break;
