@@ -69,6 +69,9 @@ namespace SolmeVel.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            // The title and seconds a caller set without SetTimerText (the work countdown of a
+            // time-based set).
+            SetTimerText();
             Timer.Instance.OnTimerChange += TimerChanged;
             Timer.Instance.OnTimerDone += TimerDone;
             if (Timer.Instance.State != "RUNNING" && int.TryParse(RemainingSeconds, NumberStyles.Integer, CultureInfo.InvariantCulture, out var seconds) && seconds > 0)

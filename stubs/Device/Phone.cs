@@ -60,6 +60,7 @@ namespace Phone
                 DependencyService.RegisterSingleton<SolmeVel.Dependencies.ISolmeVelSubcription>(phone.Billing);
                 DependencyService.RegisterSingleton<SolmeVel.Helpers.IFirebase>(new Firebase(phone));
                 DependencyService.RegisterSingleton<SolmeVel.Dependencies.IVersionInfoService>(new VersionInfo());
+                DependencyService.RegisterSingleton<SolmeVel.Dependencies.IFacebookManager>(new Facebook(phone));
                 DependencyService.RegisterSingleton<SolmeVel.Dependencies.IKillAppService>(new KillApp(phone));
                 DependencyService.RegisterSingleton<SolmeVel.IKeyboardHelper>(new Keyboard());
                 DependencyService.RegisterSingleton<SolmeVel.Localize.ILocalize>(new Localize());
@@ -230,7 +231,7 @@ namespace Phone
                     Add(tab.Title + (tab == tabbed.CurrentPage ? "*" : ""), tap: () => tabbed.CurrentPage = tab))));
             text.AppendLine($"== {top.Title ?? top.GetType().Name} ==" + (busy ? " (loading...)" : ""));
             foreach (var item in chain.SelectMany(p => p.ToolbarItems))
-                text.AppendLine(Add($"({item.Text})", ((IMenuItemController)item).Activate));
+                text.AppendLine(Add(string.IsNullOrEmpty(item.Text) && item.IconImageSource != null ? $"(image {item.IconImageSource})" : $"({item.Text})", ((IMenuItemController)item).Activate));
             Walk(top, text, "");
             if (dialogs.Count > 0)
                 RenderDialog(dialogs[0], text);
@@ -277,6 +278,9 @@ namespace Phone
                     var hint = (input as Entry)?.Placeholder ?? (input as Editor)?.Placeholder;
                     var shown = (input as Entry)?.IsPassword == true && !string.IsNullOrEmpty(input.Text) ? new string('*', input.Text.Length) : input.Text;
                     Line(text, indent, Add($"[{hint}: {shown}]", type: value => TypeInto(input, value)));
+                    return;
+                case Picker picker:
+                    Line(text, indent, Add($"[pick{(string.IsNullOrEmpty(picker.Title) ? "" : " " + picker.Title)}: {picker.SelectedItem}]", type: value => PickIn(picker, value)));
                     return;
                 case Switch toggle:
                     Line(text, indent, Add(toggle.IsToggled ? "[on]" : "[off]", () => toggle.IsToggled = !toggle.IsToggled));
@@ -414,6 +418,15 @@ namespace Phone
             input.SetValue(VisualElement.IsFocusedPropertyKey, true);
             input.Text = value;
             input.SetValue(VisualElement.IsFocusedPropertyKey, false);
+        }
+
+        // Picks the item of a list to choose from (a picker) by its text.
+        static void PickIn(Picker picker, string value)
+        {
+            var index = picker.Items.ToList().FindIndex(i => string.Equals(i, value, StringComparison.OrdinalIgnoreCase));
+            if (index < 0)
+                throw new ArgumentException($"'{value}' is not one of: {string.Join(", ", picker.Items)}.");
+            picker.SelectedIndex = index;
         }
 
         void RenderDialog(object dialog, StringBuilder text)

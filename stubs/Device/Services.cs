@@ -49,6 +49,15 @@ namespace Phone
         public void SetUserId(string userId) => Console.Error.WriteLine($"[analytics] user {userId}");
     }
 
+    // Facebook: the phone's user is signed in; what the app shares is shown, nothing is posted.
+    class Facebook : IFacebookManager
+    {
+        readonly Phone phone;
+        public Facebook(Phone phone) => this.phone = phone;
+        public Task<string> Login() => Task.FromResult("phone user");
+        public void ShareText(string text, string url) => phone.Notice($"[facebook: shared \"{text}\" {url}]");
+    }
+
     class VersionInfo : IVersionInfoService
     {
         // The version code of the app installed on this phone.

@@ -24,6 +24,8 @@ namespace SolmeVelServer
         public bool IsEasy { get; set; }
         public bool IsTimeBased { get; set; }
         public bool IsUnilateral { get; set; }
+        // Where its video is; null for none.
+        public string VideoUrl { get; set; }
         [JsonIgnore] public long BodyPartId { get; set; }
     }
 
@@ -138,7 +140,8 @@ namespace SolmeVelServer
                 model = new ExerciceModel
                 {
                     Id = e.Id, Label = e.Label, BodyPartId = e.BodyPartId, IsSystemExercise = true, IsBodyweight = e.IsBodyweight,
-                    IsEasy = e.IsEasy, IsMedium = !e.IsEasy, IsTimeBased = e.IsTimeBased, IsUnilateral = e.IsUnilateral, IsPlate = e.Equipment == "plate"
+                    IsEasy = e.IsEasy, IsMedium = !e.IsEasy, IsTimeBased = e.IsTimeBased, IsUnilateral = e.IsUnilateral, IsPlate = e.Equipment == "plate",
+                    VideoUrl = e.VideoUrl
                 };
             }
             model.IsNormalSets = user.IsNormalSet == true;

@@ -21,32 +21,9 @@ namespace SolmeVel.Tests
         // The same for the demo workout the end of onboarding opens ("View program").
         public static Task StartTheDemoWorkout(Phone.Phone phone) => Start<CyravioDemoWorkoutExercisePage>();
 
-        // What the exercise library does when an exercise is tapped (AllExercisesView), until it is
-        // in the build: the exercise (Bench Press) is shown on its own.
-        public static async Task TrainBenchPressOnItsOwn(Phone.Phone phone)
-        {
-            await Start<CyravioSingleExercisePage>(push: false);
-            CurrentLog.Instance.IsFromExercise = true;
-            CurrentLog.Instance.CurrentExercise = (await SolmeVelRestClient.Instance.GetExercise(new SolmeVelWebApiSharedModel.GetExerciseRequest { ExerciseId = 201 }));
-            await PagesFactory.PushAsync<CyravioSingleExercisePage>(false);
-        }
-
-        // What the swap picker (ChooseYourCustomExercisePage, not in this build yet) does when an
-        // exercise is tapped while a swap is under way: Dumbbell Bench Press takes the place of
-        // the exercise being swapped, and the workout page is shown again.
-        public static async Task PickDumbbellBenchPressForTheSwap(Phone.Phone phone)
-        {
-            var swap = CurrentLog.Instance.SwapContext;
-            Assert.NotNull(swap);
-            var target = await SolmeVelRestClient.Instance.GetExercise(new SolmeVelWebApiSharedModel.GetExerciseRequest { ExerciseId = 202 });
-            swap.TargetExerciseId = target.Id;
-            swap.Label = target.Label;
-            swap.IsBodyweight = target.IsBodyweight;
-            App.Current.SwapExericesContexts.Swaps.Add(swap);
-            App.Current.SwapExericesContexts.SaveContexts();
-            await PagesFactory.PushAsync<CyravioChooseYourWorkoutExercisePage>(false);
-            CurrentLog.Instance.SwapContext = null;
-        }
+        // The exercise library (nothing in the home shell opens it), with the settings these
+        // workouts are trained with.
+        public static Task OpenTheExerciseLibraryWithTheseSettings(Phone.Phone phone) => Start<Screens.Exercises.AllExercisePage>();
 
         // The finished workout reached the server: its sets, and the program moved on to its next
         // workout with one workout less before level-up.

@@ -29,6 +29,25 @@ namespace SolmeVel.Tests
             return screen;
         }
 
+        // The end of the exercise, then "Next exercise" (the workout opens its next exercise). Done
+        // for the first time, the exercise has fewer than the three sessions the end page compares:
+        // it shows the connection alert.
+        static string NextExercise(PhoneHandle phone)
+        {
+            for (int i = 0; i < 20; i++)
+            {
+                var screen = phone.Screen();
+                if (screen.Contains("(Got it)"))
+                    phone.Answer("Got it");
+                else if (screen.Contains("Please check your internet connection"))
+                    phone.Answer("OK");
+                else if (i > 3)
+                    break;
+                Thread.Sleep(100);
+            }
+            return phone.Tap("Next exercise");
+        }
+
         // Squat, new to the user, set up at 60 kg: 2 warm-ups and 3 work sets of 8 x 60 kg.
         static string SquatSetUp(PhoneHandle phone)
         {
@@ -67,7 +86,8 @@ namespace SolmeVel.Tests
                 phone.Tap("Save set");
                 phone.Tap("Hide");
                 Assert.Contains("All sets done—finish exercise?", phone.Tap("Save set"));
-                Assert.Contains("== EndExercisePage ==", phone.Answer("Finish exercise"));
+                Assert.Contains("== Squat ==", phone.Answer("Finish exercise"));
+                Assert.Contains("Bench Press setup", NextExercise(phone));
                 phone.Back();
                 Assert.Contains("SET 9/9 | 8 reps x 60.00 kg (done)", phone.Tap("Squat"));
             }
@@ -82,9 +102,8 @@ namespace SolmeVel.Tests
                 SquatSetUp(phone);
                 Assert.DoesNotContain("row:", phone.Tap("Squat"));
                 phone.Tap("8");
-                Assert.Contains("== ChooseYourCustomExercisePage ==", phone.Tap("Swap"));
-                phone.RunInApp(nameof(InApp.PickDumbbellBenchPressForTheSwap));
-                Assert.Contains("-- 2 of 4 | Dumbbell Bench Press", phone.Screen());
+                Assert.Contains("== Choose your exercise ==", phone.Tap("Swap"));
+                Assert.Contains("-- 2 of 4 | Dumbbell Bench Press", phone.Tap("Dumbbell Bench Press"));
                 phone.Tap("8");
                 Assert.Contains("-- 2 of 4 | Bench Press", phone.Tap("Restore"));
                 Assert.Contains("Add or remove exercises and reorder on the fly.", phone.Tap("Edit workout"));
@@ -159,6 +178,7 @@ namespace SolmeVel.Tests
                 phone.Tap("Hide");
                 phone.Tap("Save set");
                 phone.Answer("Finish exercise");
+                Assert.Contains("Bench Press setup", NextExercise(phone));
                 phone.Back();
                 Assert.Contains("Finish and save [Gym] Full-Body A?", phone.Tap("Finish and save workout"));
                 var home = phone.Answer("Finish and save");
@@ -189,13 +209,16 @@ namespace SolmeVel.Tests
         {
             using (var world = new World())
             {
-                var phone = OnTodaysWorkout(world, nameof(InApp.TrainBenchPressOnItsOwn));
+                var phone = OnTodaysWorkout(world, nameof(InApp.OpenTheExerciseLibraryWithTheseSettings));
+                phone.Tap("Chest");
+                Assert.Contains("== CyravioSingleExercisePage ==", phone.Tap("Bench Press"));
                 Assert.Contains("Bench Press setup", phone.Tap("Bench Press"));
                 Assert.Contains("SET 3/5 | 8 reps x 50.00 kg", phone.Answer("50"));
                 phone.Tap("Save set");
                 phone.Tap("Hide");
                 Assert.Contains("Finish and save workout?", phone.Tap("Finish and save workout"));
-                Assert.Contains("== EndExercisePage ==", phone.Answer("Finish and save"));
+                Assert.Contains("== Bench Press ==", phone.Answer("Finish and save"));
+                Assert.Contains("== Exercises ==", NextExercise(phone));
                 phone.RunInApp(nameof(InApp.BenchPressIsOnTheServer));
             }
         }

@@ -68,10 +68,10 @@ namespace SolmeVel.Screens.Exercises
 		}
 
 		/// <summary>
-		/// Not a page lifecycle override. The constructor and UpdateMeMessage call it to reload the
-		/// list from the server.
+		/// Not a page lifecycle override. The constructor, UpdateMeMessage and the page holding the
+		/// view (after an exercise was deleted) call it to reload the list from the server.
 		/// </summary>
-		async void OnAppearing()
+		internal async void OnAppearing()
 		{
 			if(LocalDBManager.Instance.GetDBSetting("ExerciseTypeList") ==  null)
 			{
@@ -113,7 +113,7 @@ namespace SolmeVel.Screens.Exercises
 		/// <summary>
 		/// Rebuilds from the list already loaded, and only when a body-part change was flagged.
 		/// </summary>
-		private async void OnAppearingViewUpdate()
+		internal async void OnAppearingViewUpdate()
 		{  
 			if (CurrentLog.Instance.IsBodyPartUpdated)
 			{
@@ -180,7 +180,7 @@ namespace SolmeVel.Screens.Exercises
 		/// Capitalizes only the first character, so "bench press" becomes "Bench press". The rest
 		/// of the text is left unchanged.
 		/// </summary>
-		protected void Name_OnTextChanged(PromptTextChangedArgs obj)
+		internal static void Name_OnTextChanged(PromptTextChangedArgs obj)
 		{
 			if (!String.IsNullOrEmpty(obj.Value))
 			{
@@ -384,10 +384,10 @@ namespace SolmeVel.Screens.Exercises
 		{
 			base.OnBindingContextChanged();
 
-			if (((View)sender).BindingContext == null)
+			if (((Xamarin.Forms.View)sender).BindingContext == null)
 				return;
 
-			var isSystemExercise = ((ExerciceModel)((View)sender).BindingContext).IsSystemExercise;
+			var isSystemExercise = ((ExerciceModel)((Xamarin.Forms.View)sender).BindingContext).IsSystemExercise;
 		}
 
 		/// <summary>

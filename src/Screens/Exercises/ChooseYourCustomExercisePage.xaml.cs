@@ -231,7 +231,7 @@ namespace SolmeVel.Screens.Exercises
                 OkText = AppResources.Create,
                 OnAction = AddExercisesAction
             };
-            addExerciseConfig.OnTextChanged += Name_OnTextChanged;
+            addExerciseConfig.OnTextChanged += AllExercisesView.Name_OnTextChanged;
             UserDialogs.Instance.Prompt(addExerciseConfig);
         }
 
@@ -257,7 +257,7 @@ namespace SolmeVel.Screens.Exercises
                     }
                 }
             };
-            renameExerciseConfig.OnTextChanged += Name_OnTextChanged;
+            renameExerciseConfig.OnTextChanged += AllExercisesView.Name_OnTextChanged;
             UserDialogs.Instance.Prompt(renameExerciseConfig);
         }
 

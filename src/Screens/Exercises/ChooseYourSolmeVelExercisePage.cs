@@ -360,7 +360,7 @@ namespace SolmeVel.Screens.Exercises
 
         private void Section_Tapped(object sender, EventArgs e)
         {
-            var section = (BodyPartSection)(((Layout<View>)sender).BindingContext);
+            var section = (BodyPartSection)(((Layout<Xamarin.Forms.View>)sender).BindingContext);
 
             section.Expanded = !section.Expanded;
         }

@@ -14,7 +14,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using SolmeVel.Dependencies;
-using SolmeVel.Models;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
@@ -448,7 +447,7 @@ namespace SolmeVel.Screens.Exercises
                     }
                     // The share text is set only here, so sharing is offered only when today's
                     // estimate is higher than the previous one.
-                    strFacebook = String.Format("{0} {1} {2} {3:f} {4}{5}", "I just smashed a new record!", CurrentLog.Instance.ExerciseLog.Exercice.Label, "is now", LocalDBManager.Instance.GetDBSetting("massunit").Value == "kg" ? _lastWorkoutLog.ElementAt(0).OneRM.Kg : _lastWorkoutLog.ElementAt(0).OneRM.Lb, LocalDBManager.Instance.GetDBSetting("massunit").Value == "kg" ? "kg" : "lbs", ". I train using Dr. Muscle. Get your invitation at:");
+                    strFacebook = String.Format("{0} {1} {2} {3:f} {4}{5}", "I just smashed a new record!", CurrentLog.Instance.ExerciseLog.Exercice.Label, "is now", LocalDBManager.Instance.GetDBSetting("massunit").Value == "kg" ? _lastWorkoutLog.ElementAt(0).OneRM.Kg : _lastWorkoutLog.ElementAt(0).OneRM.Lb, LocalDBManager.Instance.GetDBSetting("massunit").Value == "kg" ? "kg" : "lbs", ". I train using SolmeVel. Get your invitation at:");
                     lblResult1.IsVisible = true;
                     lblResult2.IsVisible = true;
                     lblResult6.IsVisible = false;

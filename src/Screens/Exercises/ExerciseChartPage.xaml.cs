@@ -16,7 +16,6 @@ using SolmeVel.Message;
 
 namespace SolmeVel.Screens.Exercises
 {
-    [XamlFilePath("Screens/Exercises/ExerciseChartPage.xaml")]
     public partial class ExerciseChartPage : SolmeVelPage
 	{
         List<OneRMModel> _lastWorkoutLog = new List<OneRMModel>();
@@ -179,9 +178,9 @@ namespace SolmeVel.Screens.Exercises
 
                 string todaysMessage = "";
 
-                // The match is exact, including the trailing spaces. Any other gender value leaves
-                // the message empty.
-                if(LocalDBManager.Instance.GetDBSetting("gender").Value == "Man       ")
+                // The match is exact: "Man" or "Woman", as onboarding stores it. Any other gender
+                // value leaves the message empty.
+                if(LocalDBManager.Instance.GetDBSetting("gender").Value == "Man")
                 {
                     if (LocalDBManager.Instance.GetDBSetting("reprange").Value == "BuildMuscle")
                     {
@@ -202,7 +201,7 @@ namespace SolmeVel.Screens.Exercises
                     }
                 }
 
-                if (LocalDBManager.Instance.GetDBSetting("gender").Value == "Woman     ")
+                if (LocalDBManager.Instance.GetDBSetting("gender").Value == "Woman")
                 {
                     if (LocalDBManager.Instance.GetDBSetting("reprange").Value == "BuildMuscle")
                     {
@@ -297,8 +296,8 @@ namespace SolmeVel.Screens.Exercises
                             // these keys count as expired, so the light-session choice gets a
                             // fresh recommendation. Any failure here is ignored and the prompt
                             // still shows.
-                            LocalDBManager.Instance.SetDBReco("NbRepsGeneratedTime" + CurrentLog.Instance.WorkoutTemplateCurrentExercise.Id + "Normal", DateTime.Now.AddDays(-1).ToString());
-                            LocalDBManager.Instance.SetDBReco("NbRepsGeneratedTime" + CurrentLog.Instance.WorkoutTemplateCurrentExercise.Id + "RestPause", DateTime.Now.AddDays(-1).ToString());
+                            LocalDBManager.Instance.SetDBReco("NbRepsGeneratedTime" + CurrentLog.Instance.ExerciseLog.Exercice.Id + "Normal", DateTime.Now.AddDays(-1).ToString());
+                            LocalDBManager.Instance.SetDBReco("NbRepsGeneratedTime" + CurrentLog.Instance.ExerciseLog.Exercice.Id + "RestPause", DateTime.Now.AddDays(-1).ToString());
                         }
                         catch (Exception)
                         {

@@ -90,7 +90,7 @@ namespace SolmeVel.Screens.Exercises
                 };
             }
 
-            Frame CreateSegmentFrame(View content)
+            Frame CreateSegmentFrame(Xamarin.Forms.View content)
             {
                 return new Frame
                 {
@@ -333,7 +333,7 @@ namespace SolmeVel.Screens.Exercises
 
             StackWarmup.IsVisible = false;
             StackWarmup.Margin = new Thickness(20, 0, 0, 0);
-            WarmupEntry.TextChanged += UnitEntry_TextChanged;
+            WarmupEntry.TextChanged += SetEntry_TextChanged;
             StackWarmup.Children.Add(CreateEntryRow(LblHowManyWarmups, WarmupEntry));
             SaveWarmupButton.Margin = new Thickness(0, 10, 0, 0);
             SaveWarmupButton.Style = FindStyle("buttonStyle");

@@ -402,6 +402,8 @@ namespace SolmeVel.Screens.Exercises
                     }
                     else if (CurrentLog.Instance.ExerciseSettingsPage.FullName.Contains("AllExercisesView"))
                     {
+                        MessagingCenter.Send(new ExerciseDeleteMessage(), "ExerciseDeleteMessage");
+
                         await PagesFactory.PopToPage<AllExercisePage>(false);
                     }
                     else

@@ -150,7 +150,7 @@ namespace SolmeVel.Screens.Exercises
             LblHowManyWarmups = new Label { HorizontalOptions = LayoutOptions.StartAndExpand, Style = FindStyle("NormalLabelStyle") };
             warmupRow.Children.Add(LblHowManyWarmups);
             WarmupEntry = CreateNumberEntry(null);
-            WarmupEntry.TextChanged += UnitEntry_TextChanged;
+            WarmupEntry.TextChanged += SetEntry_TextChanged;
             warmupRow.Children.Add(WarmupEntry);
             StackWarmup.Children.Add(warmupRow);
             SaveWarmupButton = new SolmeVelButton { Margin = new Thickness(0, 10, 0, 0), Style = FindStyle("buttonStyle") };
@@ -351,7 +351,7 @@ namespace SolmeVel.Screens.Exercises
             };
         }
 
-        private static Frame CreateOptionFrame(View content)
+        private static Frame CreateOptionFrame(Xamarin.Forms.View content)
         {
             return new Frame
             {

@@ -176,7 +176,7 @@ namespace SolmeVel.Screens.Exercises
                 OkText = AppResources.Edit,
                 OnAction = (repsResponse) =>
                 {
-                    m.Reps = Convert.ToDecimal(repsResponse.Value);
+                    m.Reps = Convert.ToInt32(repsResponse.Value);
 
                     Device.BeginInvokeOnMainThread(() =>
                     {

@@ -5,8 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using SolmeVel.Layout;
 using SolmeVel.Constants;
-using SolmeVel.Models;
-using SolmeVel.Requests;
 using SolmeVel.Helpers;
 using Acr.UserDialogs;
 using Plugin.LatestVersion;
@@ -18,6 +16,11 @@ namespace SolmeVel.Screens.Exercises
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SaveSetPage : SolmeVelPage
     {
+        // Kept out of the build (ANOTHER_SET_MODEL is never defined, here and below): the fields,
+        // constructor, OnAppearing, SaveSet_Clicked and WeightEntry_Unfocused below repeat what SaveSetPage.xaml.cs
+        // and SaveSetPage.3 define, and the rest works on another set model (ExerciseSet,
+        // ExerciseState) and tooltip and database services this app does not have.
+#if ANOTHER_SET_MODEL
         #region fields
 
         private bool IsFinal;
@@ -32,6 +35,8 @@ namespace SolmeVel.Screens.Exercises
         
         #endregion
 
+
+#endif
 
         #region controls
 
@@ -53,6 +58,7 @@ namespace SolmeVel.Screens.Exercises
         #endregion
 
 
+#if ANOTHER_SET_MODEL
         #region constructors
 
         public SaveSetPage()
@@ -83,6 +89,7 @@ namespace SolmeVel.Screens.Exercises
         }
 
         #endregion
+#endif
 
 
         #region layout
@@ -310,6 +317,7 @@ namespace SolmeVel.Screens.Exercises
         #endregion
 
 
+#if ANOTHER_SET_MODEL
         #region methods
 
         protected override void OnAppearing()
@@ -616,5 +624,6 @@ namespace SolmeVel.Screens.Exercises
         }
 
         #endregion
+#endif
     }
 }

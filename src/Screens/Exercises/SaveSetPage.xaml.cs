@@ -59,6 +59,7 @@ namespace SolmeVel.Screens.Exercises
         public SaveSetPage()
         {
             InitializeComponent();
+            SetListView.ItemTemplate = new DataTemplate(LoadSetItemTemplate);
 
             RefreshLocalized();
 
@@ -79,8 +80,8 @@ namespace SolmeVel.Screens.Exercises
 
             // A stopped timer shows the stopwatch icon with no text. Any other state shows the
             // remaining time with no icon.
-            ToolbarItem toolbarItem = new ToolbarItem(Timer.Instance.State == "STOPPED" ? "" : Timer.Instance.Remaining.ToString(), Timer.Instance.State == "STOPPED" ? "stopwatch.png" : "", SlideTimerAction, Xamarin.Forms.ToolbarItemOrder.Secondary, 0);
-            ToolbarItems.Add(toolbarItem);
+            timerToolbarItem = new ToolbarItem(Timer.Instance.State == "STOPPED" ? "" : Timer.Instance.Remaining.ToString(), Timer.Instance.State == "STOPPED" ? "stopwatch.png" : "", SlideTimerAction, Xamarin.Forms.ToolbarItemOrder.Secondary, 0);
+            ToolbarItems.Add(timerToolbarItem);
             ToolbarItem plateCalcToolbarItem = new ToolbarItem("", "plate.png", ShowPlateCalculater, Xamarin.Forms.ToolbarItemOrder.Secondary, 0);
             // The plate calculator is inserted at index 0, ahead of the timer item.
             ToolbarItems.Insert(0, plateCalcToolbarItem);

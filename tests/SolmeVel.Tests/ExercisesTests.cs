@@ -1,0 +1,346 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace SolmeVel.Tests
+{
+    // The exercises: the library, one exercise trained on its own (its chart, its sets, its end),
+    // custom exercises, an exercise's settings and its video. Nothing in the home shell opens the
+    // library or the choice of exercises: InApp opens them as their callers would.
+    public class ExercisesTests
+    {
+        const string Email = "ana@example.com";
+
+        // The screen once it shows text (dialogs and popups open a moment after what opens them).
+        static string Shown(PhoneHandle phone, string text)
+        {
+            var screen = phone.Screen();
+            for (int i = 0; i < 30 && !screen.Contains(text); i++)
+            {
+                Thread.Sleep(100);
+                screen = phone.Screen();
+            }
+            Assert.Contains(text, screen);
+            return screen;
+        }
+
+        // The app's exercises by body part, from the choice of exercises, the tips seen.
+        static PhoneHandle OnTheAppsExercises(World world, params string[] before)
+        {
+            var phone = world.StartSignedIn();
+            foreach (var step in before.Append(nameof(InApp.ExerciseTipsSeen)).Append(nameof(InApp.OpenTheExerciseChoice)))
+                phone.RunInApp(step);
+            Assert.Contains("== Choose your exercise ==", phone.Tap("SolmeVel"));
+            return phone;
+        }
+
+        static PhoneHandle InTheLibrary(World world)
+        {
+            var phone = world.StartSignedIn();
+            phone.RunInApp(nameof(InApp.ExerciseTipsSeen));
+            phone.RunInApp(nameof(InApp.OpenTheExerciseLibrary));
+            return phone;
+        }
+
+        [Fact]
+        public void The_library_lists_exercises_by_body_part_finds_them_by_name_and_opens_one()
+        {
+            using (var world = new World())
+            {
+                var phone = InTheLibrary(world);
+                var screen = phone.Screen();
+                Assert.Contains("== Exercises ==", screen);
+                Assert.Contains("-- Abs", screen);
+                Assert.Contains("-- Shoulders", screen);
+                Assert.DoesNotContain("row:", screen);
+                screen = phone.Tap("Chest");
+                Assert.Contains("row: Push-Up", screen);
+                Assert.DoesNotContain("row: Squat", screen);
+                screen = phone.Type("Search exercises", "PRESS");
+                foreach (var exercise in new[] { "Bench Press", "Dumbbell Bench Press", "Overhead Press", "Dumbbell Shoulder Press" })
+                    Assert.Contains("row: " + exercise + " |", screen);
+                Assert.DoesNotContain("row: Push-Up", screen);
+                screen = phone.Type("Search exercises", "deadlift");
+                Assert.DoesNotContain("row:", screen);
+                Assert.Contains("row: Squat", phone.Tap("Cancel"));
+                screen = phone.Tap("Bench Press");
+                Assert.Contains("== CyravioSingleExercisePage ==", screen);
+                Assert.Contains("-- Bench Press", screen);
+            }
+        }
+
+        [Fact]
+        public void An_exercise_on_its_own_shows_its_history_logs_its_sets_and_ends_with_a_record()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTheAppsExercises(world, nameof(InApp.BenchPressTrainedTwiceBefore));
+                phone.Tap("Chest");
+                var screen = phone.Tap("Bench Press");
+                Assert.Contains("chart: MAX STRENGTH ESTIMATE (LAST 3 WORKOUTS) [50.67, 53.83]", screen);
+                Assert.Contains("Warm-up sets:\n7 reps at 22.50 kg (00:40 rest)\n4 reps at 35.00 kg (00:55 rest)\nWork sets:\n9 reps at 42.50 kg (01:00 rest)", screen.Replace("\r", ""));
+                Assert.Contains("5 sets left—lift 22.50 kg 7 times", phone.Tap("Begin exercise"));
+                Assert.Contains("== Rest timer ==", phone.Tap("Save set"));
+                phone.Tap("Hide");
+                phone.Tap("Save set");
+                Assert.Contains("3 sets left—lift 42.50 kg 9 times", phone.Tap("Hide"));
+                phone.Type("8", "50");
+                phone.Tap("Save set");
+                Shown(phone, "Now please tell me how hard that was.");
+                phone.Answer("I could have done 1-2 more reps");
+                Assert.Contains("2 sets left—lift 50.00 kg 3 times", phone.Tap("Hide"));
+                Assert.Contains("Finish exercise?", phone.Tap("Finish exercise"));
+                Assert.DoesNotContain("dialog", phone.Answer("Cancel"));
+                phone.Tap("Finish exercise");
+                phone.Answer("Finish and save");
+                screen = Shown(phone, "Progress:");
+                Assert.Contains("chart: MAX STRENGTH ESTIMATE (LAST 3 WORKOUTS) [50.67, 53.83, 65]", screen);
+                Assert.Contains("Your strength has gone up and you have set a new record!", screen);
+                Assert.Contains("Today's max estimate: 65.00 kg\nPrevious max estimate: 53.83 kg", screen.Replace("\r", ""));
+                Assert.Contains("I just smashed a new record! Bench Press is now 65.00 kg. I train using SolmeVel.", phone.Tap("Share record"));
+                Assert.Contains("== Choose your exercise ==", phone.Tap("Next exercise"));
+                var today = world.ServerUser(Email).Sets.Where(s => s.ExerciseId == 201 && s.LogDate > DateTime.UtcNow.AddHours(-1)).ToList();
+                Assert.Equal(new[] { 7, 4, 9 }, today.Select(s => s.Reps));
+                Assert.Equal(new int?[] { null, null, 1 }, today.Select(s => s.RIR));
+                Assert.Equal(50m, today.Last().Kg);
+            }
+        }
+
+        [Fact]
+        public void A_timed_exercise_counts_down_its_seconds_when_the_rest_is_over()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTheAppsExercises(world);
+                phone.Tap("Abs");
+                Assert.Contains("8 secs at 1.00 kg", phone.Tap("Plank"));
+                var screen = phone.Tap("Begin exercise");
+                Assert.Contains("Secs:", screen);
+                Assert.Contains("3 sets left—lift 1.00 kg 8 secs", screen);
+                phone.Tap("Save set");
+                phone.Answer("That was very, very hard");
+                Assert.Contains("Rest\n60", Shown(phone, "== Rest timer ==").Replace("\r", ""));
+                phone.RunInApp(nameof(InApp.TheRestIsOver));
+                screen = Shown(phone, "Work").Replace("\r", "");
+                Assert.Matches("Work\n[12]\n", screen);
+            }
+        }
+
+        [Fact]
+        public void A_custom_exercise_is_created_renamed_and_deleted()
+        {
+            using (var world = new World())
+            {
+                var phone = InTheLibrary(world);
+                Assert.Contains("New exercise", phone.Tap("PlusBlack.png"));
+                Assert.DoesNotContain("dialog", phone.Answer(""));
+                phone.Tap("PlusBlack.png");
+                Assert.Contains("Is this a bodyweight exercise?", phone.Answer("hip thrust"));
+                Assert.Contains("How hard should the exercise be?", phone.Answer("No"));
+                Assert.Contains("Body part", phone.Tap("Medium"));
+                Assert.Contains("Left/right side separately?", phone.Answer("Legs"));
+                Assert.Contains("progress in reps or seconds?", phone.Answer("Both sides together"));
+                var screen = phone.Answer("Reps");
+                Assert.Contains("== CyravioSingleExercisePage ==", screen);
+                Assert.Contains("-- Hip thrust", screen);
+                var created = world.ServerUser(Email).Exercises.Values.Single();
+                Assert.Equal(("Hip thrust", 8L, false, true, false), (created.Label, created.BodyPartId.Value, created.IsBodyweight, created.IsMedium, created.IsUnilateral));
+
+                phone.Back();
+                Assert.Contains("row: Hip thrust", phone.Tap("Legs"));
+                phone.Tap("13");
+                Assert.Contains("Rename exercise \"Hip thrust\"", phone.Tap("Rename"));
+                phone.Answer("hip bridge");
+                Assert.Contains("row: Hip bridge", phone.Tap("Legs"));
+                Assert.Equal("Hip bridge", created.Label);
+
+                phone.Tap("13");
+                Assert.Contains("== Hip bridge ==", phone.Tap("More"));
+                Assert.Contains("Permanently delete \"Hip bridge\"?", phone.Tap("Delete exercise"));
+                Assert.Contains("== Hip bridge ==", phone.Answer("Cancel"));
+                phone.Tap("Delete exercise");
+                screen = phone.Answer("Delete");
+                Assert.Contains("== Exercises ==", screen);
+                Assert.DoesNotContain("Hip bridge", phone.Tap("Legs"));
+                Assert.Empty(world.ServerUser(Email).Exercises);
+            }
+        }
+
+        [Fact]
+        public void An_exercises_settings_are_saved_on_the_server_and_read_back_and_its_history_reset()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                phone.RunInApp(nameof(InApp.SquatTrainedBefore));
+                phone.RunInApp(nameof(InApp.TipsAlreadySeen));
+                phone.RunInApp(nameof(InApp.StartTodaysWorkout));
+                phone.Tap("6");
+                Assert.Contains("== Squat ==", phone.Tap("More"));
+                phone.Type("Enter note", "Keep the bar low");
+                phone.Tap("2");
+                Assert.Contains("For your safety, the minimum is 5 reps.", phone.Tap("3"));
+                phone.Answer("OK");
+                phone.Tap("4");
+                phone.Tap("4");
+                phone.Tap("5");
+                phone.Tap("Save custom reps");
+                phone.Tap("8");
+                phone.Tap("Normal");
+                phone.Tap("12");
+                Assert.Contains("[: 2]", phone.Type("13", "2.5"));
+                phone.Tap("Save warm-ups");
+                phone.Type("15", "4");
+                phone.Tap("Save work sets");
+                phone.Tap("17");
+                phone.Type("18", "40");
+                phone.Type("19", "2.5");
+                phone.Type("20", "30");
+                Assert.Contains("The min value should not be greater than the max value.", phone.Tap("Save increments"));
+                phone.Answer("OK");
+                Assert.Null(world.ServerUser(Email).ExerciseSettings[221].Max);
+                phone.Type("20", "100");
+                phone.Tap("Save increments");
+                phone.Tap("Yes");
+
+                var saved = world.ServerUser(Email).ExerciseSettings[221];
+                Assert.Equal(("Keep the bar low", 7, 11, true, 2, 4, true), (saved.Notes, saved.RepsMinValue, saved.RepsMaxValue, saved.IsNormalSets, saved.WarmupsValue, saved.SetCount, saved.IsBackOffSet));
+                Assert.Equal((2.5m, 40m, 100m), (saved.Increments.Kg, saved.Min.Kg, saved.Max.Kg));
+
+                phone.Back();
+                Shown(phone, "Reload Squat?");
+                phone.Answer("Cancel");
+                phone.Tap("6");
+                var screen = phone.Tap("More").Replace("\r", "");
+                foreach (var shown in new[] { "[Enter note: Keep the bar low]", "Min\n[3] (-)\n7", "Max\n[5] (-)\n11", "Normal sets take more time", "[: 2]", "[Tap to set: 4]", "[Tap to set: 40.0]", "[Tap to set: 100.0]" })
+                    Assert.Contains(shown, screen);
+
+                Assert.Contains("Reset exercise", phone.Tap("Reset history"));
+                phone.Answer("Reset");
+                Assert.DoesNotContain(world.ServerUser(Email).Sets, s => s.ExerciseId == 221);
+            }
+        }
+
+        [Fact]
+        public void A_custom_exercises_settings_change_its_body_part_sides_seconds_and_equipment()
+        {
+            using (var world = new World())
+            {
+                var phone = InTheLibrary(world);
+                phone.Tap("PlusBlack.png");
+                phone.Answer("Hip thrust");
+                phone.Answer("No");
+                phone.Tap("Hard");
+                phone.Answer("Legs");
+                phone.Answer("Both sides together");
+                phone.Answer("Reps");
+                phone.Back();
+                phone.Tap("Legs");
+                phone.Tap("13");
+                var screen = phone.Tap("More");
+                Assert.Contains("Body part\n[2] [pick: Legs]", screen.Replace("\r", ""));
+                phone.Type("2", "Abs");
+                phone.Type("3", "Plates");
+                phone.Tap("5");
+                phone.Tap("14");
+                var own = world.ServerUser(Email).Exercises.Values.Single();
+                Assert.Equal((7L, true, true, true), (own.BodyPartId.Value, own.IsUnilateral, own.IsTimeBased, own.IsPlate));
+                phone.Back();
+                screen = phone.Tap("Abs");
+                Assert.Contains("row: Hip thrust", screen);
+                Assert.DoesNotContain("row: Squat", screen);
+            }
+        }
+
+        [Fact]
+        public void An_exercises_video_page_shows_its_video()
+        {
+            using (var world = new World())
+            {
+                var phone = InTheLibrary(world);
+                phone.Tap("Chest");
+                var screen = phone.Tap("6");
+                Assert.Contains("(Video)", screen);
+                Assert.DoesNotContain("(Rename)", screen);
+                screen = phone.Tap("Video");
+                Assert.Contains("== Video ==", screen);
+                Assert.Contains("Bench Press\nhttps://videos.solmevel.example/bench-press", screen.Replace("\r", ""));
+                phone.Back();
+                screen = phone.Tap("8");
+                Assert.DoesNotContain("(Video)", screen);
+            }
+        }
+
+        [Fact]
+        public void After_a_long_break_a_light_session_fetches_lighter_sets_even_where_the_chart_kept_todays()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTheAppsExercises(world, nameof(InApp.BenchPressTwelveAndBarbellRowSixDaysAgo));
+                phone.Tap("Chest");
+                Assert.Contains("The last time you trained chest was 12 days ago", phone.Tap("Bench Press"));
+                Assert.Contains("9 reps at 100.00 kg", phone.Answer("Cancel"));
+                phone.Back();
+                Assert.Contains("12 days ago", phone.Tap("Bench Press"));
+                var screen = phone.Answer("Light session");
+                Assert.Contains("This a light session", screen);
+                Assert.Contains("8 reps at 87.50 kg", screen);
+            }
+        }
+
+        [Fact]
+        public void Both_sides_of_a_one_sided_exercise_are_logged_and_saved()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTheAppsExercises(world);
+                phone.Tap("Legs");
+                phone.Tap("Dumbbell Lunge");
+                phone.Tap("Begin exercise");
+                Shown(phone, "Do all sets for side 1 now");
+                phone.Answer("OK");
+                phone.Tap("Save set");
+                phone.Tap("Hide");
+                phone.Tap("Finish side 1");
+                Shown(phone, "Well done! Now do all sets for side 2");
+                Assert.Contains("1 sets left—lift 5.00 kg 9 times", phone.Answer("OK"));
+                phone.Tap("Save set");
+                phone.Tap("Hide");
+                phone.Tap("Finish exercise");
+                phone.Answer("Finish and save");
+                Shown(phone, "(Next exercise)");
+                var sets = world.ServerUser(Email).Sets.Where(s => s.ExerciseId == 222).ToList();
+                Assert.Equal(2, sets.Count);
+                Assert.All(sets, s => Assert.Equal((9, 5m), (s.Reps, s.Kg)));
+            }
+        }
+
+        [Fact]
+        public void A_weaker_session_ends_with_the_strength_gone_down_and_lighter_weights_next_time()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTheAppsExercises(world, nameof(InApp.BenchPressTrainedHeavierBefore));
+                phone.Tap("Chest");
+                phone.Tap("Bench Press");
+                phone.Tap("Begin exercise");
+                foreach (var _ in new[] { 1, 2 })
+                {
+                    phone.Tap("Save set");
+                    phone.Tap("Hide");
+                }
+                phone.Type("8", "40");
+                phone.Tap("Save set");
+                phone.Answer("That was very, very hard");
+                phone.Tap("Hide");
+                phone.Tap("Finish exercise");
+                phone.Answer("Finish and save");
+                var screen = Shown(phone, "Your strength has gone down.");
+                Assert.Contains("Attention Ana!", screen);
+                Assert.Contains("I will lower your weights to help you recover the next time you do Bench Press", screen);
+                Assert.DoesNotContain("(Share record)", screen);
+            }
+        }
+    }
+}
