@@ -29,12 +29,12 @@ namespace SolmeVel.Tests
         }
 
         // What onboarding (not in this build) leaves on the phone: the gender the chart page
-        // reads; and the trial check the home page runs as it loads, when it has not yet.
+        // reads; and the trial check the home page runs as it loads.
         static async Task Onboarded()
         {
             if (LocalDBManager.Instance.GetDBSetting("gender") == null)
                 LocalDBManager.Instance.SetDBSetting("gender", "Man");
-            Assert.True(App.IsV1UserTrial || await new CountingPage().CanGoFurther());
+            await new CountingPage().CanGoFurther();
         }
 
         // Bench Press was trained 6 days ago (8 x 40 kg) and 3 days ago (8 x 42.5 kg).

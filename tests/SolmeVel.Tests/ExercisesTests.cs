@@ -71,6 +71,17 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void Out_of_the_trial_an_exercise_opens_the_subscription_page()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTheAppsExercises(world, nameof(InApp.OutOfTheTrial));
+                phone.Tap("Chest");
+                Assert.Contains("== SubscriptionPage ==", phone.Tap("Bench Press"));
+            }
+        }
+
+        [Fact]
         public void An_exercise_on_its_own_shows_its_history_logs_its_sets_and_ends_with_a_record()
         {
             using (var world = new World())
