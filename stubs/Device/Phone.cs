@@ -60,6 +60,7 @@ namespace Phone
                 DependencyService.RegisterSingleton<SolmeVel.Dependencies.ISolmeVelSubcription>(phone.Billing);
                 DependencyService.RegisterSingleton<SolmeVel.Helpers.IFirebase>(new Firebase(phone));
                 DependencyService.RegisterSingleton<SolmeVel.Dependencies.IVersionInfoService>(new VersionInfo());
+                DependencyService.RegisterSingleton<SolmeVel.Dependencies.IFacebookManager>(new Facebook(phone));
                 DependencyService.RegisterSingleton<SolmeVel.Dependencies.IKillAppService>(new KillApp(phone));
                 DependencyService.RegisterSingleton<SolmeVel.IKeyboardHelper>(new Keyboard());
                 DependencyService.RegisterSingleton<SolmeVel.Localize.ILocalize>(new Localize());
@@ -249,7 +250,7 @@ namespace Phone
                     Add(tab.Title + (tab == tabbed.CurrentPage ? "*" : ""), tap: () => tabbed.CurrentPage = tab))));
             text.AppendLine($"== {top.Title ?? top.GetType().Name} ==" + (busy ? " (loading...)" : ""));
             foreach (var item in chain.SelectMany(p => p.ToolbarItems))
-                text.AppendLine(Add($"({item.Text})", ((IMenuItemController)item).Activate));
+                text.AppendLine(Add(string.IsNullOrEmpty(item.Text) && item.IconImageSource != null ? $"(image {item.IconImageSource})" : $"({item.Text})", ((IMenuItemController)item).Activate));
             Walk(top, text, "");
             if (dialogs.Count > 0)
                 RenderDialog(dialogs[0], text);
