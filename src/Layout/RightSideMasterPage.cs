@@ -5,7 +5,8 @@ using Xamarin.Forms;
 namespace SolmeVel.Layout
 {
     // The slide menu on the right of each page: the rest timer, with the seconds to rest (the
-    // setting "timer_remaining") and a button that starts or stops it, and the way to the help page.
+    // setting "timer_remaining") and a button that starts or stops it, and the ways to the exercise
+    // library and the help page, which no page opens.
     public class RightSideMasterPage : SlideMenuView
     {
         readonly Entry secondsEntry;
@@ -29,6 +30,13 @@ namespace SolmeVel.Layout
             startStopButton = new Button { TextColor = Color.White, BackgroundColor = Color.Transparent };
             startStopButton.Clicked += StartStop_Clicked;
 
+            var exercisesButton = new Button { Text = Resx.AppResources.Exercises, TextColor = Color.White, BackgroundColor = Color.Transparent };
+            exercisesButton.Clicked += async (sender, e) =>
+            {
+                HostPage()?.HideMenu();
+                await Helpers.PagesFactory.PushAsync<Screens.Exercises.AllExercisePage>();
+            };
+
             var helpButton = new Button { Text = "Help", TextColor = Color.White, BackgroundColor = Color.Transparent };
             helpButton.Clicked += async (sender, e) =>
             {
@@ -42,7 +50,7 @@ namespace SolmeVel.Layout
             Content = new StackLayout
             {
                 Padding = new Thickness(20, 30, 20, 20),
-                Children = { secondsEntry, startStopButton, helpButton, closeButton }
+                Children = { secondsEntry, startStopButton, exercisesButton, helpButton, closeButton }
             };
         }
 

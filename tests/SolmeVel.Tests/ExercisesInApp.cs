@@ -12,13 +12,7 @@ namespace SolmeVel.Tests
 {
     public static partial class InApp
     {
-        // Nothing in the home shell opens the exercise library (only the end of an exercise
-        // trained on its own goes back to it): this opens it as that would.
-        public static async Task OpenTheExerciseLibrary(Phone.Phone phone)
-        {
-            await Onboarded();
-            await PagesFactory.PushAsync<AllExercisePage>();
-        }
+        public static Task OnboardedAndChecked(Phone.Phone phone) => Onboarded();
 
         // Nothing in the home shell opens the choice of the app's or the user's own exercises
         // (only the superset button of the set page does): this opens it as that does.

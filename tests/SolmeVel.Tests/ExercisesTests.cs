@@ -39,7 +39,9 @@ namespace SolmeVel.Tests
         {
             var phone = world.StartSignedIn();
             phone.RunInApp(nameof(InApp.ExerciseTipsSeen));
-            phone.RunInApp(nameof(InApp.OpenTheExerciseLibrary));
+            phone.RunInApp(nameof(InApp.OnboardedAndChecked));
+            phone.Tap("Buy");
+            phone.Tap("Exercises");
             return phone;
         }
 
