@@ -6,7 +6,7 @@ namespace SolmeVel.Layout
 {
     // The slide menu on the right of each page: the rest timer, with the seconds to rest (the
     // setting "timer_remaining") and a button that starts or stops it, and the ways to the exercise
-    // library and the help page, which no page opens.
+    // library, the choice of exercises to train on their own and the help page, which no page opens.
     public class RightSideMasterPage : SlideMenuView
     {
         readonly Entry secondsEntry;
@@ -30,19 +30,9 @@ namespace SolmeVel.Layout
             startStopButton = new Button { TextColor = Color.White, BackgroundColor = Color.Transparent };
             startStopButton.Clicked += StartStop_Clicked;
 
-            var exercisesButton = new Button { Text = Resx.AppResources.Exercises, TextColor = Color.White, BackgroundColor = Color.Transparent };
-            exercisesButton.Clicked += async (sender, e) =>
-            {
-                HostPage()?.HideMenu();
-                await Helpers.PagesFactory.PushAsync<Screens.Exercises.AllExercisePage>();
-            };
-
-            var helpButton = new Button { Text = "Help", TextColor = Color.White, BackgroundColor = Color.Transparent };
-            helpButton.Clicked += async (sender, e) =>
-            {
-                HostPage()?.HideMenu();
-                await Helpers.PagesFactory.PushAsync<Screens.User.FAQPage>();
-            };
+            var exercisesButton = PushButton<Screens.Exercises.AllExercisePage>(Resx.AppResources.Exercises);
+            var chooseExercisesButton = PushButton<Screens.Workouts.ChooseSolmeVelOrCustomExercisePage>(Resx.AppResources.ChooseExercises);
+            var helpButton = PushButton<Screens.User.FAQPage>("Help");
 
             var closeButton = new Button { Text = "Close", TextColor = Color.White, BackgroundColor = Color.Transparent };
             closeButton.Clicked += (sender, e) => HostPage()?.HideMenu();
@@ -50,8 +40,20 @@ namespace SolmeVel.Layout
             Content = new StackLayout
             {
                 Padding = new Thickness(20, 30, 20, 20),
-                Children = { secondsEntry, startStopButton, exercisesButton, helpButton, closeButton }
+                Children = { secondsEntry, startStopButton, exercisesButton, chooseExercisesButton, helpButton, closeButton }
             };
+        }
+
+        // A button that closes the menu and opens the page.
+        Button PushButton<T>(string text) where T : Page, new()
+        {
+            var button = new Button { Text = text, TextColor = Color.White, BackgroundColor = Color.Transparent };
+            button.Clicked += async (sender, e) =>
+            {
+                HostPage()?.HideMenu();
+                await Helpers.PagesFactory.PushAsync<T>();
+            };
+            return button;
         }
 
         // Shows the timer as it is now; called each time the menu opens.

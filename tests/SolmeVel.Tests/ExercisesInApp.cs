@@ -1,4 +1,4 @@
-// In-app steps for the exercises: the entries the home shell lacks, and what the server holds.
+// In-app steps for the exercises: what onboarding leaves, and what the server holds.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -14,15 +14,7 @@ namespace SolmeVel.Tests
     {
         public static Task OnboardedAndChecked(Phone.Phone phone) => Onboarded();
 
-        // Nothing in the home shell opens the choice of the app's or the user's own exercises
-        // (only the superset button of the set page does): this opens it as that does.
-        public static async Task OpenTheExerciseChoice(Phone.Phone phone)
-        {
-            await Onboarded();
-            await PagesFactory.PushAsync<ChooseSolmeVelOrCustomExercisePage>();
-        }
-
-        // What onboarding (not in this build) leaves on the phone: the gender the chart page
+        // What onboarding leaves on the phone (a user who signs in skips it): the gender the chart page
         // reads; and the trial check the home page runs as it loads.
         static async Task Onboarded()
         {

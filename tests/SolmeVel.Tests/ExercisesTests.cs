@@ -6,8 +6,7 @@ using Xunit;
 namespace SolmeVel.Tests
 {
     // The exercises: the library, one exercise trained on its own (its chart, its sets, its end),
-    // custom exercises, an exercise's settings and its video. Nothing in the home shell opens the
-    // library or the choice of exercises: InApp opens them as their callers would.
+    // custom exercises, an exercise's settings and its video, from the slide menu of the home page.
     public class ExercisesTests
     {
         const string Email = "ana@example.com";
@@ -29,8 +28,10 @@ namespace SolmeVel.Tests
         static PhoneHandle OnTheAppsExercises(World world, params string[] before)
         {
             var phone = world.StartSignedIn();
-            foreach (var step in before.Append(nameof(InApp.ExerciseTipsSeen)).Append(nameof(InApp.OpenTheExerciseChoice)))
+            foreach (var step in before.Append(nameof(InApp.ExerciseTipsSeen)).Append(nameof(InApp.OnboardedAndChecked)))
                 phone.RunInApp(step);
+            phone.Tap("Buy");
+            phone.Tap("Choose exercises");
             Assert.Contains("== Choose your exercise ==", phone.Tap("SolmeVel"));
             return phone;
         }

@@ -11,18 +11,18 @@ namespace SolmeVel.Tests
 {
     public static partial class InApp
     {
-        // What the home page's "Start workout" does (MainAIPage.StartTodaysWorkout), until the home
-        // page is in the build: behind the connection and trial checks, today's workout from the
-        // server becomes CurrentLog's workout and the workout page is shown. The settings sign-in
-        // and onboarding leave on the phone are written first when missing (nothing in this build
-        // writes them yet), with the rest timer home stores when it is shown.
+        // What the home page's "Start workout" does (MainAIPage.StartTodaysWorkout; HomeTests taps
+        // it), in short: behind the connection and trial checks, today's workout from the server
+        // becomes CurrentLog's workout and the workout page is shown. The settings onboarding leaves
+        // on the phone are written first when missing (a user who signs in skips it), with the rest
+        // timer home stores when it is shown.
         public static Task StartTodaysWorkout(Phone.Phone phone) => Start<CyravioChooseYourWorkoutExercisePage>();
 
         // The same for the demo workout the end of onboarding opens ("View program").
         public static Task StartTheDemoWorkout(Phone.Phone phone) => Start<CyravioDemoWorkoutExercisePage>();
 
-        // The exercise library (nothing in the home shell opens it), with the settings these
-        // workouts are trained with.
+        // The exercise library (the slide menu's "Exercises"), with the settings these workouts are
+        // trained with.
         public static Task OpenTheExerciseLibraryWithTheseSettings(Phone.Phone phone) => Start<Screens.Exercises.AllExercisePage>();
 
         // The finished workout reached the server: its sets, and the program moved on to its next
