@@ -1,5 +1,4 @@
 using System.Text.RegularExpressions;
-using System.Threading;
 using Xunit;
 
 namespace SolmeVel.Tests
@@ -9,17 +8,7 @@ namespace SolmeVel.Tests
     public class DemoTests
     {
         // The screen once it shows text: the demo's training page is filled a moment after the tap.
-        static string Shown(PhoneHandle phone, string text)
-        {
-            var screen = phone.Screen();
-            for (int i = 0; i < 100 && !screen.Contains(text); i++)
-            {
-                Thread.Sleep(100);
-                screen = phone.Screen();
-            }
-            Assert.Contains(text, screen);
-            return screen;
-        }
+        static string Shown(PhoneHandle phone, string text) => phone.WaitFor(10, text);
 
         // A new user, from the login page through the onboarding's questions to an account: home
         // then shows its walkthrough, whose "View program" opens the demo workout.

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
 using Xunit;
 
 namespace SolmeVel.Tests
@@ -12,17 +11,7 @@ namespace SolmeVel.Tests
         const string Email = "ana@example.com";
 
         // The screen once it shows text (dialogs and popups open a moment after what opens them).
-        static string Shown(PhoneHandle phone, string text)
-        {
-            var screen = phone.Screen();
-            for (int i = 0; i < 30 && !screen.Contains(text); i++)
-            {
-                Thread.Sleep(100);
-                screen = phone.Screen();
-            }
-            Assert.Contains(text, screen);
-            return screen;
-        }
+        static string Shown(PhoneHandle phone, string text) => phone.WaitFor(3, text);
 
         // The app's exercises by body part, from the choice of exercises, the tips seen.
         static PhoneHandle OnTheAppsExercises(World world, params string[] before)

@@ -1,6 +1,4 @@
 using System;
-using System.Diagnostics;
-using System.Threading;
 using Xunit;
 
 namespace SolmeVel.Tests
@@ -10,19 +8,7 @@ namespace SolmeVel.Tests
     public class HomeTests
     {
         // The home page writes its chat a line at a time: the screen, once it shows all of texts.
-        static string WaitFor(PhoneHandle phone, params string[] texts)
-        {
-            var screen = phone.Screen();
-            for (var clock = Stopwatch.StartNew(); clock.Elapsed < TimeSpan.FromSeconds(20); screen = phone.Screen())
-            {
-                if (Array.TrueForAll(texts, screen.Contains))
-                    return screen;
-                Thread.Sleep(200);
-            }
-            foreach (var text in texts)
-                Assert.Contains(text, screen);
-            return screen;
-        }
+        static string WaitFor(PhoneHandle phone, params string[] texts) => phone.WaitFor(20, texts);
 
         const string StartA = "(Start workout ([Gym] Full-Body A))";
 

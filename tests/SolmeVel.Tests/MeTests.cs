@@ -1,11 +1,9 @@
 // The Me tab of the home shell: the user's progress, their logs and deleting them, and changing
 // program, run from a signed-in phone as a user would.
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Xunit;
 
 namespace SolmeVel.Tests
@@ -15,19 +13,7 @@ namespace SolmeVel.Tests
         const string Email = "ana@example.com";
 
         // The screen, once it shows all of texts (the page loads from the server in the background).
-        static string WaitFor(PhoneHandle phone, params string[] texts)
-        {
-            var screen = phone.Screen();
-            for (var clock = Stopwatch.StartNew(); clock.Elapsed < TimeSpan.FromSeconds(20); screen = phone.Screen())
-            {
-                if (Array.TrueForAll(texts, screen.Contains))
-                    return screen;
-                Thread.Sleep(200);
-            }
-            foreach (var text in texts)
-                Assert.Contains(text, screen);
-            return screen;
-        }
+        static string WaitFor(PhoneHandle phone, params string[] texts) => phone.WaitFor(20, texts);
 
         // The Me tab, the second one (it is titled with the greeting, as the home tab); the first
         // time, the invitation to the web app is declined.

@@ -1,10 +1,8 @@
 // The onboarding, run from the login page as a new user would: the questions, the suggested
 // program, and the account made from the answers.
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Xunit;
 
 namespace SolmeVel.Tests
@@ -12,14 +10,7 @@ namespace SolmeVel.Tests
     public class OnboardingTests
     {
         // The screen once it shows text (the home page shows its walkthrough a moment later).
-        static string WaitFor(PhoneHandle phone, string text)
-        {
-            var screen = phone.Screen();
-            for (var clock = Stopwatch.StartNew(); !screen.Contains(text) && clock.Elapsed < TimeSpan.FromSeconds(20); screen = phone.Screen())
-                Thread.Sleep(200);
-            Assert.Contains(text, screen);
-            return screen;
-        }
+        static string WaitFor(PhoneHandle phone, string text) => phone.WaitFor(20, text);
 
         // Whether the switch under label is on.
         static bool IsOn(string screen, string label)

@@ -1,10 +1,13 @@
 // The phone stand-in, loaded with the app into an assembly load context of its own, so that each
 // start is a fresh app process: nothing static is left over from an earlier start or test.
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
+using System.Threading;
+using Xunit;
 
 namespace SolmeVel.Tests
 {
@@ -55,6 +58,18 @@ namespace SolmeVel.Tests
         public string Move(string what, int position) => (string)Call("Move", what, position);
         public string Back() => (string)Call("Back");
         public string Airplane(bool on) => (string)Call("Airplane", on);
+
+        // The screen once it shows all of texts, waited for up to seconds: pages fill, and dialogs
+        // and popups open, a moment after what opens them.
+        public string WaitFor(double seconds, params string[] texts)
+        {
+            var screen = Screen();
+            for (var clock = Stopwatch.StartNew(); !Array.TrueForAll(texts, screen.Contains) && clock.Elapsed < TimeSpan.FromSeconds(seconds); screen = Screen())
+                Thread.Sleep(100);
+            foreach (var text in texts)
+                Assert.Contains(text, screen);
+            return screen;
+        }
         // Runs a static async method of InApp inside this phone's app, on its main thread.
         public void RunInApp(string method)
         {

@@ -17,17 +17,7 @@ namespace SolmeVel.Tests
         }
 
         // The screen once it shows text: the page's tips open a moment after what shows them.
-        static string Shown(PhoneHandle phone, string text)
-        {
-            var screen = phone.Screen();
-            for (int i = 0; i < 20 && !screen.Contains(text); i++)
-            {
-                Thread.Sleep(100);
-                screen = phone.Screen();
-            }
-            Assert.Contains(text, screen);
-            return screen;
-        }
+        static string Shown(PhoneHandle phone, string text) => phone.WaitFor(2, text);
 
         // The end of the exercise, then "Next exercise" (the workout opens its next exercise). Done
         // for the first time, the exercise has fewer than the three sessions the end page compares:
