@@ -28,11 +28,13 @@ namespace SolmeVel.Screens.User.OnBoarding
 
         void RefreshLocalized()
         {
-            LblChooseAGoal.Text = AppResources.GotItPleaseChooseAGoalDontWorryYouCanForMan;
+            LblChooseAGoal.Text = ChooseAGoalText;
             BtnBuildMuscle.Text = AppResources.FocusOnBuildingMuscle;
             BtnBuildMuscleBurnFat.Text = AppResources.BuildMuscleAndBurnFat;
             BtnFatBurning.Text = AppResources.FocusOnBurningFat;
         }
+
+        protected virtual string ChooseAGoalText => AppResources.GotItPleaseChooseAGoalDontWorryYouCanForMan;
 
         void BuildMuscleClicked(object sender, EventArgs e) => SetGoal("BuildMuscle", "5", "12");
 

@@ -1,51 +1,11 @@
-using System;
-using SolmeVel.Helpers;
-using SolmeVel.Layout;
-using SolmeVel.Message;
 using SolmeVel.Resx;
-using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace SolmeVel.Screens.User.OnBoarding
 {
-    // A woman who said no to the goal of her body type chooses one: it stores the goal and its
-    // repetition range, as the body type pages' "Yes" does, then asks whether she is a beginner.
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class OnBoardingGoalWoman : SolmeVelPage
+    // A woman who said no to the goal of her body type chooses one: the same page as a man's, with
+    // its words for her.
+    public class OnBoardingGoalWoman : OnBoardingGoalMan
     {
-        public OnBoardingGoalWoman()
-        {
-            InitializeComponent();
-            HasSlideMenu = false;
-            ToolbarItems.Clear();
-
-            RefreshLocalized();
-            MessagingCenter.Subscribe<LanguageChangeMessage>(this, "LocalizeUpdated", (obj) =>
-            {
-                RefreshLocalized();
-            });
-        }
-
-        void RefreshLocalized()
-        {
-            LblChooseAGoal.Text = AppResources.GotItPleaseChooseAGoalDontWorryLiftingWeightsForWoman;
-            BtnBuildMuscle.Text = AppResources.FocusOnBuildingMuscle;
-            BtnBuildMuscleBurnFat.Text = AppResources.BuildMuscleAndBurnFat;
-            BtnFatBurning.Text = AppResources.FocusOnBurningFat;
-        }
-
-        void BuildMuscleClicked(object sender, EventArgs e) => SetGoal("BuildMuscle", "5", "12");
-
-        void BuildMuscleBurnFatClicked(object sender, EventArgs e) => SetGoal("BuildMuscleBurnFat", "8", "15");
-
-        void FatBurningClicked(object sender, EventArgs e) => SetGoal("FatBurning", "12", "20");
-
-        void SetGoal(string reprange, string repsminimum, string repsmaximum)
-        {
-            LocalDBManager.Instance.SetDBSetting("reprange", reprange);
-            LocalDBManager.Instance.SetDBSetting("repsminimum", repsminimum);
-            LocalDBManager.Instance.SetDBSetting("repsmaximum", repsmaximum);
-            PagesFactory.PushAsync<OnboardingPage3Beginner>(false);
-        }
+        protected override string ChooseAGoalText => AppResources.GotItPleaseChooseAGoalDontWorryLiftingWeightsForWoman;
     }
 }
