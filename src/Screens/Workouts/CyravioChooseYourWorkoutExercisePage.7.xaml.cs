@@ -482,7 +482,7 @@ namespace SolmeVel.Screens.Workouts
 		/// <summary>
 		/// The reverse mapping; CountNo and IsSelected are not carried over.
 		/// </summary>
-		public ExerciceModel GetExerciseModel(ExerciseWorkSetsModel ee)
+		public static ExerciceModel GetExerciseModel(ExerciseWorkSetsModel ee)
 		{
 			return new ExerciceModel
 			{

@@ -59,28 +59,7 @@ namespace SolmeVel.Screens.Workouts
             await Task.CompletedTask;
         }
 
-        ExerciceModel GetExerciseModel(ExerciseWorkSetsModel ee) => new ExerciceModel
-        {
-            Id = ee.Id,
-            Label = ee.Label,
-            BodyPartId = ee.BodyPartId,
-            VideoUrl = ee.VideoUrl,
-            IsBodyweight = ee.IsBodyweight,
-            IsEasy = ee.IsEasy,
-            IsNextExercise = ee.IsNextExercise,
-            IsSwapTarget = ee.IsSwapTarget,
-            IsFinished = ee.IsFinished,
-            IsSystemExercise = ee.IsSystemExercise,
-            IsNormalSets = ee.IsNormalSets,
-            IsUnilateral = ee.IsUnilateral,
-            IsTimeBased = ee.IsTimeBased,
-            IsMedium = ee.IsMedium,
-            IsPlate = ee.IsPlate,
-            WorkoutGroupId = ee.WorkoutGroupId,
-            RepsMinValue = ee.RepsMinValue,
-            RepsMaxValue = ee.RepsMaxValue,
-            Timer = ee.Timer
-        };
+        ExerciceModel GetExerciseModel(ExerciseWorkSetsModel ee) => CyravioChooseYourWorkoutExercisePage.GetExerciseModel(ee);
 
         // The exercise's set rows from its recommendation (fetched unless the exercise has one):
         // the warm-ups, the work sets and the rest-pause sets, the first to do next; a stored
