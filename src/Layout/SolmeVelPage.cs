@@ -169,32 +169,22 @@ namespace SolmeVel.Layout
         // Whether the user may go on: a paying user (the server says so, or the store has an
         // active subscription) or an account younger than 14 days. Sets App.IsV1User and
         // App.IsV1UserTrial.
-        public async Task<bool> CanGoFurther()
+        public Task<bool> CanGoFurther() => CanGoFurther(SolmeVelRestClient.Instance.IsV1User);
+
+        // The same check without the loading indicator.
+        public Task<bool> CanGoFurtherWithoughtLoader() => CanGoFurther(SolmeVelRestClient.Instance.IsV1UserWithoutLoader);
+
+        static async Task<bool> CanGoFurther(Func<Task<BooleanModel>> isV1User)
         {
             var created = AccountCreationDate();
             BooleanModel server = null;
             try
             {
-                server = await SolmeVelRestClient.Instance.IsV1User();
+                server = await isV1User();
             }
             catch (Exception)
             {
                 // No answer from the server: it does not say the user pays.
-            }
-            return Decide(created, server?.Result == true);
-        }
-
-        // The same check without the loading indicator.
-        public async Task<bool> CanGoFurtherWithoughtLoader()
-        {
-            var created = AccountCreationDate();
-            BooleanModel server = null;
-            try
-            {
-                server = await SolmeVelRestClient.Instance.IsV1UserWithoutLoader();
-            }
-            catch (Exception)
-            {
             }
             return Decide(created, server?.Result == true);
         }
