@@ -43,13 +43,7 @@ namespace SolmeVel.Screens.Workouts
 
         async void Back_Clicked(object sender, EventArgs e) => await PagesFactory.PopAsync();
 
-        void UpdateOneRM(WorkoutLogSerieModelRef model, MultiUnityWeight weight, int reps)
-        {
-            model.Weight = weight;
-            model.Reps = reps;
-            UpdateWeoghtRepsMessageTapped(model);
-            ExerciseListView.IsCellUpdated = !ExerciseListView.IsCellUpdated;
-        }
+        void UpdateOneRM(WorkoutLogSerieModelRef model, MultiUnityWeight weight, int reps) => WorkoutSetRows.Edited(ExerciseListView, model, weight, reps);
 
         void DeleteSetMessageTapped(WorkoutLogSerieModelRef model) => WorkoutSetRows.Delete(exerciseItems, model);
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
+using SolmeVel.Layout;
 using SolmeVelWebApiSharedModel;
 
 namespace SolmeVel.Screens.Workouts
@@ -63,6 +64,15 @@ namespace SolmeVel.Screens.Workouts
             if (set.IsNext && decimal.TryParse(set.WeightDouble, NumberStyles.Number, CultureInfo.InvariantCulture, out var weight))
                 App.PCWeight = weight;
             Save();
+        }
+
+        // The set's weight and reps were edited in its cell: it takes them and the list redraws.
+        public static void Edited(SolmeVelListViewCache list, WorkoutLogSerieModelRef set, MultiUnityWeight weight, int reps)
+        {
+            set.Weight = weight;
+            set.Reps = reps;
+            WeightRepsEdited(set);
+            list.IsCellUpdated = !list.IsCellUpdated;
         }
 
         public static void Renumber(ExerciseWorkSetsModel exercise)
