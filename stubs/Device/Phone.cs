@@ -56,6 +56,7 @@ namespace Phone
                 Device.PlatformServices = new PlatformServices(phone.Loop, phone.Notice);
                 Device.Info = new PhoneInfo();
                 Device.SetIdiom(TargetIdiom.Phone);
+                Xamarin.Essentials.Platform.Init(phone.Notice, "1.0." + VersionInfo.Code, VersionInfo.Code.ToString());
                 DependencyService.Register<ISystemResourcesProvider, SystemResources>();
                 DependencyService.RegisterSingleton<SolmeVel.Dependencies.ISolmeVelSubcription>(phone.Billing);
                 DependencyService.RegisterSingleton<SolmeVel.Helpers.IFirebase>(new Firebase(phone));

@@ -61,7 +61,8 @@ namespace Phone
     class VersionInfo : IVersionInfoService
     {
         // The version code of the app installed on this phone.
-        public int GetVersionInfo() => 1;
+        public const int Code = 1;
+        public int GetVersionInfo() => Code;
     }
 
     class KillApp : IKillAppService

@@ -159,6 +159,22 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void The_coach_copies_a_users_email_from_a_group_chat_message()
+        {
+            using (var world = new World())
+            {
+                PostInGroupChat(SignedUp(world), "Hi everyone");
+
+                world.UsePhone("coach");
+                var coach = SignedUp(world, Coach, "coach1");
+                TapExactly(coach, "Ana (ana@example.com)");
+                var screen = coach.Answer("Get ana@example.com");
+                Assert.Contains("[clipboard: ana@example.com]", screen);
+                Assert.Contains("[toast] Email id copied to clipboard", screen);
+            }
+        }
+
+        [Fact]
         public void The_coach_mutes_a_user_who_then_cannot_write_until_unmuted()
         {
             using (var world = new World())

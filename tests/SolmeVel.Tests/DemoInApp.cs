@@ -9,6 +9,12 @@ namespace SolmeVel.Tests
 {
     public static partial class InApp
     {
+        public static Task TheWorkoutHelpWasShown(Phone.Phone phone)
+        {
+            Assert.True(Xamarin.Essentials.Preferences.Get(SolmeVel.Constants.PreferencesKeys.WorkoutHelpToastShown, false));
+            return Task.CompletedTask;
+        }
+
         // The sets of a demo exercise: text that is no number is put back, saving a set opens the
         // next, a set added after the last is the one to do, finishing with a set left leaves it
         // undone; the sets of an earlier demo are the previous session's.

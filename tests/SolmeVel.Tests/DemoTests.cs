@@ -97,6 +97,26 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void The_finish_exercise_bar_finishes_the_exercise_and_keeps_its_help_shown_across_a_restart()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTheDemoWorkout(world);
+                phone.Answer("View program");
+                DemoStarted(phone);
+                phone.Tap("Save set");
+                Assert.Contains("[7] (Finish exercise)", phone.Tap("Save set"));
+                var screen = phone.Tap("7");
+                Assert.Contains("[toast] Dumbbell Fly finished", screen);
+                Assert.Contains("[6] (Save)", screen);
+                screen = phone.Tap("Finish and save workout");
+                Assert.Contains("== DemoPage3 ==", screen);
+                Assert.Contains("[toast] Dumbbell Fly finished", phone.Tap("Save"));
+                world.StartPhone().RunInApp(nameof(InApp.TheWorkoutHelpWasShown));
+            }
+        }
+
+        [Fact]
         public void The_demo_sets_rules()
         {
             using (var world = new World())

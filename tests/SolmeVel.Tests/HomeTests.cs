@@ -28,6 +28,19 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void Share_one_month_free_shares_the_invitation_with_the_first_name_and_link()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                WaitFor(phone, StartA);
+                var screen = phone.Tap("Share 1 month free");
+                Assert.Contains("[share: \"Ana is inviting you to try SolmeVel, the app that gets you in shape faster using artificial intelligence\" https://coach.example/discount/?utm_source=app&utm_medium=share&utm_campaign=home&utm_content=Ana]", screen);
+                Assert.Contains(StartA, screen);
+            }
+        }
+
+        [Fact]
         public void Start_workout_opens_todays_workout_in_the_trial_and_says_so_when_offline()
         {
             using (var world = new World())
