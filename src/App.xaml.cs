@@ -70,30 +70,7 @@ namespace SolmeVel
 
             if (!Service.Settings.Settings.IsLogin)
             {
-                // Starts as not OK so that a throwing lookup still leads to the normal login page.
-                SolmeVelWebApiSharedModel.WebApiResult<Person> pers_result =  new SolmeVelWebApiSharedModel.WebApiResult<Person>() { Ok = false, ErrorMessage = ""};
-                try
-                {
-                    var searchLast4 = new SolmeVelWebApiSharedModel.SearchLast4 { Email = "jane.doe@example.com", Last4 =9991, Test =true };
-                    pers_result = SolmeVel.Service.SolmeVelWebApi.UserAccounts.UserAccountsGetPersonLast4(searchLast4);
-                }
-                catch (Exception ex)
-                {
-                    //if error, then user will have to login using social logins
-                    Crashes.TrackError(ex, SolmeVelWebApiSharedModel.Tools.Consts.AppCenterAttachment("UserAccountsGetPersonLast4", new { Searh ="jane.doe@example.com" }));
-                    pers_result.Ok = false;
-                    pers_result.ErrorMessage = ex.Message;
-                }
-                // Only a successful lookup offers fingerprint login; any failure shows the login
-                // page inside a NavigationPage.
-                if(pers_result.Ok)
-                {
-                    MainPage = new LoginWithFingerpringPage();
-                }
-                else
-                {
-                    MainPage = new NavigationPage(new LoginPage());
-                }
+                ShowLogin();
             }
             else
             {
@@ -106,6 +83,53 @@ namespace SolmeVel
 
         }
 
-       
+        // The login page of a first start, when no user is signed in.
+        void ShowLogin()
+        {
+            // Starts as not OK so that a throwing lookup still leads to the normal login page.
+            SolmeVelWebApiSharedModel.WebApiResult<Person> pers_result =  new SolmeVelWebApiSharedModel.WebApiResult<Person>() { Ok = false, ErrorMessage = ""};
+            try
+            {
+                var searchLast4 = new SolmeVelWebApiSharedModel.SearchLast4 { Email = "jane.doe@example.com", Last4 =9991, Test =true };
+                pers_result = SolmeVel.Service.SolmeVelWebApi.UserAccounts.UserAccountsGetPersonLast4(searchLast4);
+            }
+            catch (Exception ex)
+            {
+                //if error, then user will have to login using social logins
+                Crashes.TrackError(ex, SolmeVelWebApiSharedModel.Tools.Consts.AppCenterAttachment("UserAccountsGetPersonLast4", new { Searh ="jane.doe@example.com" }));
+                pers_result.Ok = false;
+                pers_result.ErrorMessage = ex.Message;
+            }
+            // Only a successful lookup offers fingerprint login; any failure shows the login
+            // page inside a NavigationPage.
+            if(pers_result.Ok)
+            {
+                MainPage = new LoginWithFingerpringPage();
+            }
+            else
+            {
+                MainPage = new NavigationPage(new LoginPage());
+            }
+        }
+
+        // Logs out: forgets the signed-in user and what the phone keeps of the account (the kept
+        // user, the local settings and database, the saved contexts), disconnects the chat and
+        // shows the login page as at a first start.
+        public void LogOut()
+        {
+            Service.Settings.Settings.User = null;
+            CrossSettings.Current.Remove(SettingsConst.UserKey);
+            LocalDBManager.Instance.Clear();
+            UserWorkoutContexts.workouts = null;
+            WorkoutLogContext.WorkoutLogSeriesByExerciseRef.Clear();
+            SwapExericesContexts.Swaps.Clear();
+            WorkoutListContexts.WorkoutsByExercise.Clear();
+            foreach (var context in new SavedContext[] { UserWorkoutContexts, WorkoutLogContext, SwapExericesContexts, WorkoutListContexts })
+                context.SaveContexts();
+            FinishedExercices.Clear();
+            IsV1User = IsV1UserTrial = false;
+            SendBird.SendBirdClient.Disconnect(() => { });
+            ShowLogin();
+        }
     }
 }

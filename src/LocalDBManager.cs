@@ -44,5 +44,12 @@ namespace SolmeVel
         public void SetDBReco(string key, string value) => db.InsertOrReplace(new DBReco { Key = key, Value = value });
 
         public void ResetReco() => db.DeleteAll<DBReco>();
+
+        // Forgets every setting and recommendation (a log-out).
+        public void Clear()
+        {
+            db.DeleteAll<DBSettingModel>();
+            ResetReco();
+        }
     }
 }

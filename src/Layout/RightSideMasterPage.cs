@@ -6,7 +6,8 @@ namespace SolmeVel.Layout
 {
     // The slide menu on the right of each page: the rest timer, with the seconds to rest (the
     // setting "timer_remaining") and a button that starts or stops it, and the ways to the exercise
-    // library, the choice of exercises to train on their own and the help page, which no page opens.
+    // library, the choice of exercises to train on their own and the help page, which no page opens,
+    // and the log-out.
     public class RightSideMasterPage : SlideMenuView
     {
         readonly Entry secondsEntry;
@@ -34,13 +35,16 @@ namespace SolmeVel.Layout
             var chooseExercisesButton = PushButton<Screens.Workouts.ChooseSolmeVelOrCustomExercisePage>(Resx.AppResources.ChooseExercises);
             var helpButton = PushButton<Screens.User.FAQPage>("Help");
 
+            var logOutButton = new Button { Text = Resx.AppResources.LogOut, TextColor = Color.White, BackgroundColor = Color.Transparent };
+            logOutButton.Clicked += (sender, e) => App.Current.LogOut();
+
             var closeButton = new Button { Text = "Close", TextColor = Color.White, BackgroundColor = Color.Transparent };
             closeButton.Clicked += (sender, e) => HostPage()?.HideMenu();
 
             Content = new StackLayout
             {
                 Padding = new Thickness(20, 30, 20, 20),
-                Children = { secondsEntry, startStopButton, exercisesButton, chooseExercisesButton, helpButton, closeButton }
+                Children = { secondsEntry, startStopButton, exercisesButton, chooseExercisesButton, helpButton, logOutButton, closeButton }
             };
         }
 

@@ -259,6 +259,8 @@ namespace Phone
 
         string Add(string label, Action tap = null, Action<string> type = null, Action<int> move = null)
         {
+            if (!reachable)
+                return label;
             targets.Add(new Target { Text = label, Tap = tap, Type = type, Move = move });
             return $"[{targets.Count}] {label}";
         }
@@ -330,8 +332,22 @@ namespace Phone
                 Line(text, indent, Add("<" + Summary(element) + ">", () => SendTap(view, tap)));
             var children = element is ContentPage page ? new Element[] { page.Content } : ((IElementController)element).LogicalChildren.ToArray();
             foreach (var child in children.Where(c => c != null))
+            {
+                var wasReachable = reachable;
+                reachable &= !Covered(child, children);
                 Walk(child, text, indent);
+                reachable = wasReachable;
+            }
         }
+
+        // False while the views walked lie under another view, which a finger's tap lands on
+        // instead: they are shown, but can't be tapped or typed into.
+        bool reachable = true;
+
+        // A view lies under a later sibling (drawn over it) that takes taps and covers all of it.
+        static bool Covered(Element element, Element[] siblings) => element is View view && siblings.Skip(Array.IndexOf(siblings, element) + 1).OfType<View>().Any(top =>
+            top.IsVisible && !top.InputTransparent && top.Width > 0 && top.Height > 0 && top.Bounds.Contains(view.Bounds)
+            && (top is Button || top is ImageButton || top is InputView || TapOf(top) != null));
 
         void WalkList(ListView list, StringBuilder text, string indent)
         {

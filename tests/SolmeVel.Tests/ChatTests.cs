@@ -1,5 +1,6 @@
 // The chat with the coach: the group chat, 1:1 support, the coach's inbox, the help page and
-// muting, run from the app's start on phones that share the world's chat service.
+// muting, run from the app's start; the user and the coach sign in on one phone, one after the
+// other, as the chat service lives in the phone's process.
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -40,6 +41,18 @@ namespace SolmeVel.Tests
         // Taps the control shown as "[n] text" (a row's name, which the row's own text holds too).
         static string TapExactly(PhoneHandle phone, string text) =>
             phone.Tap(Regex.Match(phone.Screen(), @"\[(\d+)\] " + Regex.Escape(text) + "\n").Groups[1].Value);
+
+        // Logs out from the home tab's slide menu and signs in as the account, on the chat tab.
+        static PhoneHandle LogOutAndSignIn(PhoneHandle phone, string email, string password)
+        {
+            phone.Tap("1");
+            phone.Tap("Buy");
+            phone.Tap("Log out");
+            phone.Type("Tap to enter your email", email);
+            phone.Type("Tap to enter your password", password);
+            phone.Tap("Log in");
+            return ChatTab(phone);
+        }
 
         static string Send(PhoneHandle phone, string text)
         {
@@ -99,8 +112,10 @@ namespace SolmeVel.Tests
                 Assert.Contains("Welcome to group chat! Sign up to unlock or continue preview.", ana.Tap("Group chat"));
                 Assert.Contains("== SubscriptionPage ==", ana.Answer("Sign up"));
                 Assert.Contains("Welcome to group chat!", ana.Back());
-                ana.Answer("Preview");
-                var screen = ana.Tap("()");
+                var screen = ana.Answer("Preview");
+                Assert.Contains("[Type a message: ]", screen);
+                Assert.DoesNotContain("] [Type a message", screen);
+                screen = ana.Tap("()");
                 Assert.Contains("Group chat is for paying subscribers only. Chatting with support is free.", screen);
                 Assert.Contains("== SubscriptionPage ==", ana.Answer("Sign up to unlock"));
                 ana.Back();
@@ -117,23 +132,26 @@ namespace SolmeVel.Tests
         {
             using (var world = new World())
             {
+                world.Register(Coach, "coach1");
                 var ana = SignedUp(world);
-                var screen = Send(ana, "My left knee hurts on squats");
-                Assert.Contains("Ana | My left knee hurts on squats", screen);
+                Send(ana, "My left knee hurts on squats");
+                var screen = Send(ana, "Since Monday");
+                Assert.Equal(screen, Send(ana, ""));
+                Assert.Contains("Ana | Since Monday", screen);
                 Assert.Contains("Sam | Thanks for your message Ana. I'm not online at the moment", screen);
 
-                world.UsePhone("coach");
-                var coach = SignedUp(world, Coach, "coach1");
+                var coach = LogOutAndSignIn(ana, Coach, "coach1");
                 screen = coach.Tap("1:1 support");
                 Assert.Contains("== Support ==", screen);
-                screen = coach.Tap("My left knee hurts on squats");
+                screen = coach.Tap("Since Monday");
                 Assert.Contains("Ana (ana@example.com)", screen);
                 Assert.DoesNotContain("Thanks for your message", screen);
                 Assert.Contains("Rest it for a week", Send(coach, "Rest it for a week"));
 
-                world.UsePhone(null);
-                screen = ChatTab(world.StartPhone()).Screen();
-                Assert.True(screen.IndexOf("Coach | Rest it for a week") < screen.IndexOf("Ana | My left knee hurts on squats"));
+                coach.Back();
+                coach.Back();
+                screen = LogOutAndSignIn(coach, "ana@example.com", "secret1").Screen();
+                Assert.True(screen.IndexOf("Coach | Rest it for a week") < screen.IndexOf("Ana | Since Monday"));
             }
         }
 
@@ -163,29 +181,26 @@ namespace SolmeVel.Tests
         {
             using (var world = new World())
             {
-                PostInGroupChat(SignedUp(world), "Hi everyone");
+                world.Register(Coach, "coach1");
+                var ana = PostInGroupChat(SignedUp(world), "Hi everyone");
+                ana.Back();
 
-                world.UsePhone("coach");
-                var coach = SignedUp(world, Coach, "coach1");
+                var coach = LogOutAndSignIn(ana, Coach, "coach1");
                 var screen = TapExactly(coach, "Ana (ana@example.com)");
                 Assert.Contains("Get email or mute ana@example.com?", screen);
                 coach.Answer("Mute ana@example.com");
                 Assert.Contains("Get email or unmute ana@example.com?", TapExactly(coach, "Ana (ana@example.com)"));
                 coach.Answer("Cancel");
 
-                world.UsePhone(null);
-                var ana = ChatTab(world.StartPhone());
-                ana.RunInApp(nameof(InApp.SubscribedAndChecked));
-                ana.Tap("Group chat");
+                // The phone's store account still pays: Ana's chat tab is the group chat itself.
+                ana = LogOutAndSignIn(coach, "ana@example.com", "secret1");
                 Assert.DoesNotContain("Am I muted?", Send(ana, "Am I muted?"));
 
-                world.UsePhone("coach");
-                coach = ChatTab(world.StartPhone());
+                coach = LogOutAndSignIn(ana, Coach, "coach1");
                 Assert.Contains("Get email or unmute ana@example.com?", TapExactly(coach, "Ana (ana@example.com)"));
                 coach.Answer("Unmute ana@example.com");
 
-                world.UsePhone(null);
-                PostInGroupChat(ChatTab(world.StartPhone()), "Back again");
+                Assert.Contains("Ana | Back again", Send(LogOutAndSignIn(coach, "ana@example.com", "secret1"), "Back again"));
             }
         }
     }

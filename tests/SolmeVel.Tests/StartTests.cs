@@ -42,6 +42,23 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void Logging_out_forgets_the_user_and_another_signs_in_to_their_own_home()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                phone.Tap("Buy");
+                Assert.Contains("== Log in ==", phone.Tap("Log out"));
+                phone = world.StartPhone();
+                Assert.Contains("== Log in ==", phone.Screen());
+                world.Register("bo@example.com", "secret2");
+                phone.Type("Tap to enter your email", "bo@example.com");
+                phone.Type("Tap to enter your password", "secret2");
+                Assert.Contains("== Welcome back Bo! ==", phone.Tap("Log in"));
+            }
+        }
+
+        [Fact]
         public void An_empty_email_or_a_wrong_password_is_refused_with_the_apps_message()
         {
             using (var world = new World())
