@@ -344,9 +344,10 @@ namespace Phone
         // instead: they are shown, but can't be tapped or typed into.
         bool reachable = true;
 
-        // A view lies under a later sibling (drawn over it) that takes taps and covers all of it.
+        // A view lies under a later sibling (drawn over it) that takes taps (enabled, not input
+        // transparent) and covers all of it.
         static bool Covered(Element element, Element[] siblings) => element is View view && siblings.Skip(Array.IndexOf(siblings, element) + 1).OfType<View>().Any(top =>
-            top.IsVisible && !top.InputTransparent && top.Width > 0 && top.Height > 0 && top.Bounds.Contains(view.Bounds)
+            top.IsVisible && top.IsEnabled && !top.InputTransparent && top.Width > 0 && top.Height > 0 && top.Bounds.Contains(view.Bounds)
             && (top is Button || top is ImageButton || top is InputView || TapOf(top) != null));
 
         void WalkList(ListView list, StringBuilder text, string indent)
