@@ -111,6 +111,28 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void Back_from_the_end_and_finished_again_the_sets_are_sent_once()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTheAppsExercises(world);
+                phone.Tap("Chest");
+                phone.Tap("Dumbbell Bench Press");
+                phone.Tap("Begin exercise");
+                phone.Tap("Save set");
+                phone.Tap("Hide");
+                phone.Tap("Finish exercise");
+                phone.Answer("Finish and save");
+                Shown(phone, "Today's max estimate: 6.50 kg");
+                Assert.DoesNotContain("row: Set 1", phone.Back());
+                phone.Tap("Finish exercise");
+                phone.Answer("Finish and save");
+                Shown(phone, "Today's max estimate: 6.50 kg");
+                Assert.Single(world.ServerUser(Email).Sets, s => s.ExerciseId == 202);
+            }
+        }
+
+        [Fact]
         public void A_timed_exercise_counts_down_its_seconds_when_the_rest_is_over()
         {
             using (var world = new World())
@@ -167,6 +189,37 @@ namespace SolmeVel.Tests
                 Assert.Contains("== Exercises ==", screen);
                 Assert.DoesNotContain("Hip bridge", phone.Tap("Legs"));
                 Assert.Empty(world.ServerUser(Email).Exercises);
+            }
+        }
+
+        [Fact]
+        public void Own_exercises_made_in_the_library_are_listed_under_custom_and_a_tap_trains_one()
+        {
+            using (var world = new World())
+            {
+                var phone = InTheLibrary(world);
+                foreach (var name in new[] { "Hip thrust", "Nordic curl" })
+                {
+                    phone.Tap("PlusBlack.png");
+                    phone.Answer(name);
+                    phone.Answer("No");
+                    phone.Tap("Medium");
+                    phone.Answer("Legs");
+                    phone.Answer("Both sides together");
+                    phone.Answer("Reps");
+                    phone.Back();
+                }
+                phone.Back();
+                phone.Tap("Buy");
+                phone.Tap("Choose exercises");
+                phone.Tap("Custom");
+                var screen = phone.Tap("Legs");
+                Assert.Contains("row: Hip thrust", screen);
+                Assert.Contains("row: Nordic curl", screen);
+                Assert.DoesNotContain("row: Squat", screen);
+                screen = phone.Tap("Nordic curl");
+                Assert.Contains("== Nordic curl ==", screen);
+                Assert.Contains("(Begin exercise)", screen);
             }
         }
 

@@ -19,9 +19,8 @@ namespace SolmeVel.Tests
         // The screen once it shows text: the page's tips open a moment after what shows them.
         static string Shown(PhoneHandle phone, string text) => phone.WaitFor(2, text);
 
-        // The end of the exercise, then "Next exercise" (the workout opens its next exercise). Done
-        // for the first time, the exercise has fewer than the three sessions the end page compares:
-        // it shows the connection alert.
+        // The end of the exercise, its tip seen, then "Next exercise" (the workout opens its next
+        // exercise).
         static string NextExercise(PhoneHandle phone)
         {
             for (int i = 0; i < 20; i++)
@@ -29,8 +28,6 @@ namespace SolmeVel.Tests
                 var screen = phone.Screen();
                 if (screen.Contains("(Got it)"))
                     phone.Answer("Got it");
-                else if (screen.Contains("Please check your internet connection"))
-                    phone.Answer("OK");
                 else if (i > 3)
                     break;
                 Thread.Sleep(100);
@@ -43,6 +40,20 @@ namespace SolmeVel.Tests
         {
             Assert.Contains("How much can you Squat very easily 6 times?", phone.Tap("Squat"));
             return phone.Answer("60");
+        }
+
+        // The exercise's sets saved until all are done (no reps in reserve given), then finished:
+        // the end of the exercise once it shows today's result.
+        static string AllSetsDoneAndFinished(PhoneHandle phone)
+        {
+            for (var screen = phone.Tap("Save set"); !screen.Contains("All sets done—finish exercise?"); screen = phone.Tap("Save set"))
+            {
+                if (screen.Contains("How many more reps could you have done?"))
+                    phone.Answer("Skip");
+                phone.Tap("Hide");
+            }
+            phone.Answer("Finish exercise");
+            return Shown(phone, "Today's max estimate:");
         }
 
         [Fact]
@@ -210,6 +221,43 @@ namespace SolmeVel.Tests
                 Assert.Contains("Finish and save workout?", phone.Tap("Finish and save workout"));
                 Assert.Contains("== Bench Press ==", phone.Answer("Finish and save"));
                 Assert.Contains("== Exercises ==", NextExercise(phone));
+                phone.RunInApp(nameof(InApp.BenchPressIsOnTheServer));
+            }
+        }
+
+        [Fact]
+        public void The_end_of_an_exercise_shows_progress_against_its_last_session_and_a_new_exercise_todays_result_alone()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                phone.RunInApp(nameof(InApp.SquatTrainedBefore));
+                phone.RunInApp(nameof(InApp.TipsAlreadySeen));
+                phone.RunInApp(nameof(InApp.StartTodaysWorkout));
+                phone.Tap("Squat");
+                var screen = AllSetsDoneAndFinished(phone).Replace("\r", "");
+                Assert.Contains("Your strength has gone up and you have set a new record!", screen);
+                Assert.Contains("Previous max estimate: 76.00 kg\nProgress:", screen);
+                Assert.Contains("Bench Press setup", NextExercise(phone));
+                phone.Answer("50");
+                screen = AllSetsDoneAndFinished(phone);
+                Assert.Contains("== Bench Press ==", screen);
+                Assert.DoesNotContain("Previous max estimate", screen);
+                Assert.DoesNotContain("Progress", screen);
+            }
+        }
+
+        [Fact]
+        public void An_exercise_finished_on_its_own_page_is_saved_and_ends_with_todays_result()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTodaysWorkout(world, nameof(InApp.OpenTheExerciseLibraryWithTheseSettings));
+                phone.Tap("Chest");
+                phone.Tap("Bench Press");
+                phone.Tap("Bench Press");
+                phone.Answer("50");
+                Assert.Contains("== Bench Press ==", AllSetsDoneAndFinished(phone));
                 phone.RunInApp(nameof(InApp.BenchPressIsOnTheServer));
             }
         }

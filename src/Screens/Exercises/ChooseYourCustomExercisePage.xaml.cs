@@ -179,7 +179,7 @@ namespace SolmeVel.Screens.Exercises
             }
 
             // Id -1 marks the row that starts creating a new exercise. Tapping a regular exercise
-            // when there is no SwapContext does nothing.
+            // when there is no SwapContext trains it.
             if (((ExerciceModel)e.Item).Id != -1) // Not an Add new exercise row
             {
                 if (CurrentLog.Instance.SwapContext != null)
@@ -211,7 +211,10 @@ namespace SolmeVel.Screens.Exercises
 
                         CurrentLog.Instance.SwapContext = null;
                     });
+                    return;
                 }
+                CurrentLog.Instance.IsFromExercise = true;
+                await RunExercise((ExerciceModel)e.Item);
             }
             else
             {
@@ -398,8 +401,9 @@ namespace SolmeVel.Screens.Exercises
 
             ExeList.Clear();
 
-            // Iterates a copy, so additions to exercises made later do not change this pass.
-            var exos = exercises.ToList();
+            // Every exercise in a swap, one's own otherwise. Iterates a copy, so additions to
+            // exercises made later do not change this pass.
+            var exos = exercises.Where(x => CurrentLog.Instance.SwapContext != null || !x.IsSystemExercise).ToList();
 
             // During a swap with a known source body part, the list shows exactly two sections:
             // the source part expanded, and everything else collapsed and sorted by BodyPartId.

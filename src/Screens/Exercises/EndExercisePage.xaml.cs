@@ -149,9 +149,11 @@ namespace SolmeVel.Screens.Exercises
             lblResult3.IsVisible = true;
             lblResult4.IsVisible = true;
             lblResult6.IsVisible = true;
-            // Cleared first so a chart from an earlier exercise is not shown if building the new
-            // one fails.
+            // Cleared first so the chart, results and share of an earlier exercise are not shown
+            // while the new ones load, or if building them fails.
             plotView.Model = null;
+            lblResult1.Text = lblResult2.Text = lblResult21.Text = lblResult3.Text = lblResult4.Text = lblResult6.Text = "";
+            FbShare.IsVisible = false;
             Title = CurrentLog.Instance.ExerciseLog.Exercice.Label;
             if (CurrentLog.Instance.EndExerciseActivityPage.FullName.Contains("DemoWorkoutPage"))
             {
@@ -323,10 +325,12 @@ namespace SolmeVel.Screens.Exercises
                 var maxDate = _lastWorkoutLog.Max(p => p.OneRMDate);
 
                 var max1RM = _lastWorkoutLog.First(p => p.OneRMDate == maxDate);
-                // Takes the first entry dated strictly between the oldest and newest dates. This
-                // needs at least three distinct dates. With fewer, First() throws and the outer
-                // catch shows the connection alert.
-                var lastMax1RM =_lastWorkoutLog.Where(p => p.OneRMDate > minDate && p.OneRMDate < maxDate).First();
+                // The previous session is the newest entry before today's. After a first session
+                // there is none: today's result shows alone (the rest is hidden), compared with
+                // itself.
+                var lastMax1RM = _lastWorkoutLog.Where(p => p.OneRMDate < maxDate).OrderByDescending(p => p.OneRMDate).FirstOrDefault();
+                lblResult2.IsVisible = lblResult3.IsVisible = lblResult4.IsVisible = lastMax1RM != null;
+                lastMax1RM = lastMax1RM ?? max1RM;
                 var min1RM = _lastWorkoutLog.Where(p => p.OneRMDate == minDate).First();
                
                 var max1rmresult = LocalDBManager.Instance.GetDBSetting("massunit").Value == "kg" ? max1RM.OneRM.Kg : max1RM.OneRM.Lb;
@@ -337,8 +341,8 @@ namespace SolmeVel.Screens.Exercises
                 {
                     lblResult1.Text = String.Format("{0} {1}!", AppResources.Congratulations, LocalDBManager.Instance.GetDBSetting("firstname").Value);
                     lblResult2.Text = AppResources.YourStrengthHasGoneUp;
-                    // A new record means today beats both the middle entry and the oldest one, not
-                    // just the previous session.
+                    // A new record means today beats both the previous session and the oldest
+                    // one charted.
                     if (max1rmresult > previousmax1rmresult && max1rmresult > minmax1rmresult)
                     {
                         lblResult2.Text = AppResources.YourStrengthHasGoneUpAndYouHaveSetaNewRecord;

@@ -68,8 +68,10 @@ namespace SolmeVel.Screens.Exercises
             LocalDBManager.Instance.SetDBReco("NbRepsGeneratedTime" + exercise.Id + "RestPause", DateTime.Now.AddDays(-1).ToString());
             if (Timer.Instance.State == "RUNNING")
                 await Timer.Instance.StopTimer();
-            // The next time the exercise is done starts with no sets, on its first side.
+            // The next time the exercise is done starts with no sets, on its first side; the sets
+            // sent are not sent again when the page is finished once more.
             CurrentLog.Instance.WorkoutLogSeriesByExercise.Remove(exercise.Id);
+            workoutLogSerieModel.Clear();
             Side1SetworkoutLogSerieModel = null;
             isFirstSide = isSecondSide = false;
             await PagesFactory.PushAsync<EndExercisePage>(false);

@@ -246,7 +246,7 @@ namespace SolmeVel.Screens.Workouts
                 {
                     if (ok)
                     {
-                        PushToDataServer(model);
+                        SaveSerie(model);
                     }
                 }
             };

@@ -527,7 +527,7 @@ namespace SolmeVel.Screens.Workouts
                             {
                                 if (ok == true)
                                 {
-                                    PushToDataServer(item);
+                                    SaveSerie(item);
                                 }
                             }
                         };
