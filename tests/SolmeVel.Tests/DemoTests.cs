@@ -37,7 +37,7 @@ namespace SolmeVel.Tests
         // exercise (Dumbbell Fly) open on its sets, the set to do first.
         static string DemoStarted(PhoneHandle phone)
         {
-            var screen = phone.Tap("Bodyweight Squat");
+            var screen = phone.Tap("Push-Up");
             Assert.Contains("== DemoWorkoutPage ==", screen);
             Assert.Contains("Try a workout", screen);
             screen = phone.Tap("list");
@@ -56,7 +56,7 @@ namespace SolmeVel.Tests
                 var phone = OnTheDemoWorkout(world);
                 var screen = phone.Answer("View program");
                 Assert.Contains("== CyravioDemoWorkoutExercisePage ==", screen);
-                Assert.Contains("-- 1 of 4 | Bodyweight Squat", screen);
+                Assert.Contains("-- 1 of 4 | Push-Up", screen);
                 screen = DemoStarted(phone);
                 Assert.Contains("-- Interval set", screen);
                 Assert.Equal(3, Count(screen, "-- Test"));

@@ -56,6 +56,56 @@ namespace SolmeVel.Tests
             return phone.Tap("Got it");
         }
 
+        // From the program page to the new account's home, past its walkthrough.
+        static string CreateAccount(PhoneHandle phone, string name)
+        {
+            phone.Tap("I understand");
+            phone.Type("Tap to enter your first name", name);
+            phone.Tap("Next");
+            phone.Type("Tap to enter your email", name.ToLower() + "@example.com");
+            phone.Type("Tap to create your password", "secret1");
+            phone.Tap("Create account");
+            WaitFor(phone, "Custom program ready!");
+            return phone.Answer("Skip");
+        }
+
+        [Fact]
+        public void A_new_account_starts_on_the_suggested_program_with_its_first_workout_next()
+        {
+            using (var world = new World())
+            {
+                foreach (var (years, place, program, id, workout) in new[] {
+                    ("More than 3 years", "Gym", "[Gym] Up/Low Split Level 2", 16L, "[Gym] Upper Body"),
+                    ("Less than 1 year", "Home gym (basic equipment)", "[Home] Full-Body Level 1", 17L, "[Home] Full-Body A"),
+                    ("1-3 years", "Home (bodyweight only)", "Bodyweight Level 2", 487L, "Bodyweight 3") })
+                {
+                    world.UsePhone("p" + id);
+                    var phone = world.StartPhone();
+                    Assert.Contains("Suggested program:\n" + program, AnswerAsMan(phone, years, place, "2.5", "Kg"));
+                    CreateAccount(phone, "P" + id);
+                    WaitFor(phone, $"Your first workout is {workout}.");
+                    Assert.Equal(id, world.ServerUser($"p{id}@example.com").ProgramId);
+                }
+            }
+        }
+
+        [Fact]
+        public void A_new_account_is_welcomed_and_a_sign_in_is_welcomed_back()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartPhone();
+                AnswerAsBeginner(phone);
+                Assert.Contains("tabs: [1] Welcome Eve!*  [2] Welcome Eve!", CreateAccount(phone, "Eve"));
+
+                world.UsePhone("other");
+                phone = world.StartPhone();
+                phone.Type("Tap to enter your email", "eve@example.com");
+                phone.Type("Tap to enter your password", "secret1");
+                Assert.Contains("tabs: [1] Welcome back Eve!*  [2] Welcome back Eve!", phone.Tap("Log in"));
+            }
+        }
+
         [Fact]
         public void A_new_user_answers_the_questions_and_creates_an_account_home_greets_them_and_their_settings_are_those_chosen()
         {
@@ -70,7 +120,7 @@ namespace SolmeVel.Tests
                 phone.Type("Tap to create your password", "secret1");
                 phone.Tap("Create account");
                 WaitFor(phone, "Custom program ready!");
-                Assert.Contains("== Welcome back Dan! ==", phone.Answer("Skip"));
+                Assert.Contains("== Welcome Dan! ==", phone.Answer("Skip"));
 
                 var user = world.ServerUser("dan@example.com");
                 Assert.Equal(("Dan", "lb", 5, 12), (user.Account.Firstname, user.MassUnit, user.RepsMinimum, user.RepsMaximum));

@@ -841,7 +841,7 @@ namespace SolmeVel.Screens.User
 
                 var name = LocalDBManager.Instance.GetDBSetting("firstname").Value;
 
-                Title = "Welcome back " + name + "!";
+                Title = (App.IsNewUser ? AppResources.Welcome : AppResources.WelcomeBack) + " " + name + "!";
 
                 var workouts = ((App)App.Current).UserWorkoutContexts.workouts;
                 bool isProgress = false;

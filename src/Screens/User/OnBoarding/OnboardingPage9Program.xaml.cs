@@ -124,35 +124,47 @@ namespace SolmeVel.Screens.User.OnBoarding
 					}
 
 					string GetProgram = "";
+					// The program's first workout, which the account made at the end of the
+					// onboarding does first (WelcomePage).
+					long firstWorkoutId = 0;
 					switch (_programId)
 					{
 						case 10:
 							GetProgram = "[Gym] Full-Body Level 1";
+							firstWorkoutId = 108;
 							break;
 						case 15:
 							GetProgram = "[Gym] Up/Low Split Level 1";
+							firstWorkoutId = 114;
 							break;
 						case 16:
 							GetProgram = "[Gym] Up/Low Split Level 2";
+							firstWorkoutId = 110;
 							break;
 						case 17:
 							GetProgram = "[Home] Full-Body Level 1";
+							firstWorkoutId = 112;
 							break;
 						case 21:
 							GetProgram = "[Home] Up/Low Split Level 1";
+							firstWorkoutId = 116;
 							break;
 						case 22:
 							GetProgram = "[Home] Up/Low Split Level 2";
+							firstWorkoutId = 118;
 							break;
 						case 487:
 							GetProgram = "Bodyweight Level 2";
+							firstWorkoutId = 12647;
 							break;
 						case 488:
 							GetProgram = "Bodyweight Level 1";
+							firstWorkoutId = 12645;
 							break;
 					}
 
 					lblLevel.Text = GetProgram;
+					LocalDBManager.Instance.SetDBSetting("recommendedWorkoutId", firstWorkoutId.ToString());
 
 					// The schedule depends only on experience, not on place. "less1year",
 					// "beginner" or any other value gets the three-day full-body week, even for a

@@ -16,7 +16,8 @@ using Xamarin.Forms.Xaml;
 namespace SolmeVel.Screens.User.OnBoarding
 {
     // The end of the onboarding: the new user's account is created with an email and a password,
-    // its settings on the server are the answers kept in the local settings, and home opens.
+    // its settings and program on the server are the answers kept in the local settings, and home
+    // opens for the new user.
     // Reached from "Already have an account?" (App.displayCreateNewAccount), it signs in instead
     // and offers to create a new account.
     [XamlCompilation(XamlCompilationOptions.Compile)]
@@ -97,6 +98,7 @@ namespace SolmeVel.Screens.User.OnBoarding
             {
                 Crashes.TrackError(ex, SolmeVelWebApiSharedModel.Tools.Consts.AppCenterAttachment("SendAnswers", new { EmailAddress = email }));
             }
+            App.IsNewUser = App.IsNewFirstTime = true;
             Application.Current.MainPage = new MainHomePage();
             // Set by the first-name page: the home page shows its walkthrough to the new user.
             if (CurrentLog.Instance.ShowWelcomePopUp)
@@ -140,6 +142,16 @@ namespace SolmeVel.Screens.User.OnBoarding
             db.SetDBSetting("Plate", equipment.IsPlateEnabled ? "true" : "false");
             db.SetDBSetting("Pully", equipment.IsPullyEnabled ? "true" : "false");
             await client.SetUserEquipmentSettings(equipment);
+
+            // The program page's suggestion: its first workout is next, which puts the account on
+            // that program; the app keeps the program and workout the server then holds.
+            await client.SaveWorkoutV2(long.Parse(db.GetDBSetting("recommendedWorkoutId").Value, CultureInfo.InvariantCulture));
+            var info = await client.GetUserProgramInfo();
+            db.SetDBSetting("recommendedWorkoutId", info.NextWorkoutTemplate.Id.ToString(CultureInfo.InvariantCulture));
+            db.SetDBSetting("recommendedWorkoutLabel", info.NextWorkoutTemplate.Label);
+            db.SetDBSetting("recommendedProgramId", info.RecommendedProgram.Id.ToString(CultureInfo.InvariantCulture));
+            db.SetDBSetting("recommendedProgramLabel", info.RecommendedProgram.Label);
+            db.SetDBSetting("recommendedRemainingWorkout", info.RecommendedProgram.RemainingToLevelUp.ToString(CultureInfo.InvariantCulture));
         }
     }
 }
