@@ -127,7 +127,7 @@ namespace SolmeVel
             foreach (var context in new SavedContext[] { UserWorkoutContexts, WorkoutLogContext, SwapExericesContexts, WorkoutListContexts })
                 context.SaveContexts();
             FinishedExercices.Clear();
-            IsV1User = IsV1UserTrial = false;
+            IsV1User = IsV1UserTrial = IsNewUser = IsNewFirstTime = false;
             SendBird.SendBirdClient.Disconnect(() => { });
             ShowLogin();
         }
