@@ -12,8 +12,8 @@ using Xamarin.Forms;
 namespace SolmeVel.Layout
 {
     // The base of the app's pages: a page with the slide menu (the rest timer) on its right, the
-    // rest timer's countdown in its toolbar, and the check that lets only paying and trial users
-    // on.
+    // rest timer's countdown in its toolbar, the chosen background image, and the check that lets
+    // only paying and trial users on.
     public class SolmeVelPage : MenuContainerPage
     {
         // The days a new account may use everything before it must subscribe.
@@ -29,6 +29,23 @@ namespace SolmeVel.Layout
         {
             _firebase = DependencyService.Get<IFirebase>();
             SlideMenu = new RightSideMasterPage();
+            // The pages that store a background choice tell it so.
+            HearBackground<MainPage>();
+            HearBackground<Screens.User.MainAIPage>();
+            HearBackground<Screens.User.SettingsPage>();
+            HearBackground<Screens.User.SettingsView>();
+            HearBackground<Screens.User.OnBoarding.OnboardingPage1Welcome>();
+        }
+
+        void HearBackground<TSender>() where TSender : class =>
+            MessagingCenter.Subscribe<TSender>(this, "BackgroundImageUpdated", _ => ShowBackground());
+
+        // The chosen background image (the setting BackgroundImage, a file name); without one the
+        // page's background stays blank, as it does for an image the phone doesn't have.
+        void ShowBackground()
+        {
+            var image = LocalDBManager.Instance.GetDBSetting("BackgroundImage")?.Value;
+            BackgroundImageSource = image == null ? null : ImageSource.FromFile(image);
         }
 
         // False for pages without the slide menu (onboarding).
@@ -76,6 +93,7 @@ namespace SolmeVel.Layout
                 HideTimerIcon();
             else
                 ShowTimerIcon();
+            ShowBackground();
             CustomOnAppearing();
         }
 

@@ -62,14 +62,15 @@ namespace SolmeVel.View
                 return;
             }
             KeepUser(result.Result);
-            Application.Current.MainPage = new MainHomePage();
+            KeepSettings(result.Result);
+            Application.Current.MainPage = new MainHomePage(result.Result.emailProvider == ProviderEmail.Space_Glow.EmailProvider);
         }
 
         // Keeps the signed-in user the way App restores it, and what the pages read of the
         // account in the local settings. The new account of the welcome page is kept this way too.
         public static void KeepUser(LoginSuccessResult account)
         {
-            var user = new MyMobileUser { Email = account.userName, AccessToken = account.access_token };
+            var user = new MyMobileUser { Email = account.userName, EmailProvider = account.emailProvider, AccessToken = account.access_token };
             Service.Settings.Settings.User = user;
             CrossSettings.Current.AddOrUpdateValue(SettingsConst.UserKey, JsonConvert.SerializeObject(user));
             AppCenter.SetUserId(user.Email);
@@ -78,12 +79,43 @@ namespace SolmeVel.View
             LocalDBManager.Instance.SetDBSetting("firstname", account.firstName);
             LocalDBManager.Instance.SetDBSetting("massunit", account.massUnit);
             LocalDBManager.Instance.SetDBSetting("creation_date", account.creationDate.ToUniversalTime().Ticks.ToString(System.Globalization.CultureInfo.InvariantCulture));
-            if (LocalDBManager.Instance.GetDBSetting("reprange") == null)
-            {
-                LocalDBManager.Instance.SetDBSetting("reprange", "BuildMuscle");
-                LocalDBManager.Instance.SetDBSetting("repsminimum", "5");
-                LocalDBManager.Instance.SetDBSetting("repsmaximum", "12");
-            }
+            LocalDBManager.Instance.SetDBSetting("gender", account.gender);
+        }
+
+        // The account's settings as the web API holds them (as the app last sent them), in the
+        // local settings the pages read; what it holds none of is left to the pages' defaults.
+        // A new account of the welcome page sends its onboarding's answers instead.
+        static void KeepSettings(LoginSuccessResult account)
+        {
+            var db = LocalDBManager.Instance;
+            var settings = account.settings;
+            var invariant = System.Globalization.CultureInfo.InvariantCulture;
+            string Text(bool value) => value ? "true" : "false";
+            var range = $"{account.repsMinimum}-{account.repsMaximum}";
+            db.SetDBSetting("reprange", range == "5-12" ? "BuildMuscle" : range == "8-15" ? "BuildMuscleBurnFat" : range == "12-20" ? "FatBurning" : "Custom");
+            db.SetDBSetting("repsminimum", account.repsMinimum.ToString(invariant));
+            db.SetDBSetting("repsmaximum", account.repsMaximum.ToString(invariant));
+            // True normal sets, false rest-pause, null pyramid (kept as normal sets).
+            db.SetDBSetting("SetStyle", settings.IsNormalSet == false ? "RestPause" : "Normal");
+            db.SetDBSetting("IsPyramid", Text(settings.IsNormalSet == null));
+            db.SetDBSetting("WorkSetCount", settings.SetCount?.ToString(invariant));
+            db.SetDBSetting("warmups", settings.WarmupsValue?.ToString(invariant));
+            // Weights in kg; an entry left empty is no setting.
+            if (settings.Increments != null)
+                db.SetDBSetting("workout_increments", settings.Increments.Kg.ToString(invariant));
+            if (settings.Max != null)
+                db.SetDBSetting("workout_max", settings.Max.Kg.ToString(invariant));
+            if (settings.Min != null)
+                db.SetDBSetting("workout_min", settings.Min.Kg.ToString(invariant));
+            if (settings.IsBackOffSet != null)
+                db.SetDBSetting("BackOffSet", Text(settings.IsBackOffSet.Value));
+            db.SetDBSetting("QuickMode", Text(settings.IsQuickMode));
+            db.SetDBSetting("Cardio", Text(settings.IsCardio));
+            db.SetDBSetting("Equipment", Text(account.equipment.IsEquipmentEnabled));
+            db.SetDBSetting("ChinUp", Text(account.equipment.IsChinUpBarEnabled));
+            db.SetDBSetting("Dumbbell", Text(account.equipment.IsDumbbellEnabled));
+            db.SetDBSetting("Plate", Text(account.equipment.IsPlateEnabled));
+            db.SetDBSetting("Pully", Text(account.equipment.IsPullyEnabled));
         }
     }
 }

@@ -249,6 +249,9 @@ namespace Phone
                 text.AppendLine("tabs: " + string.Join("  ", tabbed.Children.Select(tab =>
                     Add(tab.Title + (tab == tabbed.CurrentPage ? "*" : ""), tap: () => tabbed.CurrentPage = tab))));
             text.AppendLine($"== {top.Title ?? top.GetType().Name} ==" + (busy ? " (loading...)" : ""));
+            // The page's background image, by its name: the images themselves are not here.
+            if (top.BackgroundImageSource is FileImageSource background)
+                text.AppendLine("background: " + background.File);
             foreach (var item in chain.SelectMany(p => p.ToolbarItems))
                 text.AppendLine(Add(string.IsNullOrEmpty(item.Text) && item.IconImageSource != null ? $"(image {item.IconImageSource})" : $"({item.Text})", ((IMenuItemController)item).Activate));
             Walk(top, text, "");

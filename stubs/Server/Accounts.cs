@@ -14,6 +14,8 @@ namespace SolmeVelServer
         public string Salt { get; set; }
         public string PasswordHash { get; set; }
         public DateTime CreationDate { get; set; }
+        public string Gender { get; set; }
+        public string EmailProvider { get; set; }
     }
 
     public class Accounts
@@ -24,10 +26,10 @@ namespace SolmeVelServer
         static string Hash(string salt, string password) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(salt + password)));
 
         // Null when the email is taken.
-        public Account Create(string email, string firstname, string password, int last4)
+        public Account Create(string email, string firstname, string password, int last4, string gender = null, string emailProvider = null)
         {
             var salt = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
-            var account = new Account { Email = email.Trim(), Firstname = firstname, Last4 = last4, Salt = salt, PasswordHash = Hash(salt, password), CreationDate = DateTime.UtcNow };
+            var account = new Account { Email = email.Trim(), Firstname = firstname, Last4 = last4, Salt = salt, PasswordHash = Hash(salt, password), CreationDate = DateTime.UtcNow, Gender = gender, EmailProvider = emailProvider };
             return byEmail.TryAdd(account.Email, account) ? account : null;
         }
 

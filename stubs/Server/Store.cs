@@ -60,7 +60,8 @@ namespace SolmeVelServer
         public bool? IsBackOffSet;
         public bool IsQuickMode;
         public bool IsCardio;
-        public EquipmentModel Equipment = new EquipmentModel();
+        // As the app's settings start: no filter, all the equipment.
+        public EquipmentModel Equipment = new EquipmentModel { IsChinUpBarEnabled = true, IsPullyEnabled = true, IsPlateEnabled = true, IsDumbbellEnabled = true };
         public DateTime CreationDate;
         public int UtcOffsetMinutes;
         public bool IsPaid;

@@ -25,7 +25,7 @@ namespace SolmeVelServer
             {
                 if (string.IsNullOrWhiteSpace(model.EmailAddress) || string.IsNullOrEmpty(model.Password))
                     return new WebApiResult<LoginSuccessResult> { Ok = false, ErrorMessage = "An email and a password are needed." };
-                if (accounts.Create(model.EmailAddress, model.Firstname, model.Password, model.Last4) == null)
+                if (accounts.Create(model.EmailAddress, model.Firstname, model.Password, model.Last4, model.Gender, model.EmailProvider) == null)
                     return new WebApiResult<LoginSuccessResult> { Ok = false, ErrorMessage = "This email already has an account." };
                 return SignIn(store, model.EmailAddress, model.Password);
             });
@@ -55,7 +55,16 @@ namespace SolmeVelServer
                 return new WebApiResult<LoginSuccessResult> { Ok = false, ErrorMessage = "The email and password do not match." };
             var user = store.UserFor(store.Accounts.Find(email));
             lock (user)
-                return new WebApiResult<LoginSuccessResult> { Ok = true, Result = new LoginSuccessResult { access_token = token, userName = user.Account.Email, firstName = user.Account.Firstname, massUnit = user.MassUnit, creationDate = user.CreationDate } };
+                return new WebApiResult<LoginSuccessResult> { Ok = true, Result = new LoginSuccessResult
+                {
+                    access_token = token, userName = user.Account.Email, firstName = user.Account.Firstname, massUnit = user.MassUnit, creationDate = user.CreationDate,
+                    settings = new UserInfosModel
+                    {
+                        MassUnit = user.MassUnit, Increments = user.Increments, Min = user.Min, Max = user.Max, WarmupsValue = user.Warmups, SetCount = user.SetCount,
+                        IsNormalSet = user.IsNormalSet, IsBackOffSet = user.IsBackOffSet, IsQuickMode = user.IsQuickMode, IsCardio = user.IsCardio
+                    },
+                    repsMinimum = user.RepsMinimum, repsMaximum = user.RepsMaximum, equipment = user.Equipment, gender = user.Account.Gender, emailProvider = user.Account.EmailProvider
+                } };
         }
     }
 }

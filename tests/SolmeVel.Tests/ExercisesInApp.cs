@@ -12,16 +12,9 @@ namespace SolmeVel.Tests
 {
     public static partial class InApp
     {
-        public static Task OnboardedAndChecked(Phone.Phone phone) => Onboarded();
-
-        // What onboarding leaves on the phone (a user who signs in skips it): the gender the chart page
-        // reads; and the trial check the home page runs as it loads.
-        static async Task Onboarded()
-        {
-            if (LocalDBManager.Instance.GetDBSetting("gender") == null)
-                LocalDBManager.Instance.SetDBSetting("gender", "Man");
-            await new CountingPage().CanGoFurther();
-        }
+        // The trial check the home page runs as it loads (the gender the chart page reads is the
+        // account's, kept at sign-in as onboarding keeps it).
+        public static Task OnboardedAndChecked(Phone.Phone phone) => new CountingPage().CanGoFurther();
 
         // Bench Press was trained 6 days ago (8 x 40 kg) and 3 days ago (8 x 42.5 kg).
         public static Task BenchPressTrainedTwiceBefore(Phone.Phone phone) => Logged(201, (6, 40m), (3, 42.5m));

@@ -63,6 +63,25 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void After_a_plain_sign_in_an_exercise_shows_its_chart_with_the_accounts_gender_and_begins()
+        {
+            using (var world = new World())
+            {
+                world.Register(Email, "secret1", gender: "Woman");
+                var phone = World.SignIn(world.StartPhone());
+                phone.RunInApp(nameof(InApp.ExerciseTipsSeen));
+                phone.RunInApp(nameof(InApp.OnboardedAndChecked));
+                phone.Tap("Buy");
+                phone.Tap("Choose exercises");
+                phone.Tap("SolmeVel");
+                phone.Tap("Chest");
+                var screen = phone.Tap("Bench Press");
+                Assert.Contains("== Bench Press ==\nchart: \nDo this today to get fit and strong faster:\nWarm-up sets:", screen);
+                Assert.Contains("5 sets left", phone.Tap("Begin exercise"));
+            }
+        }
+
+        [Fact]
         public void Out_of_the_trial_an_exercise_opens_the_subscription_page()
         {
             using (var world = new World())

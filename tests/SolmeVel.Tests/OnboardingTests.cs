@@ -76,6 +76,7 @@ namespace SolmeVel.Tests
                 Assert.Equal(("Dan", "lb", 5, 12), (user.Account.Firstname, user.MassUnit, user.RepsMinimum, user.RepsMaximum));
                 Assert.Equal((5m, 2.27m), (user.Increments.Lb, user.Increments.Kg));
                 Assert.True(user.Equipment.IsEquipmentEnabled && user.Equipment.IsPlateEnabled && user.Equipment.IsDumbbellEnabled && !user.Equipment.IsPullyEnabled);
+                Assert.Equal("Man", user.Account.Gender);
 
                 phone = world.StartPhone();
                 WaitFor(phone, "== Welcome back Dan! ==");

@@ -117,6 +117,68 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void Signing_in_on_a_new_phone_shows_the_accounts_settings_and_the_web_API_keeps_them()
+        {
+            using (var world = new World())
+            {
+                var phone = SettingsTab(world.StartSignedIn());
+                var screen = Toggle(phone, "Custom");
+                for (var i = 0; i < 2; i++)
+                    phone.Tap(After(screen, "Min", 2));
+                for (var i = 0; i < 3; i++)
+                    phone.Tap(After(screen, "Max"));
+                phone.Tap("Save custom reps");
+                Toggle(phone, "Back-off set");
+                Toggle(phone, "Only exercises for my equipment");
+                Toggle(phone, "Dumbbells");
+                var user = world.ServerUser(Email);
+                Func<bool> kept = () => user.RepsMinimum == 7 && user.RepsMaximum == 9 && user.IsBackOffSet == false
+                    && user.Equipment.IsEquipmentEnabled && !user.Equipment.IsDumbbellEnabled && user.Equipment.IsPlateEnabled;
+                Eventually(kept);
+
+                world.UsePhone("new");
+                screen = SettingsTab(World.SignIn(world.StartPhone())).Screen();
+                Assert.True(IsOn(screen, "Custom") && !IsOn(screen, "Back-off set") && IsOn(screen, "Plates") && !IsOn(screen, "Dumbbells"));
+                Assert.Matches(@"Min\n\[\d+\] \(-\)\n7\n.*\nMax\n\[\d+\] \(-\)\n9\n", screen);
+                // What the page sends as it loads has reached the web API.
+                Thread.Sleep(1000);
+                Assert.True(kept());
+            }
+        }
+
+        [Fact]
+        public void Increments_refused_leave_the_stored_values_as_they_were()
+        {
+            using (var world = new World())
+            {
+                var phone = SettingsTab(world.StartSignedIn());
+                phone.Type("Min weight", "50");
+                phone.Type("Max weight", "150");
+                phone.Tap("Save increments");
+                phone.Type("Min weight", "200");
+                phone.Type("Max weight", "100");
+                Assert.Contains("The min value should not be greater than the max value.", phone.Tap("Save increments"));
+                phone.Answer("OK");
+                var screen = SettingsTab(world.StartPhone()).Screen();
+                Assert.Contains("[Min weight: 50]", screen);
+                Assert.Contains("[Max weight: 150]", screen);
+            }
+        }
+
+        [Fact]
+        public void The_background_chosen_shows_on_the_pages_and_after_a_restart()
+        {
+            using (var world = new World())
+            {
+                var phone = SettingsTab(world.StartSignedIn());
+                Assert.DoesNotContain("background:", phone.Screen());
+                Assert.Contains("== Settings ==\nbackground: BackgroundFemale.png\n", Toggle(phone, "Female"));
+                Assert.Contains("== Chat ==\nbackground: BackgroundFemale.png\n", phone.Tap("Chat"));
+                Assert.Contains("background: BackgroundFemale.png\n", world.StartPhone().Screen());
+            }
+        }
+
+        [Fact]
         public void Custom_reps_refuse_a_minimum_above_the_maximum_and_are_sent_when_saved()
         {
             using (var world = new World())

@@ -42,6 +42,19 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void An_account_of_the_space_glow_provider_signs_in_on_the_dashboard_others_on_the_coachs_home()
+        {
+            using (var world = new World())
+            {
+                world.Register("sol@example.com", "secret1", provider: "space_glow");
+                World.SignIn(world.StartPhone(), "sol@example.com").WaitFor(10, "== Welcome back Sol! ==", "Up next: [Gym] Full-Body A");
+                world.StartPhone().WaitFor(10, "Up next: [Gym] Full-Body A");
+                world.UsePhone("other");
+                world.StartSignedIn().WaitFor(20, "== Welcome back Ana! ==", "Looks like you have not worked out yet.");
+            }
+        }
+
+        [Fact]
         public void An_empty_email_or_a_wrong_password_is_refused_with_the_apps_message()
         {
             using (var world = new World())

@@ -49,11 +49,11 @@ namespace SolmeVel.Tests
         }
 
         // A new account; its first name is the email's name ("ana@example.com" is Ana).
-        public void Register(string email, string password, int last4 = 0)
+        public void Register(string email, string password, int last4 = 0, string gender = null, string provider = null)
         {
             var firstname = char.ToUpper(email[0]) + email.Substring(1, email.IndexOf('@') - 1);
             using (var client = new HttpClient())
-                client.PostAsJsonAsync(Api + "api/UserAccounts/Register", new RegisterModel { EmailAddress = email, Password = password, Firstname = firstname, Last4 = last4 }).GetAwaiter().GetResult().EnsureSuccessStatusCode();
+                client.PostAsJsonAsync(Api + "api/UserAccounts/Register", new RegisterModel { EmailAddress = email, Password = password, Firstname = firstname, Last4 = last4, Gender = gender, EmailProvider = provider }).GetAwaiter().GetResult().EnsureSuccessStatusCode();
         }
 
         // Starts the app on the phone, as after switching the phone on; a running one is shut first.
@@ -78,7 +78,12 @@ namespace SolmeVel.Tests
         public PhoneHandle StartSignedIn(string email = "ana@example.com", string password = "secret1")
         {
             Register(email, password);
-            var phone = StartPhone();
+            return SignIn(StartPhone(), email, password);
+        }
+
+        // Signs in on the phone's login page.
+        public static PhoneHandle SignIn(PhoneHandle phone, string email = "ana@example.com", string password = "secret1")
+        {
             phone.Type("Tap to enter your email", email);
             phone.Type("Tap to enter your password", password);
             Assert.Contains("tabs: ", phone.Tap("Log in"));

@@ -608,6 +608,8 @@ namespace SolmeVel.Screens.User
                     MultiUnityWeight increment = null;
                     MultiUnityWeight max = null;
                     MultiUnityWeight min = null;
+                    // The values to store, written once the pair is accepted.
+                    var stored = new System.Collections.Generic.Dictionary<string, string>();
 
                     if (!string.IsNullOrEmpty(UnitEntry.Text))
                     {
@@ -622,12 +624,12 @@ namespace SolmeVel.Screens.User
                             increment = new MultiUnityWeight(value, LocalDBManager.Instance.GetDBSetting("massunit").Value, true);
                             // Stored in kg whatever unit is selected, with a dot separator
                             // regardless of the current culture.
-                            LocalDBManager.Instance.SetDBSetting("workout_increments", increment.Kg.ToString().Replace(",", "."));
+                            stored["workout_increments"] = increment.Kg.ToString().Replace(",", ".");
                         }
                     }
                     else
                     {
-                        LocalDBManager.Instance.SetDBSetting("workout_increments", null);
+                        stored["workout_increments"] = null;
                     }
                     if (!string.IsNullOrEmpty(MaxEntry.Text))
                     {
@@ -635,12 +637,12 @@ namespace SolmeVel.Screens.User
                         if (!string.IsNullOrEmpty(valueMax.ToString()) && !valueMax.ToString().Equals("0"))
                         {
                             max = new MultiUnityWeight(valueMax, LocalDBManager.Instance.GetDBSetting("massunit").Value, true);
-                            LocalDBManager.Instance.SetDBSetting("workout_max", max.Kg.ToString().Replace(",", "."));
+                            stored["workout_max"] = max.Kg.ToString().Replace(",", ".");
                         }
                     }
                     else
                     {
-                        LocalDBManager.Instance.SetDBSetting("workout_max", null);
+                        stored["workout_max"] = null;
                     }
                     if (!string.IsNullOrEmpty(MinEntry.Text))
                     {
@@ -650,22 +652,23 @@ namespace SolmeVel.Screens.User
                         if (!string.IsNullOrEmpty(valueMin.ToString()))
                         {
                             min = new MultiUnityWeight(valueMin, LocalDBManager.Instance.GetDBSetting("massunit").Value, true);
-                            LocalDBManager.Instance.SetDBSetting("workout_min", min.Kg.ToString().Replace(",", "."));
+                            stored["workout_min"] = min.Kg.ToString().Replace(",", ".");
                         }
                     }
                     else
                     {
-                        LocalDBManager.Instance.SetDBSetting("workout_min", null);
+                        stored["workout_min"] = null;
                     }
 
-                    // The workout_increments, workout_max and workout_min keys are already written
-                    // by this point. This check only skips the recommendation reset and the server
-                    // call. Example: min 50 and max 40 in the same unit alert and stop here.
+                    // A refused pair stores nothing: min 50 and max 40 in the same unit alert and
+                    // stop here.
                     if (min != null && max != null && min.Kg > max.Kg)
                     {
                         await UserDialogs.Instance.AlertAsync(SolmeVel.Resx.AppResources.MinValueShouldNotGreaterThenMax, SolmeVel.Resx.AppResources.Error);
                         return;
                     }
+                    foreach (var setting in stored)
+                        LocalDBManager.Instance.SetDBSetting(setting.Key, setting.Value);
                     LocalDBManager.Instance.ResetReco();
                     await SolmeVelRestClient.Instance.SetUserIncrements(new UserInfosModel
                     {

@@ -73,7 +73,7 @@ namespace SolmeVel.Screens.User.OnBoarding
             WebApiResult<LoginSuccessResult> result;
             try
             {
-                result = await Task.Run(() => SolmeVelWebApi.UserAccounts.UserAccountsRegister(new RegisterModel { Firstname = db.GetDBSetting("firstname")?.Value, EmailAddress = email, Password = password }));
+                result = await Task.Run(() => SolmeVelWebApi.UserAccounts.UserAccountsRegister(new RegisterModel { Firstname = db.GetDBSetting("firstname")?.Value, EmailAddress = email, Password = password, Gender = db.GetDBSetting("gender")?.Value }));
             }
             catch (Exception ex)
             {
