@@ -51,6 +51,8 @@ namespace SolmeVel.Tests
             phone.Type("Tap to enter your email", email);
             phone.Type("Tap to enter your password", password);
             phone.Tap("Log in");
+            // Home, once filled, has checked the subscription that the chat tab reads.
+            phone.WaitFor(20, "(Start workout (");
             return ChatTab(phone);
         }
 
