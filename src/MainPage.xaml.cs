@@ -206,6 +206,7 @@ namespace SolmeVel
             }
             else
             {
+                (SlideMenu as RightSideMasterPage)?.Refresh();
                 ShowMenu();
             }
         }

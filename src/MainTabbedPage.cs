@@ -9,19 +9,23 @@ namespace SolmeVel
         public static WorkoutLogSerieModelRef ActiveSet { get; set; }
 
         // The home tab is the coach's chat, or the dashboard for a home shell built with true.
+        // Each tab is named by its navigation page; the page in it keeps its title for its bar.
         public MainTabbedPage(bool dashboard = false)
         {
-            Children.Add(dashboard ? (Page)new MainPage() : new Screens.User.MainAIPage());
-            Children.Add(new Screens.Me.MeCombinePage());
-            Children.Add(new Screens.User.ChatPage());
-            Children.Add(new Screens.User.SettingsPage());
+            Children.Add(new NavigationPage(dashboard ? (Page)new MainPage() : new Screens.User.MainAIPage()) { Title = Resx.AppResources.Home });
+            Children.Add(new NavigationPage(new Screens.Me.MeCombinePage()) { Title = "Me" });
+            Children.Add(new NavigationPage(new Screens.User.ChatPage()) { Title = "Chat" });
+            Children.Add(new NavigationPage(new Screens.User.SettingsPage()) { Title = Resx.AppResources.Settings });
         }
 
-        // The Me tab loads its data before it is shown (OnBeforeShow), also when the user taps it.
+        // The Me tab and the coach's home load their data before they are shown (OnBeforeShow),
+        // also when the user taps them.
         protected override void OnCurrentPageChanged()
         {
             base.OnCurrentPageChanged();
-            (CurrentPage as Screens.Me.MeCombinePage)?.OnBeforeShow();
+            var page = (CurrentPage as NavigationPage)?.RootPage;
+            if (page is Screens.Me.MeCombinePage || page is Screens.User.MainAIPage)
+                ((Layout.SolmeVelPage)page).OnBeforeShow();
         }
     }
 }

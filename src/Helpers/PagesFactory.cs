@@ -90,13 +90,15 @@ namespace SolmeVel.Helpers
                 await navigation.Navigation.PopToRootAsync(animated);
         }
 
-        // Goes back to the topmost page of type T on the stack; without one, goes back one page.
+        // Goes back to the topmost page of type T on the stack, after its OnBeforeShow; without
+        // one, goes back one page.
         public static async Task PopToPage<T>(bool animated = true) where T : Page
         {
             var navigation = GetNavigation();
             if (navigation == null)
                 return;
             var target = navigation.Navigation.NavigationStack.LastOrDefault(p => p is T);
+            (target as SolmeVelPage)?.OnBeforeShow();
             if (target == null)
                 await PopAsync(animated);
             else

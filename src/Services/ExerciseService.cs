@@ -60,13 +60,14 @@ namespace SolmeVel.Services
             return new ServiceResult { Success = true, ExerciseName = set.Exercise?.Label };
         }
 
-        // A set like the given one is added after it, as the exercise's set to do.
+        // A set like the given one is added after the last, with the next number, as the
+        // exercise's set to do.
         public static ServiceResult AddSetAndUpdateView(ExerciseSet set)
         {
             var exercise = set.Exercise;
             var added = new ExerciseSet
             {
-                SetNo = "SET " + (exercise.Sets.Count + 1),
+                SetNo = "SET " + (int.Parse(exercise.Sets.Last().SetNo.Substring(4)) + 1),
                 Type = set.Type,
                 Reps = set.Reps,
                 WeightDouble = set.WeightDouble,

@@ -27,6 +27,28 @@ namespace SolmeVel.Tests
             }
         }
 
+        // The library does not tell home of its sets: home loads again when its tab is shown.
+        [Fact]
+        public void Sets_logged_in_the_library_show_in_homes_figures_when_its_tab_is_shown()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                foreach (var step in new[] { nameof(InApp.ExerciseTipsSeen), nameof(InApp.OnboardedAndChecked), nameof(InApp.BenchPressTrainedTwiceBefore) })
+                    phone.RunInApp(step);
+                WaitFor(phone, "Looks like you have not worked out yet.");
+                foreach (var tap in new[] { "Buy", "Choose exercises", "SolmeVel", "Chest", "Bench Press", "Begin exercise", "Save set", "Hide", "Finish exercise" })
+                    phone.Tap(tap);
+                phone.Answer("Finish and save");
+                WaitFor(phone, "Progress:");
+                while (!phone.Back().Contains("tabs: ")) { }
+                phone.Tap("Me");
+                phone.Answer("Cancel");
+                phone.Tap("Home");
+                WaitFor(phone, "I'm not sure it makes sense to work out again now");
+            }
+        }
+
         [Fact]
         public void Start_workout_opens_todays_workout_in_the_trial_and_says_so_when_offline()
         {
@@ -85,14 +107,14 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
-        public void After_a_finished_workout_home_sums_it_up_and_names_the_next_workout()
+        public void After_a_finished_workout_home_sums_it_up_charts_its_sets_and_names_the_next_workout()
         {
             using (var world = new World())
             {
                 var phone = world.StartSignedIn();
                 WaitFor(phone, StartA);
                 phone.RunInApp(nameof(InApp.FinishTheFirstWorkout));
-                var screen = WaitFor(phone, "== Nice work! ==", "row: Today, you did:\n- 25 minutes\n- 1 exercise\n- 3 work sets",
+                var screen = WaitFor(phone, "== Nice work! ==", "row: chart: MAX STRENGTH [Max strength: 76] [Work sets: 3]", "row: Today, you did:\n- 25 minutes\n- 1 exercise\n- 3 work sets",
                     "row: Well done! Your program will level up in 3 workouts. Your next workout is [Gym] Full-Body B.", "(View more stats)", "(Next workout)");
                 Assert.DoesNotContain("(Buy)", screen);
             }

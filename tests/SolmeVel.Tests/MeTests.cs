@@ -15,18 +15,17 @@ namespace SolmeVel.Tests
         // The screen, once it shows all of texts (the page loads from the server in the background).
         static string WaitFor(PhoneHandle phone, params string[] texts) => phone.WaitFor(20, texts);
 
-        // The Me tab, the second one (it is titled with the greeting, as the home tab); the first
-        // time, the invitation to the web app is declined.
+        // The Me tab; the first time, the invitation to the web app is declined.
         static string MeTab(PhoneHandle phone)
         {
-            var screen = phone.Tap("2");
+            var screen = phone.Tap("Me");
             return screen.Contains("View on the web") ? phone.Answer("Cancel") : screen;
         }
 
         // Shows the Me tab again from the home tab, so that it loads again.
         static void ShowMeAgain(PhoneHandle phone)
         {
-            phone.Tap("1");
+            phone.Tap("Home");
             MeTab(phone);
         }
 
@@ -77,7 +76,7 @@ namespace SolmeVel.Tests
                 phone.RunInApp(nameof(InApp.FinishTheFirstWorkout));
                 WaitFor(phone, "(View more stats)");
                 var screen = phone.Tap("View more stats");
-                Assert.Contains("[2] Welcome back Ana!*", screen);
+                Assert.Contains("[2] Me*", screen);
                 Assert.Contains("View on the web", screen);
                 phone.Answer("Cancel");
                 WaitFor(phone, "1 workout done", "chart: MAX STRENGTH [76, 0, 0]", "chart: WORK SETS [3]", "Next workout: [Gym] Full-Body B");
@@ -155,7 +154,7 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
-        public void Change_program_from_me_makes_the_workout_picked_next_in_its_program_once_confirmed()
+        public void Change_program_from_me_makes_the_workout_picked_next_in_its_program_once_confirmed_and_me_shows_it_at_once()
         {
             using (var world = new World())
             {
@@ -174,7 +173,6 @@ namespace SolmeVel.Tests
                 phone.Tap("row: [Gym] Upper Body");
                 Assert.Contains("Your next workout will be [Gym] Upper Body.", phone.Answer("Select workout"));
                 Assert.Contains("segments: ", phone.Answer("OK"));
-                ShowMeAgain(phone);
                 WaitFor(phone, "Program: [Gym] Up/Low Split Level 2", "Next workout: [Gym] Upper Body", "6 workouts before level up");
             }
         }

@@ -48,6 +48,8 @@ namespace SolmeVel.Screens.Me
                 RefreshLocalized();
             });
             RefreshLocalized();
+            // A changed program or workout (sent where it was saved) shows here at once.
+            MessagingCenter.Subscribe<UpdatedWorkoutMessage>(this, "UpdatedWorkoutMessage", (obj) => OnBeforeShow());
 
 
 

@@ -99,14 +99,16 @@ namespace SolmeVel.Screens.User
             await Task.Delay(500);
             UserDialogs.Instance.Confirm(ShowWelcomePopUp2);
         }
-        public override void OnBeforeShow()
+        public override async void OnBeforeShow()
         {
             base.OnBeforeShow();
 
             MessagingCenter.Send<MainAIPage>(this, "BackgroundImageUpdated");
 
-            // Not awaited, so the chat is rebuilt in the background on every show. BotList is
-            // cleared first.
+            // The figures logged since the last show (elsewhere in the app, or on another phone)
+            // are fetched first. StartSetup is not awaited, so the chat is rebuilt in the
+            // background on every show. BotList is cleared first.
+            await FetchMainDataWithSets();
             StartSetup();
 
             try
@@ -139,7 +141,7 @@ namespace SolmeVel.Screens.User
                 BotList.Add(new BotModel { Type = BotType.Loader });
                 await Task.Delay(100);
 
-                await FetchMainData();
+                await FetchMainDataWithSets();
                 BotList.Clear();
                 stackOptions.Children.Clear();
                 BotList.Add(new BotModel { Type = BotType.Chart });
@@ -491,13 +493,7 @@ namespace SolmeVel.Screens.User
 
                 }
 
-                // OnBeforeShow normally fills the chat already. This only rebuilds when it is
-                // still empty.
-                if (BotList.Count == 0)
-                {
-                    StartSetup();
-                }
-
+                // OnBeforeShow fills the chat: the home shell calls it whenever this tab is shown.
 
                 if (LocalDBManager.Instance.GetDBSetting("email") != null)
                 {

@@ -464,7 +464,7 @@ namespace SolmeVel.Screens.Workouts
         {
             bool checkPage = false;
             foreach (Page page in Navigation.NavigationStack)
-                if (page is Screens.Me.MeCombinePage || (page as TabbedPage)?.CurrentPage is Screens.Me.MeCombinePage)
+                if (page is Screens.Me.MeCombinePage || ((page as TabbedPage)?.CurrentPage as NavigationPage)?.RootPage is Screens.Me.MeCombinePage)
                 {
                     checkPage = true;
                     break;

@@ -377,6 +377,7 @@ namespace SolmeVel.Screens.Workouts
             var request = await SolmeVelRestClient.Instance.DeleteWorkoutTemplateModel(model);
             if (request.Result)
             {
+                MessagingCenter.Send(new UpdatedWorkoutMessage(), "UpdatedWorkoutMessage");
                 // Count - 2 is the page under this one, so the stack must hold at least two pages.
                 // Returns to the group list if that page is one, otherwise to the custom workout
                 // list, shown again so that it reloads without the deleted workout.
