@@ -97,6 +97,25 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void Sets_added_in_the_demo_take_the_next_numbers()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTheDemoWorkout(world);
+                phone.Answer("View program");
+                DemoStarted(phone);
+                phone.Tap("Save set");
+                phone.Tap("Save set");
+                phone.Tap("Add set");
+                phone.Tap("Save set");
+                var screen = phone.Tap("Add set");
+                Assert.Equal(1, Count(screen, "row: SET 3 |"));
+                Assert.Contains("row: SET 4 |", screen);
+                Assert.Contains("row: SET 5 |", screen);
+            }
+        }
+
+        [Fact]
         public void The_demo_sets_rules()
         {
             using (var world = new World())

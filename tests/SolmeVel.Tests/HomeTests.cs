@@ -50,6 +50,19 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void The_tabs_read_home_me_chat_and_settings_and_each_page_keeps_its_title()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                WaitFor(phone, "tabs: [1] Home*  [2] Me  [3] Chat  [4] Settings\n== Welcome back Ana! ==");
+                Assert.Contains("== Chat ==", phone.Tap("Chat"));
+                Assert.Contains("== Settings ==", phone.Tap("Settings"));
+                Assert.Contains("tabs: [1] Home  [2] Me*  [3] Chat  [4] Settings\n== Welcome back Ana! ==", phone.Tap("Me"));
+            }
+        }
+
+        [Fact]
         public void Start_workout_opens_todays_workout_in_the_trial_and_says_so_when_offline()
         {
             using (var world = new World())
@@ -144,6 +157,21 @@ namespace SolmeVel.Tests
                 phone.Airplane(false);
                 phone.Tap("Start [Gym] Full-Body A");
                 phone.RunInApp(nameof(InApp.TodaysWorkoutIsOpen));
+            }
+        }
+
+        [Fact]
+        public void The_dashboards_menu_shows_the_rest_timers_seconds_and_its_button()
+        {
+            using (var world = new World())
+            {
+                world.StartSignedIn().RunInApp(nameof(InApp.ADashboardUserOnDay11));
+                var phone = world.StartPhone();
+                WaitFor(phone, "How's your experience with SolmeVel?");
+                phone.Answer("Cancel");
+                var screen = phone.Tap("Buy");
+                Assert.Contains("[Rest timer (seconds): 40]", screen);
+                Assert.Contains("(Start timer)", screen);
             }
         }
     }

@@ -241,6 +241,42 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void A_workout_deleted_from_its_settings_page_in_its_program_leaves_the_programs_list_and_home()
+        {
+            using (var world = new World())
+            {
+                var phone = OnWorkouts(world);
+                phone.RunInApp(nameof(InApp.TwoCustomWorkoutsExist));
+                phone.Tap("Custom");
+                phone.Tap("PlusBlack");
+                phone.Tap("Custom program");
+                phone.Tap(Num(phone.Answer("Split"), "[off]", 1));
+                phone.Tap(Num(phone.Screen(), "[off]", 1));
+                phone.Tap("Next");
+                phone.Tap("Save program");
+                while (!phone.Back().Contains("tabs: ")) { }
+                phone.Tap("Me");
+                phone.Answer("Cancel");
+                foreach (var tap in new[] { "Change workouts", "Custom", "row: Split", "row: Push day" })
+                    phone.Tap(tap);
+                phone.Answer("Select workout");
+                phone.Answer("OK");
+                phone.Tap("Home");
+                phone.WaitFor(20, "(Start workout (Push day))");
+
+                phone.RunInApp(nameof(InApp.TheHomeWorkoutsButtonIsTapped));
+                phone.Tap("Custom");
+                phone.Tap("row: Split");
+                phone.Tap(MenuOf(phone, "Push day"));
+                phone.Tap("More");
+                phone.Tap("Delete workout");
+                Assert.Equal(new[] { "Pull day | ( ... )" }, Rows(phone.Answer("Delete")));
+                while (!phone.Back().Contains("tabs: ")) { }
+                phone.WaitFor(20, "(Start workout (Pull day))");
+            }
+        }
+
+        [Fact]
         public void A_program_switches_to_the_one_picked_after_the_workouts_asked_and_never_to_itself()
         {
             using (var world = new World())

@@ -425,6 +425,7 @@ namespace SolmeVel.Screens.Workouts
                     WorkoutTemplates = temp
                 };
                 await SolmeVelRestClient.Instance.CreateNewWorkoutTemplateOrder(newGroup);
+                CurrentLog.Instance.CurrentWorkoutTemplateGroup.WorkoutTemplates = temp;
             }
             catch (Exception)
             {
