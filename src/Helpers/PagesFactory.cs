@@ -50,7 +50,9 @@ namespace SolmeVel.Helpers
                 if (tab != null)
                 {
                     var tabPage = (tab as NavigationPage)?.RootPage ?? tab;
-                    (tabPage as SolmeVelPage)?.OnBeforeShow();
+                    // A tab not shown yet runs it as it is selected (MainTabbedPage), not twice.
+                    if (tabs.CurrentPage == tab)
+                        (tabPage as SolmeVelPage)?.OnBeforeShow();
                     if (stack.Count > 1)
                         await navigation.Navigation.PopToRootAsync(animated);
                     tabs.CurrentPage = tab;

@@ -144,7 +144,7 @@ namespace SolmeVel.Tests
             {
                 var ana = SignedUp(world);
                 Send(ana, "Hello from the chat tab");
-                ana.Tap("Welcome back Ana!");
+                ana.Tap("Home");
                 ana.Tap("Buy");
                 Assert.Contains("== Help ==", ana.Tap("Help"));
                 Assert.Contains("[opens https://my.liftcoach.example/]", ana.Tap("link: Upload / import your program"));
