@@ -50,7 +50,9 @@ namespace SolmeVel.Helpers
                 if (tab != null)
                 {
                     var tabPage = (tab as NavigationPage)?.RootPage ?? tab;
-                    (tabPage as SolmeVelPage)?.OnBeforeShow();
+                    // A tab not shown yet runs it as it is selected (MainTabbedPage), not twice.
+                    if (tabs.CurrentPage == tab)
+                        (tabPage as SolmeVelPage)?.OnBeforeShow();
                     if (stack.Count > 1)
                         await navigation.Navigation.PopToRootAsync(animated);
                     tabs.CurrentPage = tab;
@@ -90,13 +92,15 @@ namespace SolmeVel.Helpers
                 await navigation.Navigation.PopToRootAsync(animated);
         }
 
-        // Goes back to the topmost page of type T on the stack; without one, goes back one page.
+        // Goes back to the topmost page of type T on the stack, after its OnBeforeShow; without
+        // one, goes back one page.
         public static async Task PopToPage<T>(bool animated = true) where T : Page
         {
             var navigation = GetNavigation();
             if (navigation == null)
                 return;
             var target = navigation.Navigation.NavigationStack.LastOrDefault(p => p is T);
+            (target as SolmeVelPage)?.OnBeforeShow();
             if (target == null)
                 await PopAsync(animated);
             else

@@ -27,6 +27,41 @@ namespace SolmeVel.Tests
             }
         }
 
+        // The library does not tell home of its sets: home loads again when its tab is shown.
+        [Fact]
+        public void Sets_logged_in_the_library_show_in_homes_figures_when_its_tab_is_shown()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                foreach (var step in new[] { nameof(InApp.ExerciseTipsSeen), nameof(InApp.OnboardedAndChecked), nameof(InApp.BenchPressTrainedTwiceBefore) })
+                    phone.RunInApp(step);
+                WaitFor(phone, "Looks like you have not worked out yet.");
+                foreach (var tap in new[] { "Buy", "Choose exercises", "SolmeVel", "Chest", "Bench Press", "Begin exercise", "Save set", "Hide", "Finish exercise" })
+                    phone.Tap(tap);
+                phone.Answer("Finish and save");
+                WaitFor(phone, "Progress:");
+                while (!phone.Back().Contains("tabs: ")) { }
+                phone.Tap("Me");
+                phone.Answer("Cancel");
+                phone.Tap("Home");
+                WaitFor(phone, "I'm not sure it makes sense to work out again now");
+            }
+        }
+
+        [Fact]
+        public void The_tabs_read_home_me_chat_and_settings_and_each_page_keeps_its_title()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                WaitFor(phone, "tabs: [1] Home*  [2] Me  [3] Chat  [4] Settings\n== Welcome back Ana! ==");
+                Assert.Contains("== Chat ==", phone.Tap("Chat"));
+                Assert.Contains("== Settings ==", phone.Tap("Settings"));
+                Assert.Contains("tabs: [1] Home  [2] Me*  [3] Chat  [4] Settings\n== Welcome back Ana! ==", phone.Tap("Me"));
+            }
+        }
+
         [Fact]
         public void Share_one_month_free_shares_the_invitation_with_the_first_name_and_link()
         {
@@ -98,14 +133,14 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
-        public void After_a_finished_workout_home_sums_it_up_and_names_the_next_workout()
+        public void After_a_finished_workout_home_sums_it_up_charts_its_sets_and_names_the_next_workout()
         {
             using (var world = new World())
             {
                 var phone = world.StartSignedIn();
                 WaitFor(phone, StartA);
                 phone.RunInApp(nameof(InApp.FinishTheFirstWorkout));
-                var screen = WaitFor(phone, "== Nice work! ==", "row: Today, you did:\n- 25 minutes\n- 1 exercise\n- 3 work sets",
+                var screen = WaitFor(phone, "== Nice work! ==", "row: chart: MAX STRENGTH [Max strength: 76] [Work sets: 3]", "row: Today, you did:\n- 25 minutes\n- 1 exercise\n- 3 work sets",
                     "row: Well done! Your program will level up in 3 workouts. Your next workout is [Gym] Full-Body B.", "(View more stats)", "(Next workout)");
                 Assert.DoesNotContain("(Buy)", screen);
             }
@@ -135,6 +170,21 @@ namespace SolmeVel.Tests
                 phone.Airplane(false);
                 phone.Tap("Start [Gym] Full-Body A");
                 phone.RunInApp(nameof(InApp.TodaysWorkoutIsOpen));
+            }
+        }
+
+        [Fact]
+        public void The_dashboards_menu_shows_the_rest_timers_seconds_and_its_button()
+        {
+            using (var world = new World())
+            {
+                world.StartSignedIn().RunInApp(nameof(InApp.ADashboardUserOnDay11));
+                var phone = world.StartPhone();
+                WaitFor(phone, "How's your experience with SolmeVel?");
+                phone.Answer("Cancel");
+                var screen = phone.Tap("Buy");
+                Assert.Contains("[Rest timer (seconds): 40]", screen);
+                Assert.Contains("(Start timer)", screen);
             }
         }
     }
