@@ -96,13 +96,14 @@ namespace SolmeVel.Tests
             {
                 var phone = world.StartPhone();
                 AnswerAsBeginner(phone);
-                Assert.Contains("tabs: [1] Welcome Eve!*  [2] Welcome Eve!", CreateAccount(phone, "Eve"));
+                Assert.Contains("== Welcome Eve! ==", CreateAccount(phone, "Eve"));
+                Assert.Contains("== Welcome Eve! ==", phone.Tap("Me"));
 
                 world.UsePhone("other");
                 phone = world.StartPhone();
                 phone.Type("Tap to enter your email", "eve@example.com");
                 phone.Type("Tap to enter your password", "secret1");
-                Assert.Contains("tabs: [1] Welcome back Eve!*  [2] Welcome back Eve!", phone.Tap("Log in"));
+                Assert.Contains("== Welcome back Eve! ==", phone.Tap("Log in"));
             }
         }
 
