@@ -184,6 +184,16 @@ namespace SolmeVel.Layout
                 obj.Value = match.Value;
         }
 
+        // Trains the exercise on its own (the lists of the app's and of one's own exercises): its
+        // chart and today's sets (ExerciseChartPage), then the sets are logged (SaveSetPage) and
+        // the end of the exercise comes back to this page.
+        protected async Task RunExercise(ExerciceModel exercise)
+        {
+            CurrentLog.Instance.ExerciseLog = new WorkoutLogSerieModel { Exercice = exercise };
+            CurrentLog.Instance.EndExerciseActivityPage = GetType();
+            await PagesFactory.PushAsync<Screens.Exercises.ExerciseChartPage>(false);
+        }
+
         // Whether the user may go on: a paying user (the server says so, or the store has an
         // active subscription) or an account younger than 14 days. Sets App.IsV1User and
         // App.IsV1UserTrial.
