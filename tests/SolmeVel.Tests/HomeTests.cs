@@ -140,9 +140,22 @@ namespace SolmeVel.Tests
                 var phone = world.StartSignedIn();
                 WaitFor(phone, StartA);
                 phone.RunInApp(nameof(InApp.FinishTheFirstWorkout));
-                var screen = WaitFor(phone, "== Nice work! ==", "row: chart: MAX STRENGTH [Max strength: 76] [Work sets: 3]", "row: Today, you did:\n- 25 minutes\n- 1 exercise\n- 3 work sets",
+                WaitFor(phone, "== Nice work! ==", "row: chart: MAX STRENGTH [Max strength: 76] [Work sets: 3]", "row: Today, you did:\n- 25 minutes\n- 1 exercise\n- 3 work sets",
                     "row: Well done! Your program will level up in 3 workouts. Your next workout is [Gym] Full-Body B.", "(View more stats)", "(Next workout)");
-                Assert.DoesNotContain("(Buy)", screen);
+            }
+        }
+
+        [Fact]
+        public void After_a_finished_workout_homes_menu_still_opens_and_logs_out()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                WaitFor(phone, StartA);
+                phone.RunInApp(nameof(InApp.FinishTheFirstWorkout));
+                WaitFor(phone, "(View more stats)", "(Next workout)");
+                Assert.Contains("(Log out)", phone.Tap("Buy"));
+                Assert.Contains("== Log in ==", phone.Tap("Log out"));
             }
         }
 

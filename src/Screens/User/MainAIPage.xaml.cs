@@ -64,7 +64,7 @@ namespace SolmeVel.Screens.User
             Timer.Instance.OnTimerChange -= OnTimerChange;
             Timer.Instance.OnTimerDone -= OnTimerDone;
             Timer.Instance.OnTimerStop -= OnTimerStop;
-            // This toolbar item is removed again when QuickStatsAutoscrollOff clears ToolbarItems.
+            // The page's only toolbar item: it opens the slide menu.
             ToolbarItem item = new ToolbarItem("Buy", "menu.png", () =>
             {
                 SlideGeneralHomeAction();
@@ -1231,7 +1231,7 @@ namespace SolmeVel.Screens.User
 
         /// <summary>
         /// Like QuickStats but it keeps the chat at the top. It offers "View more stats" and "Next
-        /// workout" and removes the toolbar items.
+        /// workout".
         /// </summary>
         async void QuickStatsAutoscrollOff(object sender, EventArgs args)
         {
@@ -1303,8 +1303,6 @@ namespace SolmeVel.Screens.User
                 // list down.
                 lstChats.ScrollTo(BotList.First(), ScrollToPosition.MakeVisible, false);
                 lstChats.ScrollTo(BotList.First(), ScrollToPosition.End, false);
-
-                ToolbarItems.Clear();
             }
             catch (Exception ex)
             {
