@@ -135,6 +135,21 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void Me_shown_again_with_logs_selected_lists_the_sets_of_a_workout_done_meanwhile()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                WaitFor(phone, "(Start workout ([Gym] Full-Body A))");
+                MeTab(phone);
+                phone.Tap("Logs");
+                phone.RunInApp(nameof(InApp.FinishTheFirstWorkout));
+                ShowMeAgain(phone);
+                WaitFor(phone, "segments: [5] Chart  [6] Logs*", "row: Squat", "row: 8 reps | 60 kg");
+            }
+        }
+
+        [Fact]
         public void An_exercises_chart_covers_the_period_picked_and_asks_for_a_workout_when_the_period_has_none()
         {
             using (var world = new World())

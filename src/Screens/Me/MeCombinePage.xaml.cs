@@ -89,7 +89,9 @@ namespace SolmeVel.Screens.Me
             {
                 LoadDefaultChartOfflineAvailable();
                 isHistoryLoaded = false;
-
+                // Shown again with Logs selected, the logs are loaded again at once.
+                if (LogsStack.IsVisible)
+                    LoadHistory();
             }
             catch (Exception ex)
             {
