@@ -150,6 +150,28 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void Deleting_a_set_deletes_it_on_the_server_and_the_last_set_takes_its_exercise_and_its_day_along()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                WaitFor(phone, "(Start workout ([Gym] Full-Body A))");
+                phone.RunInApp(nameof(InApp.FinishTheFirstWorkout));
+                MeTab(phone);
+                phone.Tap("Logs");
+                WaitFor(phone, "row: Squat");
+                var screen = Delete(phone, "8 reps | 60 kg");
+                Assert.Equal(2, Regex.Matches(screen, "row: 8 reps").Count);
+                Assert.Equal(2, world.ServerUser(Email).Sets.Count);
+                Delete(phone, "8 reps | 60 kg");
+                screen = Delete(phone, "8 reps | 60 kg");
+                Assert.DoesNotContain("row: Squat", screen);
+                Assert.DoesNotContain($"row: {Day(0)}", screen);
+                Assert.Empty(world.ServerUser(Email).Sets);
+            }
+        }
+
+        [Fact]
         public void An_exercises_chart_covers_the_period_picked_and_asks_for_a_workout_when_the_period_has_none()
         {
             using (var world = new World())

@@ -255,13 +255,13 @@ namespace SolmeVel.Screens.Me
         }
 
         /// <summary>
-        /// After the set is removed, exactly two remaining matching rows remove this exercise's
-        /// statistic row and then the whole exercise.
+        /// After the set is removed, with no set of this exercise left in the log, its statistic
+        /// row (if any) and then the whole exercise are removed.
         /// </summary>
         void RemoveWorkoutLogSerie(HistoryItem hi) {
             historyModel.Remove(hi);
             if (historyModel.Where(h => h.WorkoutLogId == hi.WorkoutLogId && h.ExerciseId == hi.ExerciseId &&
-            hi.ItemType == HistoryItemType.SetType).Count() == 2) {
+            h.ItemType == HistoryItemType.SetType).Count() == 0) {
                 var statistic = historyModel.FirstOrDefault(s => s.WorkoutLogId == hi.WorkoutLogId && s.ExerciseId == hi.ExerciseId &&
                     s.ItemType == HistoryItemType.StatisticType);
                 if (statistic != null) {
