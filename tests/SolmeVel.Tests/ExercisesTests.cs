@@ -35,6 +35,28 @@ namespace SolmeVel.Tests
             return phone;
         }
 
+        // Own exercises for the legs made in the library, then the choice of exercises' "Custom".
+        static PhoneHandle OnCustomWithOwnLegExercises(World world, params string[] names)
+        {
+            var phone = InTheLibrary(world);
+            foreach (var name in names)
+            {
+                phone.Tap("PlusBlack.png");
+                phone.Answer(name);
+                phone.Answer("No");
+                phone.Tap("Medium");
+                phone.Answer("Legs");
+                phone.Answer("Both sides together");
+                phone.Answer("Reps");
+                phone.Back();
+            }
+            phone.Back();
+            phone.Tap("Buy");
+            phone.Tap("Choose exercises");
+            phone.Tap("Custom");
+            return phone;
+        }
+
         [Fact]
         public void The_library_lists_exercises_by_body_part_finds_them_by_name_and_opens_one()
         {
@@ -216,22 +238,7 @@ namespace SolmeVel.Tests
         {
             using (var world = new World())
             {
-                var phone = InTheLibrary(world);
-                foreach (var name in new[] { "Hip thrust", "Nordic curl" })
-                {
-                    phone.Tap("PlusBlack.png");
-                    phone.Answer(name);
-                    phone.Answer("No");
-                    phone.Tap("Medium");
-                    phone.Answer("Legs");
-                    phone.Answer("Both sides together");
-                    phone.Answer("Reps");
-                    phone.Back();
-                }
-                phone.Back();
-                phone.Tap("Buy");
-                phone.Tap("Choose exercises");
-                phone.Tap("Custom");
+                var phone = OnCustomWithOwnLegExercises(world, "Hip thrust", "Nordic curl");
                 var screen = phone.Tap("Legs");
                 Assert.Contains("row: Hip thrust", screen);
                 Assert.Contains("row: Nordic curl", screen);
@@ -239,6 +246,23 @@ namespace SolmeVel.Tests
                 screen = phone.Tap("Nordic curl");
                 Assert.Contains("== Nordic curl ==", screen);
                 Assert.Contains("(Begin exercise)", screen);
+            }
+        }
+
+        [Fact]
+        public void An_own_exercise_deleted_through_its_settings_leaves_custom()
+        {
+            using (var world = new World())
+            {
+                var phone = OnCustomWithOwnLegExercises(world, "Hip thrust", "Nordic curl");
+                phone.Tap("Legs");
+                phone.Tap("4");
+                phone.Tap("More");
+                phone.Tap("Delete exercise");
+                phone.Answer("Delete");
+                var screen = phone.Tap("Legs");
+                Assert.Contains("row: Nordic curl", screen);
+                Assert.DoesNotContain("Hip thrust", screen);
             }
         }
 

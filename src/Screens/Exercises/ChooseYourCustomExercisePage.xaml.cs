@@ -361,7 +361,10 @@ namespace SolmeVel.Screens.Exercises
             if(((ExerciceModel)((Button)sender).CommandParameter).IsSystemExercise)
                 await PagesFactory.PushAsync<ExerciseSettingsPage>(false);
             else
+            {
+                CurrentLog.Instance.ExerciseSettingsPage = this.GetType();
                 await PagesFactory.PushAsync<ExerciseCustomSettingsPage>(false);
+            }
 
             
             OnCancelClicked(sender, e);
