@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -259,6 +260,26 @@ namespace SolmeVel.Tests
                 phone.Answer("50");
                 Assert.Contains("== Bench Press ==", AllSetsDoneAndFinished(phone));
                 phone.RunInApp(nameof(InApp.BenchPressIsOnTheServer));
+            }
+        }
+
+        [Fact]
+        public void An_exercise_finished_on_its_own_page_then_gone_back_to_and_saved_with_the_workout_sends_its_sets_once()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTodaysWorkout(world, nameof(InApp.OpenTheExerciseLibraryWithTheseSettings));
+                phone.RunInApp(nameof(InApp.ExerciseTipsSeen));
+                phone.Tap("Chest");
+                phone.Tap("Dumbbell Bench Press");
+                phone.Tap("Dumbbell Bench Press");
+                phone.Answer("20");
+                AllSetsDoneAndFinished(phone);
+                phone.Back();
+                phone.Tap("Finish and save workout");
+                phone.Answer("Finish and save");
+                // The setup's 4 sets and the 5 done, each once.
+                Assert.Equal(9, world.ServerUser("ana@example.com").Sets.Count(s => s.ExerciseId == 202));
             }
         }
 

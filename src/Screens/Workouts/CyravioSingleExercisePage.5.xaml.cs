@@ -204,6 +204,11 @@ namespace SolmeVel.Screens.Workouts
                     CurrentLog.Instance.ExerciseLog.Exercice = GetExerciseModel(model);
                     CurrentLog.Instance.IsFromExercise = true;
                     CurrentLog.Instance.EndExerciseActivityPage = this.GetType();
+                    // Marked sent, as the workout page does, so that neither a second finish nor
+                    // "Finish and save workout" sends its sets again; the sets were already sent.
+                    model.IsNextExercise = false;
+                    model.IsFinished = true;
+                    model.Clear();
 
                     await PagesFactory.PushAsync<Screens.Exercises.EndExercisePage>(false);
                 }
