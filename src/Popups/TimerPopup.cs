@@ -6,7 +6,7 @@ using Xamarin.Forms;
 namespace SolmeVel.Views
 {
     // The rest timer shown full screen after a set: the seconds left (it starts the rest timer
-    // from RemainingSeconds unless it already runs, and closes when the time is up), the set to
+    // afresh from RemainingSeconds, and closes when the time is up), the set to
     // do next, how it compares with last time and, for plate-loaded exercises, the plates for it.
     public class TimerPopup : PopupPage
     {
@@ -74,7 +74,7 @@ namespace SolmeVel.Views
             SetTimerText();
             Timer.Instance.OnTimerChange += TimerChanged;
             Timer.Instance.OnTimerDone += TimerDone;
-            if (Timer.Instance.State != "RUNNING" && int.TryParse(RemainingSeconds, NumberStyles.Integer, CultureInfo.InvariantCulture, out var seconds) && seconds > 0)
+            if (int.TryParse(RemainingSeconds, NumberStyles.Integer, CultureInfo.InvariantCulture, out var seconds) && seconds > 0)
             {
                 Timer.Instance.Remaining = seconds;
                 Timer.Instance.StartTimer();

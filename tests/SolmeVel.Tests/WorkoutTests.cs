@@ -284,6 +284,22 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void A_set_saved_within_the_last_sets_rest_starts_its_own_rest_in_full()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTodaysWorkout(world);
+                SquatSetUp(phone);
+                phone.Tap("Save set");
+                phone.WaitFor(3, "Rest\n38");
+                phone.Tap("Hide");
+                // Its own rest of 40 s, not the last set's, which was 38 s or less.
+                phone.Tap("Save set");
+                phone.WaitFor(3, "Rest\n39");
+            }
+        }
+
+        [Fact]
         public void No_reps_left_on_the_first_work_set_lightens_the_sets_after_it()
         {
             using (var world = new World())
