@@ -98,9 +98,11 @@ namespace SolmeVel.View
             // True normal sets, false rest-pause, null pyramid (kept as normal sets).
             db.SetDBSetting("SetStyle", settings.IsNormalSet == false ? "RestPause" : "Normal");
             db.SetDBSetting("IsPyramid", Text(settings.IsNormalSet == null));
-            db.SetDBSetting("WorkSetCount", settings.SetCount?.ToString(invariant));
-            db.SetDBSetting("warmups", settings.WarmupsValue?.ToString(invariant));
-            // Weights in kg; an entry left empty is no setting.
+            // Counts and weights (in kg): an entry left empty is no setting.
+            if (settings.SetCount != null)
+                db.SetDBSetting("WorkSetCount", settings.SetCount.Value.ToString(invariant));
+            if (settings.WarmupsValue != null)
+                db.SetDBSetting("warmups", settings.WarmupsValue.Value.ToString(invariant));
             if (settings.Increments != null)
                 db.SetDBSetting("workout_increments", settings.Increments.Kg.ToString(invariant));
             if (settings.Max != null)

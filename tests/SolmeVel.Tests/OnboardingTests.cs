@@ -108,6 +108,22 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void A_new_account_logs_out_and_another_signs_in_on_the_same_phone_to_its_home_and_settings()
+        {
+            using (var world = new World())
+            {
+                world.Register("bo@example.com", "secret2");
+                var phone = world.StartPhone();
+                AnswerAsBeginner(phone);
+                CreateAccount(phone, "Eve");
+                phone.Tap("Buy");
+                phone.Tap("Log out");
+                World.SignIn(phone, "bo@example.com", "secret2").WaitFor(20, "== Welcome back Bo! ==");
+                Assert.Contains("== Settings ==", phone.Tap("Settings"));
+            }
+        }
+
+        [Fact]
         public void A_new_user_answers_the_questions_and_creates_an_account_home_greets_them_and_their_settings_are_those_chosen()
         {
             using (var world = new World())
