@@ -121,6 +121,7 @@ namespace SolmeVel.Screens.User
                     LocalDBManager.Instance.SetDBSetting("repsmaximum", "12");
                     SolmeVelRestClient.Instance.SetRepsMinimum(new SingleIntegerModel { IntValue = 5 });
                     SolmeVelRestClient.Instance.SetRepsMaximum(new SingleIntegerModel { IntValue = 12 });
+                    LocalDBManager.Instance.ResetReco();
                 }
             };
             BuildMuscleBurnFat.Toggled += (sender, e) =>
@@ -136,6 +137,7 @@ namespace SolmeVel.Screens.User
                     LocalDBManager.Instance.SetDBSetting("repsmaximum", "15");
                     SolmeVelRestClient.Instance.SetRepsMinimum(new SingleIntegerModel { IntValue = 8 });
                     SolmeVelRestClient.Instance.SetRepsMaximum(new SingleIntegerModel { IntValue = 15 });
+                    LocalDBManager.Instance.ResetReco();
                 }
             };
             FatBurning.Toggled += (sender, e) =>
@@ -151,6 +153,7 @@ namespace SolmeVel.Screens.User
                     LocalDBManager.Instance.SetDBSetting("repsmaximum", "20");
                     SolmeVelRestClient.Instance.SetRepsMinimum(new SingleIntegerModel { IntValue = 12 });
                     SolmeVelRestClient.Instance.SetRepsMaximum(new SingleIntegerModel { IntValue = 20 });
+                    LocalDBManager.Instance.ResetReco();
                 }
             };
             // Only Custom shows CustomRepsStack. Every preset hides it, and switching Custom off
@@ -517,6 +520,7 @@ namespace SolmeVel.Screens.User
                     int max = Convert.ToInt32(RepsMaximumLabel.Text);
                     await SolmeVelRestClient.Instance.SetRepsMinimum(new SingleIntegerModel { IntValue = min });
                     await SolmeVelRestClient.Instance.SetRepsMaximum(new SingleIntegerModel { IntValue = max });
+                    LocalDBManager.Instance.ResetReco();
                 }
                 catch (Exception)
                 {
