@@ -53,6 +53,31 @@ namespace SolmeVel.Tests
             return phone;
         }
 
+        // My workouts, just after a custom program "Split" of the two custom workouts is saved.
+        static PhoneHandle OnASplitProgram(World world)
+        {
+            var phone = OnWorkouts(world);
+            phone.RunInApp(nameof(InApp.TwoCustomWorkoutsExist));
+            phone.Tap("Custom");
+            phone.Tap("PlusBlack");
+            phone.Tap("Custom program");
+            phone.Tap(Num(phone.Answer("Split"), "[off]", 1));
+            phone.Tap(Num(phone.Screen(), "[off]", 1));
+            phone.Tap("Next");
+            phone.Tap("Save program");
+            return phone;
+        }
+
+        // Push day deleted from its settings page inside the program Split: the program's page.
+        static string DeletePushDayInSplit(PhoneHandle phone)
+        {
+            phone.Tap("row: Split");
+            phone.Tap(MenuOf(phone, "Push day"));
+            phone.Tap("More");
+            phone.Tap("Delete workout");
+            return phone.Answer("Delete");
+        }
+
         [Fact]
         public void A_trial_user_picks_a_gym_workout_of_the_apps_programs_and_it_starts()
         {
@@ -245,15 +270,7 @@ namespace SolmeVel.Tests
         {
             using (var world = new World())
             {
-                var phone = OnWorkouts(world);
-                phone.RunInApp(nameof(InApp.TwoCustomWorkoutsExist));
-                phone.Tap("Custom");
-                phone.Tap("PlusBlack");
-                phone.Tap("Custom program");
-                phone.Tap(Num(phone.Answer("Split"), "[off]", 1));
-                phone.Tap(Num(phone.Screen(), "[off]", 1));
-                phone.Tap("Next");
-                phone.Tap("Save program");
+                var phone = OnASplitProgram(world);
                 while (!phone.Back().Contains("tabs: ")) { }
                 phone.Tap("Me");
                 phone.Answer("Cancel");
@@ -266,13 +283,20 @@ namespace SolmeVel.Tests
 
                 phone.RunInApp(nameof(InApp.TheHomeWorkoutsButtonIsTapped));
                 phone.Tap("Custom");
-                phone.Tap("row: Split");
-                phone.Tap(MenuOf(phone, "Push day"));
-                phone.Tap("More");
-                phone.Tap("Delete workout");
-                Assert.Equal(new[] { "Pull day | ( ... )" }, Rows(phone.Answer("Delete")));
+                Assert.Equal(new[] { "Pull day | ( ... )" }, Rows(DeletePushDayInSplit(phone)));
                 while (!phone.Back().Contains("tabs: ")) { }
                 phone.WaitFor(20, "(Start workout (Pull day))");
+            }
+        }
+
+        [Fact]
+        public void A_workout_deleted_inside_its_program_leaves_my_workouts()
+        {
+            using (var world = new World())
+            {
+                var phone = OnASplitProgram(world);
+                DeletePushDayInSplit(phone);
+                Assert.Equal(new[] { "Pull day | ( ... )", "Split | ( ... )" }, Rows(phone.Back()));
             }
         }
 

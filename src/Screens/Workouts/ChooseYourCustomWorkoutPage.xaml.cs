@@ -64,6 +64,8 @@ namespace SolmeVel.Screens.Workouts
             MessagingCenter.Subscribe<LanguageChangeMessage>(this, "LocalizeUpdated", (obj) => {
                 RefreshLocalized();
             });
+            // A workout changed or deleted elsewhere (sent where it was saved) shows here at once.
+            MessagingCenter.Subscribe<UpdatedWorkoutMessage>(this, "UpdatedWorkoutMessage", (obj) => OnBeforeShow());
         }
 
         void RefreshLocalized()
