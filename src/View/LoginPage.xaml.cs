@@ -10,6 +10,7 @@ using SolmeVel.Model;
 using SolmeVel.Resx;
 using SolmeVel.Screens.User.OnBoarding;
 using SolmeVel.Service;
+using SolmeVelWebApiSharedModel;
 using SolmeVelWebApiSharedModel.UserAccounts;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -113,11 +114,18 @@ namespace SolmeVel.View
                 db.SetDBSetting("BackOffSet", Text(settings.IsBackOffSet.Value));
             db.SetDBSetting("QuickMode", Text(settings.IsQuickMode));
             db.SetDBSetting("Cardio", Text(settings.IsCardio));
-            db.SetDBSetting("Equipment", Text(account.equipment.IsEquipmentEnabled));
-            db.SetDBSetting("ChinUp", Text(account.equipment.IsChinUpBarEnabled));
-            db.SetDBSetting("Dumbbell", Text(account.equipment.IsDumbbellEnabled));
-            db.SetDBSetting("Plate", Text(account.equipment.IsPlateEnabled));
-            db.SetDBSetting("Pully", Text(account.equipment.IsPullyEnabled));
+            KeepEquipment(account.equipment);
+        }
+
+        // The equipment the account trains with, in the local settings the pages read.
+        public static void KeepEquipment(EquipmentModel equipment)
+        {
+            var db = LocalDBManager.Instance;
+            db.SetDBSetting("Equipment", equipment.IsEquipmentEnabled ? "true" : "false");
+            db.SetDBSetting("ChinUp", equipment.IsChinUpBarEnabled ? "true" : "false");
+            db.SetDBSetting("Dumbbell", equipment.IsDumbbellEnabled ? "true" : "false");
+            db.SetDBSetting("Plate", equipment.IsPlateEnabled ? "true" : "false");
+            db.SetDBSetting("Pully", equipment.IsPullyEnabled ? "true" : "false");
         }
     }
 }

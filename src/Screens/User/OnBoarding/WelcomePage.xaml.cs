@@ -136,11 +136,7 @@ namespace SolmeVel.Screens.User.OnBoarding
                 IsPlateEnabled = place != "homeBodyweightOnly",
                 IsPullyEnabled = place == "gym"
             };
-            db.SetDBSetting("Equipment", equipment.IsEquipmentEnabled ? "true" : "false");
-            db.SetDBSetting("ChinUp", equipment.IsChinUpBarEnabled ? "true" : "false");
-            db.SetDBSetting("Dumbbell", equipment.IsDumbbellEnabled ? "true" : "false");
-            db.SetDBSetting("Plate", equipment.IsPlateEnabled ? "true" : "false");
-            db.SetDBSetting("Pully", equipment.IsPullyEnabled ? "true" : "false");
+            LoginPage.KeepEquipment(equipment);
             await client.SetUserEquipmentSettings(equipment);
 
             // The program page's suggestion: its first workout is next, which puts the account on
