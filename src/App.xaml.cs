@@ -114,9 +114,10 @@ namespace SolmeVel
 
         // Logs out: forgets the signed-in user and what the phone keeps of the account (the kept
         // user, the local settings and database, the saved contexts), disconnects the chat and
-        // shows the login page as at a first start.
+        // shows the login page as at a first start; the pages of the shell it drops hear no more.
         public void LogOut()
         {
+            Helpers.PagesFactory.Drop(MainPage);
             Service.Settings.Settings.User = null;
             CrossSettings.Current.Remove(SettingsConst.UserKey);
             LocalDBManager.Instance.Clear();

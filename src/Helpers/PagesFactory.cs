@@ -4,6 +4,8 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using SolmeVel.Layout;
+using SolmeVel.Message;
+using SolmeVelWebApiSharedModel;
 using Xamarin.Forms;
 
 namespace SolmeVel.Helpers
@@ -105,6 +107,55 @@ namespace SolmeVel.Helpers
                 await PopAsync(animated);
             else
                 await PopTo(navigation, target, animated);
+        }
+
+        // Stops the shell root, which a new MainPage replaces (Log out), answering the app's
+        // messages: its pages, tabs and stacks with the views in them, its modal pages and the pages
+        // made for its stack. They subscribe in their constructors and never unsubscribe, and what
+        // keeps one of them (a connectivity handler) keeps the shell.
+        public static void Drop(Page root)
+        {
+            var elements = new Stack<Element>(root.Navigation.ModalStack.Prepend(root));
+            if (pagesByNavigation.TryGetValue(root, out var pages))
+                foreach (var page in pages.Values)
+                    elements.Push(page);
+            while (elements.Count > 0)
+            {
+                var element = elements.Pop();
+                Unsubscribe(element);
+                foreach (var child in ((IElementController)element).LogicalChildren)
+                    elements.Push(child);
+            }
+        }
+
+        // The messages the app's pages and views hear.
+        static void Unsubscribe(object subscriber)
+        {
+            MessagingCenter.Unsubscribe<LanguageChangeMessage>(subscriber, "LocalizeUpdated");
+            MessagingCenter.Unsubscribe<MainPage>(subscriber, "BackgroundImageUpdated");
+            MessagingCenter.Unsubscribe<Screens.User.MainAIPage>(subscriber, "BackgroundImageUpdated");
+            MessagingCenter.Unsubscribe<Screens.User.SettingsPage>(subscriber, "BackgroundImageUpdated");
+            MessagingCenter.Unsubscribe<Screens.User.SettingsView>(subscriber, "BackgroundImageUpdated");
+            MessagingCenter.Unsubscribe<Screens.User.OnBoarding.OnboardingPage1Welcome>(subscriber, "BackgroundImageUpdated");
+            MessagingCenter.Unsubscribe<FinishWorkoutMessage>(subscriber, "FinishWorkoutMessage");
+            MessagingCenter.Unsubscribe<UpdatedWorkoutMessage>(subscriber, "UpdatedWorkoutMessage");
+            MessagingCenter.Unsubscribe<SignupFinishMessage>(subscriber, "SignupFinishMessage");
+            MessagingCenter.Unsubscribe<HomeOptionsMessage>(subscriber, "HomeOptionsMessage");
+            MessagingCenter.Unsubscribe<UpdateMeMessage>(subscriber, "UpdateMeMessage");
+            MessagingCenter.Unsubscribe<UpdateSettingsMessage>(subscriber, "UpdateSettingsMessage");
+            MessagingCenter.Unsubscribe<ExerciseDeleteMessage>(subscriber, "ExerciseDeleteMessage");
+            MessagingCenter.Unsubscribe<LoadChatMessage>(subscriber, "LoadChatMessage");
+            MessagingCenter.Unsubscribe<UnLoadChatMessage>(subscriber, "UnLoadChatMessage");
+            MessagingCenter.Unsubscribe<MuteUnmuteUserMessage>(subscriber, "MuteUnmuteUserMessage");
+            MessagingCenter.Unsubscribe<SubscriptionModel>(subscriber, "SubscriptionPurchaseMessage");
+            MessagingCenter.Unsubscribe<SubscriptionModel>(subscriber, "SubscriptionPurchaseIfNotExistMessage");
+            MessagingCenter.Unsubscribe<SaveSetMessage>(subscriber, "SaveSetMessage");
+            MessagingCenter.Unsubscribe<UpdateSetTitleMessage>(subscriber, "UpdateSetTitleMessage");
+            MessagingCenter.Unsubscribe<OneRMChangedMessage>(subscriber, "OneRMChangedMessage");
+            MessagingCenter.Unsubscribe<DeleteSetMessage>(subscriber, "DeleteSetMessage");
+            MessagingCenter.Unsubscribe<CellUpdateMessage>(subscriber, "CellUpdateMessage");
+            MessagingCenter.Unsubscribe<WeightRepsUpdatedMessage>(subscriber, "WeightRepsUpdatedMessage");
+            MessagingCenter.Unsubscribe<AddSetMessage>(subscriber, "AddSetMessage");
         }
 
         // Removes the pages between target and the top, then pops to target.

@@ -159,6 +159,23 @@ namespace SolmeVel.Tests
             }
         }
 
+        // The home page of the shell that Log out dropped no longer hears the finished workout.
+        [Fact]
+        public void After_a_log_out_home_sums_up_the_next_accounts_finished_workout()
+        {
+            using (var world = new World())
+            {
+                world.Register("bo@example.com", "secret2");
+                var phone = world.StartSignedIn();
+                WaitFor(phone, StartA);
+                phone.Tap("Buy");
+                phone.Tap("Log out");
+                WaitFor(World.SignIn(phone, "bo@example.com", "secret2"), StartA);
+                phone.RunInApp(nameof(InApp.FinishTheFirstWorkout));
+                WaitFor(phone, "row: Today, you did:\n- 25 minutes\n- 1 exercise\n- 3 work sets");
+            }
+        }
+
         [Fact]
         public void The_dashboard_shows_program_next_workout_both_charts_its_rating_prompt_and_its_offline_message()
         {

@@ -8,6 +8,7 @@ using SolmeVel.Helpers;
 using SolmeVel.Layout;
 using SolmeVel.Screens.Subscription;
 using SolmeVel.Screens.User;
+using SolmeVelWebApiSharedModel;
 using Xamarin.Forms;
 using Xunit;
 
@@ -249,6 +250,33 @@ namespace SolmeVel.Tests
                 Assert.False(user.Equipment.IsPlateEnabled || user.Equipment.IsDumbbellEnabled);
                 screen = SettingsTab(world.StartPhone()).Screen();
                 Assert.False(IsOn(screen, "Plates") || IsOn(screen, "Dumbbells"));
+            }
+        }
+
+        // The settings pages of the shells that Log out dropped no longer answer the next sign-in.
+        [Fact]
+        public void Accounts_signed_in_one_after_another_keep_their_own_equipment()
+        {
+            using (var world = new World())
+            {
+                foreach (var email in new[] { "bo@example.com", "cy@example.com" })
+                    world.Register(email, "secret1");
+                world.ServerUser("cy@example.com").Equipment = new EquipmentModel { IsEquipmentEnabled = true, IsChinUpBarEnabled = true, IsPullyEnabled = true };
+                var phone = SettingsTab(world.StartSignedIn());
+                string screen = null;
+                foreach (var email in new[] { "bo@example.com", "cy@example.com" })
+                {
+                    phone.Tap("Home");
+                    phone.Tap("Buy");
+                    phone.Tap("Log out");
+                    screen = SettingsTab(World.SignIn(phone, email)).Screen();
+                    Assert.DoesNotContain("-- dialog --", screen);
+                }
+                Assert.True(IsOn(screen, "Pulley") && !IsOn(screen, "Plates") && !IsOn(screen, "Dumbbells"));
+                Thread.Sleep(1000);
+                Assert.All(new[] { Email, "bo@example.com" }, email => Assert.True(world.ServerUser(email).Equipment.IsPlateEnabled && world.ServerUser(email).Equipment.IsDumbbellEnabled));
+                var cy = world.ServerUser("cy@example.com").Equipment;
+                Assert.True(cy.IsPullyEnabled && !cy.IsPlateEnabled && !cy.IsDumbbellEnabled);
             }
         }
 
