@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using SQLite;
 
 namespace SolmeVel
@@ -11,7 +13,7 @@ namespace SolmeVel
         public string Key { get; set; }
     }
 
-    // A cached recommendation value, kept apart from the settings so ResetReco can clear them all.
+    // A cached recommendation value, kept apart from the settings.
     public class DBReco
     {
         [PrimaryKey]
@@ -43,13 +45,22 @@ namespace SolmeVel
 
         public void SetDBReco(string key, string value) => db.InsertOrReplace(new DBReco { Key = key, Value = value });
 
-        public void ResetReco() => db.DeleteAll<DBReco>();
+        // Stamps the recommendations of every exercise kept here one day back, both set styles, as
+        // an exercise's own settings page does for that exercise: the pages ask the web API again.
+        public void ResetReco()
+        {
+            foreach (var id in db.Table<DBReco>().ToList().Select(r => Regex.Match(r.Key, @"^NbRepsGeneratedTime(-?\d+)")).Where(m => m.Success).Select(m => m.Groups[1].Value).Distinct().ToList())
+            {
+                SetDBReco("NbRepsGeneratedTime" + id + "Normal", DateTime.Now.AddDays(-1).ToString());
+                SetDBReco("NbRepsGeneratedTime" + id + "RestPause", DateTime.Now.AddDays(-1).ToString());
+            }
+        }
 
         // Forgets every setting and recommendation (a log-out).
         public void Clear()
         {
             db.DeleteAll<DBSettingModel>();
-            ResetReco();
+            db.DeleteAll<DBReco>();
         }
     }
 }

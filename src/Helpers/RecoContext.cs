@@ -4,7 +4,7 @@ using SolmeVelWebApiSharedModel;
 namespace SolmeVel.Helpers
 {
     // Recommendations kept on the phone between sessions, by key, beside the other recommendation
-    // data of LocalDBManager (so LocalDBManager.ResetReco forgets them too). The pages keep their
+    // data of LocalDBManager (so a log-out forgets them too). The pages keep their
     // expiry under their own keys.
     public static class RecoContext
     {

@@ -12,7 +12,8 @@
 //   New exercise: a quarter of the body weight (10 kg / 20 lb when unknown) for the top of the
 //   rep range; for a bodyweight exercise, the body weight for the middle of the range.
 //   Sets: the exercise's, else the workout's, else the user's set count (3), one less in quick
-//   mode; rest-pause forms do one set plus (sets - 1) rest-pause sets of a third of the reps.
+//   mode; rest-pause forms do one set plus (sets - 1) rest-pause sets of a third of the reps. An
+//   exercise's own custom set style goes before the form asked: normal or rest-pause, or pyramid.
 //   Warm-ups: 2 (1 for bodyweight, at most 1 in quick mode) from 50% to 80% of the weight.
 //   Max challenge: after 4 sessions since the last challenge.
 using System;
@@ -70,7 +71,7 @@ namespace SolmeVelServer
                 if (own.IsCustomIncrements)
                     (increments, min, max) = (own.Increments ?? increments, own.Min ?? min, own.Max ?? max);
                 if (own.IsCustomSets)
-                    pyramid = own.IsNormalSets == null;
+                    (pyramid, restPause) = (own.IsNormalSets == null, own.IsNormalSets.HasValue ? !own.IsNormalSets.Value : restPause);
                 backOff = own.IsBackOffSet ?? backOff;
             }
             repsMin = Math.Max(1, repsMin);

@@ -57,6 +57,18 @@ namespace SolmeVel.Tests
             return phone;
         }
 
+        // Squat's settings, opened from its menu in today's workout, Squat trained before.
+        static PhoneHandle OnSquatsSettings(World world)
+        {
+            var phone = world.StartSignedIn();
+            phone.RunInApp(nameof(InApp.SquatTrainedBefore));
+            phone.RunInApp(nameof(InApp.TipsAlreadySeen));
+            phone.RunInApp(nameof(InApp.StartTodaysWorkout));
+            phone.Tap("6");
+            phone.Tap("More");
+            return phone;
+        }
+
         [Fact]
         public void The_library_lists_exercises_by_body_part_finds_them_by_name_and_opens_one()
         {
@@ -271,12 +283,8 @@ namespace SolmeVel.Tests
         {
             using (var world = new World())
             {
-                var phone = world.StartSignedIn();
-                phone.RunInApp(nameof(InApp.SquatTrainedBefore));
-                phone.RunInApp(nameof(InApp.TipsAlreadySeen));
-                phone.RunInApp(nameof(InApp.StartTodaysWorkout));
-                phone.Tap("6");
-                Assert.Contains("== Squat ==", phone.Tap("More"));
+                var phone = OnSquatsSettings(world);
+                Assert.Contains("== Squat ==", phone.Screen());
                 phone.Type("Enter note", "Keep the bar low");
                 phone.Tap("2");
                 Assert.Contains("For your safety, the minimum is 5 reps.", phone.Tap("3"));
@@ -318,6 +326,22 @@ namespace SolmeVel.Tests
                 Assert.Contains("Reset exercise", phone.Tap("Reset history"));
                 phone.Answer("Reset");
                 Assert.DoesNotContain(world.ServerUser(Email).Sets, s => s.ExerciseId == 221);
+            }
+        }
+
+        [Fact]
+        public void An_exercise_set_to_rest_pause_for_an_account_on_normal_sets_gets_rest_pause_sets()
+        {
+            using (var world = new World())
+            {
+                var phone = OnSquatsSettings(world);
+                phone.Tap("3");
+                phone.Tap("Rest-pause");
+                phone.Back();
+                Shown(phone, "Reload Squat?");
+                var screen = phone.Answer("Reload");
+                Assert.Contains("SET 3/5 | 9 reps x 60.00 kg", screen);
+                Assert.Contains("SET 5/5 | 3 reps x 60.00 kg", screen);
             }
         }
 

@@ -51,10 +51,10 @@ namespace SolmeVel.Tests
             Assert.Null(db.GetDBSetting("reprange"));
             db.SetDBSetting("reprange", "BuildMuscle");
             db.SetDBSetting("reprange", "FatBurning");
-            db.SetDBReco("RReps12Normalchallenge", "max");
+            db.SetDBReco("NbRepsGeneratedTime12Normal", DateTime.Now.AddDays(1).ToString());
             db.ResetReco();
             Assert.Equal("FatBurning", db.GetDBSetting("reprange").Value);
-            Assert.Null(db.GetDBReco("RReps12Normalchallenge"));
+            Assert.True(Convert.ToDateTime(db.GetDBReco("NbRepsGeneratedTime12RestPause").Value) < DateTime.Now);
             db.SetDBReco("NbRepsGeneratedTime12Normal", "x'); DROP TABLE DBSettingModel; --");
             return Task.CompletedTask;
         }

@@ -225,6 +225,30 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void A_reps_range_changed_in_the_same_run_reaches_an_exercise_opened_before()
+        {
+            using (var world = new World())
+            {
+                var phone = SettingsTab(world.StartSignedIn());
+                phone.RunInApp(nameof(InApp.BenchPressTrainedTwiceBefore));
+                phone.RunInApp(nameof(InApp.TipsAlreadySeen));
+                phone.RunInApp(nameof(InApp.StartTodaysWorkout));
+                Assert.Contains("SET 3/5 | 9 reps x 42.50 kg", phone.Tap("Bench Press"));
+                phone.Back();
+                Toggle(phone, "12-20 reps");
+                phone.RunInApp(nameof(InApp.StartTodaysWorkout));
+                Assert.Contains("SET 3/5 | 12 reps x 40.00 kg", phone.Tap("Bench Press"));
+                phone.Back();
+                var screen = Toggle(phone, "Custom");
+                for (var i = 0; i < 3; i++)
+                    phone.Tap(After(screen, "Min", 2));
+                phone.Tap("Save custom reps");
+                phone.RunInApp(nameof(InApp.StartTodaysWorkout));
+                Assert.Contains("SET 3/5 | 18 reps x 35.00 kg", phone.Tap("Bench Press"));
+            }
+        }
+
+        [Fact]
         public void Plates_and_dumbbells_both_off_offer_the_bodyweight_program()
         {
             using (var world = new World())

@@ -43,16 +43,25 @@ namespace SolmeVel.Tests
             return phone.Answer("60");
         }
 
-        // The exercise's sets saved until all are done (no reps in reserve given), then finished:
-        // the end of the exercise once it shows today's result.
-        static string AllSetsDoneAndFinished(PhoneHandle phone)
+        // The exercise's sets saved until all are done (no reps in reserve given): the screen that
+        // offers to finish it.
+        static string AllSetsDone(PhoneHandle phone)
         {
-            for (var screen = phone.Tap("Save set"); !screen.Contains("All sets done—finish exercise?"); screen = phone.Tap("Save set"))
+            var screen = phone.Tap("Save set");
+            for (; !screen.Contains("(Finish exercise)"); screen = phone.Tap("Save set"))
             {
                 if (screen.Contains("How many more reps could you have done?"))
                     phone.Answer("Skip");
                 phone.Tap("Hide");
             }
+            return screen;
+        }
+
+        // All sets done, then the exercise finished: the end of the exercise once it shows today's
+        // result.
+        static string AllSetsDoneAndFinished(PhoneHandle phone)
+        {
+            Assert.Contains("All sets done—finish exercise?", AllSetsDone(phone));
             phone.Answer("Finish exercise");
             return Shown(phone, "Today's max estimate:");
         }
@@ -260,6 +269,25 @@ namespace SolmeVel.Tests
                 phone.Answer("50");
                 Assert.Contains("== Bench Press ==", AllSetsDoneAndFinished(phone));
                 phone.RunInApp(nameof(InApp.BenchPressIsOnTheServer));
+            }
+        }
+
+        [Fact]
+        public void A_one_sided_exercise_on_its_own_page_on_a_new_phone_finishes_side_1_then_side_2_and_is_saved_once()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTodaysWorkout(world, nameof(InApp.OpenTheExerciseLibraryWithTheseSettings));
+                phone.Tap("Legs");
+                phone.Tap("Dumbbell Lunge");
+                phone.Tap("Dumbbell Lunge");
+                phone.Answer("20");
+                Assert.DoesNotContain("All sets done", AllSetsDone(phone));
+                phone.Tap("Finish exercise");
+                Assert.Contains("SET 1/5 | (Save set)", phone.Tap("Hide"));
+                AllSetsDoneAndFinished(phone);
+                // The setup's 4 sets and the 5 done, each once.
+                Assert.Equal(9, world.ServerUser("ana@example.com").Sets.Count(s => s.ExerciseId == 222));
             }
         }
 

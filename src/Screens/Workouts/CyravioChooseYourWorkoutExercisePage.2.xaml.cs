@@ -468,6 +468,10 @@ namespace SolmeVel.Screens.Workouts
 					// value does not depend on the device's decimal separator.
 					App.PCWeight = Convert.ToDecimal(nextModel.WeightDouble, CultureInfo.InvariantCulture);
 					ExerciseListView.IsCellUpdated = !ExerciseListView.IsCellUpdated;
+					if (LocalDBManager.Instance.GetDBSetting("timer_autoset") == null)
+					{
+						LocalDBManager.Instance.SetDBSetting("timer_autoset", "true");
+					}
 					if (LocalDBManager.Instance.GetDBSetting("timer_autoset").Value == "true")
 					{
 						// The full-screen popup opens only when both settings are "true" and the

@@ -51,6 +51,18 @@ namespace SolmeVel.Screens.Workouts
                     {
                         CurrentLog.Instance.WorkoutLogSeriesByExerciseRef = new Dictionary<long, ObservableCollection<WorkoutLogSerieModelRef>>();
                     }
+                    // Once the stamp has passed, the kept rows are dropped, as the next exercise's
+                    // prefetch drops them (FetchNextExerciseBackgroundData), and built again below.
+                    try
+                    {
+                        if (!string.IsNullOrEmpty(lastTime?.Value) && Convert.ToDateTime(lastTime.Value) <= DateTime.Now)
+                        {
+                            CurrentLog.Instance.WorkoutLogSeriesByExerciseRef.Remove(m.Id);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
 
                     if (CurrentLog.Instance.WorkoutLogSeriesByExerciseRef.ContainsKey(m.Id))
                     {

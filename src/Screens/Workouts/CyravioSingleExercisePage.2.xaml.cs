@@ -152,6 +152,10 @@ namespace SolmeVel.Screens.Workouts
                 // Toggling the flag, not its value, is what makes the list redraw its cells.
                 ExerciseListView.IsCellUpdated = !ExerciseListView.IsCellUpdated;
 
+                if (LocalDBManager.Instance.GetDBSetting("timer_autoset") == null)
+                {
+                    LocalDBManager.Instance.SetDBSetting("timer_autoset", "true");
+                }
                 if (LocalDBManager.Instance.GetDBSetting("timer_autoset").Value == "true")
                 {                
                     // The full-screen popup is shown only when the timer is already running.
