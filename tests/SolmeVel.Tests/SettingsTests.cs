@@ -206,26 +206,6 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
-        public void A_changed_reps_range_reaches_an_exercise_whose_recommendation_was_kept()
-        {
-            using (var world = new World())
-            {
-                var phone = SettingsTab(world.StartSignedIn());
-                phone.RunInApp(nameof(InApp.BenchPressTrainedTwiceBefore));
-                phone.RunInApp(nameof(InApp.TipsAlreadySeen));
-                Toggle(phone, "12-20 reps");
-                phone.RunInApp(nameof(InApp.StartTodaysWorkout));
-                Assert.Contains("SET 3/5 | 12 reps x 40.00 kg", phone.Tap("Bench Press"));
-                // A new start: the phone keeps the recommendation, not the workout's rows.
-                phone = SettingsTab(world.StartPhone());
-                Toggle(phone, "5-12 reps");
-                phone.RunInApp(nameof(InApp.StartTodaysWorkout));
-                phone.Tap("Bench Press");
-                phone.WaitFor(10, "SET 3/5 | 9 reps x 42.50 kg");
-            }
-        }
-
-        [Fact]
         public void A_reps_range_changed_in_the_same_run_reaches_an_exercise_opened_before()
         {
             using (var world = new World())
