@@ -49,7 +49,8 @@ namespace SolmeVel
         // an exercise's own settings page does for that exercise: the pages ask the web API again.
         public void ResetReco()
         {
-            foreach (var id in db.Table<DBReco>().ToList().Select(r => Regex.Match(r.Key, @"^NbRepsGeneratedTime(-?\d+)")).Where(m => m.Success).Select(m => m.Groups[1].Value).Distinct().ToList())
+            var stamps = db.Table<DBReco>().Where(r => r.Key.StartsWith("NbRepsGeneratedTime")).ToList();
+            foreach (var id in stamps.Select(r => Regex.Match(r.Key, @"^NbRepsGeneratedTime(-?\d+)")).Where(m => m.Success).Select(m => m.Groups[1].Value).Distinct())
             {
                 SetDBReco("NbRepsGeneratedTime" + id + "Normal", DateTime.Now.AddDays(-1).ToString());
                 SetDBReco("NbRepsGeneratedTime" + id + "RestPause", DateTime.Now.AddDays(-1).ToString());

@@ -131,12 +131,8 @@ namespace SolmeVel.Helpers
         // The messages the app's pages and views hear.
         static void Unsubscribe(object subscriber)
         {
+            (subscriber as SolmeVelPage)?.HearBackground(false);
             MessagingCenter.Unsubscribe<LanguageChangeMessage>(subscriber, "LocalizeUpdated");
-            MessagingCenter.Unsubscribe<MainPage>(subscriber, "BackgroundImageUpdated");
-            MessagingCenter.Unsubscribe<Screens.User.MainAIPage>(subscriber, "BackgroundImageUpdated");
-            MessagingCenter.Unsubscribe<Screens.User.SettingsPage>(subscriber, "BackgroundImageUpdated");
-            MessagingCenter.Unsubscribe<Screens.User.SettingsView>(subscriber, "BackgroundImageUpdated");
-            MessagingCenter.Unsubscribe<Screens.User.OnBoarding.OnboardingPage1Welcome>(subscriber, "BackgroundImageUpdated");
             MessagingCenter.Unsubscribe<FinishWorkoutMessage>(subscriber, "FinishWorkoutMessage");
             MessagingCenter.Unsubscribe<UpdatedWorkoutMessage>(subscriber, "UpdatedWorkoutMessage");
             MessagingCenter.Unsubscribe<SignupFinishMessage>(subscriber, "SignupFinishMessage");

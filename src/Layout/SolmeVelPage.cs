@@ -29,16 +29,27 @@ namespace SolmeVel.Layout
         {
             _firebase = DependencyService.Get<IFirebase>();
             SlideMenu = new RightSideMasterPage();
-            // The pages that store a background choice tell it so.
-            HearBackground<MainPage>();
-            HearBackground<Screens.User.MainAIPage>();
-            HearBackground<Screens.User.SettingsPage>();
-            HearBackground<Screens.User.SettingsView>();
-            HearBackground<Screens.User.OnBoarding.OnboardingPage1Welcome>();
+            HearBackground(true);
         }
 
-        void HearBackground<TSender>() where TSender : class =>
-            MessagingCenter.Subscribe<TSender>(this, "BackgroundImageUpdated", _ => ShowBackground());
+        // The pages that store a background choice tell it so: heard from the start, and no longer
+        // (false) once Log out drops the page's shell.
+        internal void HearBackground(bool hear)
+        {
+            HearBackground<MainPage>(hear);
+            HearBackground<Screens.User.MainAIPage>(hear);
+            HearBackground<Screens.User.SettingsPage>(hear);
+            HearBackground<Screens.User.SettingsView>(hear);
+            HearBackground<Screens.User.OnBoarding.OnboardingPage1Welcome>(hear);
+        }
+
+        void HearBackground<TSender>(bool hear) where TSender : class
+        {
+            if (hear)
+                MessagingCenter.Subscribe<TSender>(this, "BackgroundImageUpdated", _ => ShowBackground());
+            else
+                MessagingCenter.Unsubscribe<TSender>(this, "BackgroundImageUpdated");
+        }
 
         // The chosen background image (the setting BackgroundImage, a file name); without one the
         // page's background stays blank, as it does for an image the phone doesn't have.

@@ -91,7 +91,6 @@ namespace SolmeVel.View
             var db = LocalDBManager.Instance;
             var settings = account.settings;
             var invariant = System.Globalization.CultureInfo.InvariantCulture;
-            string Text(bool value) => value ? "true" : "false";
             var range = $"{account.repsMinimum}-{account.repsMaximum}";
             db.SetDBSetting("reprange", range == "5-12" ? "BuildMuscle" : range == "8-15" ? "BuildMuscleBurnFat" : range == "12-20" ? "FatBurning" : "Custom");
             db.SetDBSetting("repsminimum", account.repsMinimum.ToString(invariant));
@@ -117,15 +116,17 @@ namespace SolmeVel.View
             KeepEquipment(account.equipment);
         }
 
+        static string Text(bool value) => value ? "true" : "false";
+
         // The equipment the account trains with, in the local settings the pages read.
         public static void KeepEquipment(EquipmentModel equipment)
         {
             var db = LocalDBManager.Instance;
-            db.SetDBSetting("Equipment", equipment.IsEquipmentEnabled ? "true" : "false");
-            db.SetDBSetting("ChinUp", equipment.IsChinUpBarEnabled ? "true" : "false");
-            db.SetDBSetting("Dumbbell", equipment.IsDumbbellEnabled ? "true" : "false");
-            db.SetDBSetting("Plate", equipment.IsPlateEnabled ? "true" : "false");
-            db.SetDBSetting("Pully", equipment.IsPullyEnabled ? "true" : "false");
+            db.SetDBSetting("Equipment", Text(equipment.IsEquipmentEnabled));
+            db.SetDBSetting("ChinUp", Text(equipment.IsChinUpBarEnabled));
+            db.SetDBSetting("Dumbbell", Text(equipment.IsDumbbellEnabled));
+            db.SetDBSetting("Plate", Text(equipment.IsPlateEnabled));
+            db.SetDBSetting("Pully", Text(equipment.IsPullyEnabled));
         }
     }
 }
