@@ -74,13 +74,20 @@ namespace SolmeVel
             }
             else
             {
-                MainPage = new MainHomePage();
-               
-                // Users of this email provider get the home page built with true instead.
-                if (Service.Settings.Settings.User.EmailProvider == ProviderEmail.Space_Glow.EmailProvider)
-                    MainPage = new MainHomePage(true);
+                ShowHome();
             }
 
+        }
+
+        // The signed-in user's home, at the start and after signing in (LoginPage.SignIn). The
+        // chat home is built first: its load runs the trial check that sets App.IsV1UserTrial.
+        public void ShowHome()
+        {
+            MainPage = new MainHomePage();
+
+            // Users of this email provider get the home page built with true instead.
+            if (Service.Settings.Settings.User.EmailProvider == ProviderEmail.Space_Glow.EmailProvider)
+                MainPage = new MainHomePage(true);
         }
 
         // The login page of a first start, when no user is signed in.

@@ -64,7 +64,7 @@ namespace SolmeVel.View
             }
             KeepUser(result.Result);
             KeepSettings(result.Result);
-            Application.Current.MainPage = new MainHomePage(result.Result.emailProvider == ProviderEmail.Space_Glow.EmailProvider);
+            ((App)Application.Current).ShowHome();
         }
 
         // Keeps the signed-in user the way App restores it, and what the pages read of the

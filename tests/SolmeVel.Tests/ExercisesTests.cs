@@ -346,6 +346,34 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void An_open_exercise_set_to_rest_pause_with_the_reload_cancelled_gets_rest_pause_sets_when_opened_again()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                phone.RunInApp(nameof(InApp.SquatTrainedBefore));
+                phone.RunInApp(nameof(InApp.TipsAlreadySeen));
+                phone.RunInApp(nameof(InApp.StartTodaysWorkout));
+                phone.Tap("1 of 4 | Squat");
+                phone.WaitFor(10, "SET 5/5 | 9 reps x 60.00 kg");
+                phone.Tap("6");
+                phone.Tap("More");
+                phone.Tap("3");
+                phone.Tap("Rest-pause");
+                phone.Back();
+                Shown(phone, "Reload Squat?");
+                phone.Answer("Cancel");
+                phone.Tap("1 of 4 | Squat");
+                phone.Tap("1 of 4 | Squat");
+                phone.WaitFor(10, "SET 4/5 | 3 reps x 60.00 kg", "SET 5/5 | 3 reps x 60.00 kg");
+                phone.Tap("2 of 4 | Bench Press");
+                Shown(phone, "Bench Press setup");
+                phone.Answer("40");
+                phone.WaitFor(10, "SET 5/5 | 8 reps x 40.00 kg");
+            }
+        }
+
+        [Fact]
         public void A_custom_exercises_settings_change_its_body_part_sides_seconds_and_equipment()
         {
             using (var world = new World())

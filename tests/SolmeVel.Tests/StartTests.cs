@@ -72,6 +72,28 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void A_space_glow_account_in_its_trial_reaches_the_dashboards_workouts_right_after_signing_in_and_after_a_log_out()
+        {
+            using (var world = new World())
+            {
+                world.Register("sol@example.com", "secret1", provider: "space_glow");
+                var phone = World.SignIn(world.StartPhone(), "sol@example.com");
+                phone.WaitFor(10, "(Workouts)");
+                phone.Tap("Workouts");
+                Assert.Contains("(Home gym)", phone.Tap("SolmeVel"));
+                phone.Back();
+                Assert.Contains("My workouts", phone.Tap("Custom"));
+                phone.Back();
+                phone.Back();
+                phone.Tap("Buy");
+                phone.Tap("Log out");
+                World.SignIn(phone, "sol@example.com").WaitFor(10, "(Workouts)");
+                phone.Tap("Workouts");
+                Assert.Contains("(Bodyweight)", phone.Tap("SolmeVel"));
+            }
+        }
+
+        [Fact]
         public void An_empty_email_or_a_wrong_password_is_refused_with_the_apps_message()
         {
             using (var world = new World())

@@ -52,12 +52,14 @@ namespace SolmeVel.Screens.Workouts
                         CurrentLog.Instance.WorkoutLogSeriesByExerciseRef = new Dictionary<long, ObservableCollection<WorkoutLogSerieModelRef>>();
                     }
                     // Once the stamp has passed, the kept rows are dropped, as the next exercise's
-                    // prefetch drops them (FetchNextExerciseBackgroundData), and built again below.
+                    // prefetch drops them (FetchNextExerciseBackgroundData), and with the page's
+                    // recommendation, as Reload drops it, so the web API's answer builds them again below.
                     try
                     {
                         if (!string.IsNullOrEmpty(lastTime?.Value) && Convert.ToDateTime(lastTime.Value) <= DateTime.Now)
                         {
                             CurrentLog.Instance.WorkoutLogSeriesByExerciseRef.Remove(m.Id);
+                            m.RecoModel = null;
                         }
                     }
                     catch (Exception)
