@@ -79,8 +79,9 @@ namespace SolmeVel
 
         }
 
-        // The signed-in user's home, at the start and after signing in (LoginPage.SignIn). The
-        // chat home is built first: its load runs the trial check that sets App.IsV1UserTrial.
+        // The signed-in user's home, at the start, after signing in (LoginPage.SignIn) and for the
+        // welcome page's new account. The chat home is built first: its load runs the trial check
+        // that sets App.IsV1UserTrial.
         public void ShowHome()
         {
             MainPage = new MainHomePage();

@@ -50,10 +50,11 @@ namespace SolmeVel
         public void ResetReco()
         {
             var stamps = db.Table<DBReco>().Where(r => r.Key.StartsWith("NbRepsGeneratedTime")).ToList();
+            var dayBack = DateTime.Now.AddDays(-1).ToString();
             foreach (var id in stamps.Select(r => Regex.Match(r.Key, @"^NbRepsGeneratedTime(-?\d+)")).Where(m => m.Success).Select(m => m.Groups[1].Value).Distinct())
             {
-                SetDBReco("NbRepsGeneratedTime" + id + "Normal", DateTime.Now.AddDays(-1).ToString());
-                SetDBReco("NbRepsGeneratedTime" + id + "RestPause", DateTime.Now.AddDays(-1).ToString());
+                SetDBReco("NbRepsGeneratedTime" + id + "Normal", dayBack);
+                SetDBReco("NbRepsGeneratedTime" + id + "RestPause", dayBack);
             }
         }
 

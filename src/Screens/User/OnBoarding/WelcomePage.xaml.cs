@@ -99,7 +99,7 @@ namespace SolmeVel.Screens.User.OnBoarding
                 Crashes.TrackError(ex, SolmeVelWebApiSharedModel.Tools.Consts.AppCenterAttachment("SendAnswers", new { EmailAddress = email }));
             }
             App.IsNewUser = App.IsNewFirstTime = true;
-            Application.Current.MainPage = new MainHomePage();
+            ((App)Application.Current).ShowHome();
             // Set by the first-name page: the home page shows its walkthrough to the new user.
             if (CurrentLog.Instance.ShowWelcomePopUp)
                 MessagingCenter.Send(new SignupFinishMessage(), "SignupFinishMessage");
