@@ -86,9 +86,13 @@ namespace SolmeVel
         {
             MainPage = new MainHomePage();
 
-            // Users of this email provider get the home page built with true instead.
+            // Users of this email provider get the home page built with true instead; the replaced
+            // chat home hears the app's messages no more.
             if (Service.Settings.Settings.User.EmailProvider == ProviderEmail.Space_Glow.EmailProvider)
+            {
+                Helpers.PagesFactory.Drop(MainPage);
                 MainPage = new MainHomePage(true);
+            }
         }
 
         // The login page of a first start, when no user is signed in.

@@ -159,15 +159,17 @@ namespace SolmeVel.Tests
             }
         }
 
-        // The home page of the shell that Log out dropped no longer hears the finished workout.
+        // The home pages of the shell that Log out dropped, and the chat home that the dashboard
+        // replaced at sign-in, no longer hear the finished workout.
         [Fact]
-        public void After_a_log_out_home_sums_up_the_next_accounts_finished_workout()
+        public void After_a_space_glow_accounts_log_out_home_sums_up_the_next_accounts_finished_workout()
         {
             using (var world = new World())
             {
+                world.Register("sol@example.com", "secret1", provider: "space_glow");
                 world.Register("bo@example.com", "secret2");
-                var phone = world.StartSignedIn();
-                WaitFor(phone, StartA);
+                var phone = World.SignIn(world.StartPhone(), "sol@example.com");
+                phone.WaitFor(10, "(Workouts)");
                 phone.Tap("Buy");
                 phone.Tap("Log out");
                 WaitFor(World.SignIn(phone, "bo@example.com", "secret2"), StartA);
