@@ -109,10 +109,11 @@ namespace SolmeVel.Helpers
                 await PopTo(navigation, target, animated);
         }
 
-        // Stops the shell root, which a new MainPage replaces (Log out), answering the app's
-        // messages: its pages, tabs and stacks with the views in them, its modal pages and the pages
-        // made for its stack. They subscribe in their constructors and never unsubscribe, and what
-        // keeps one of them (a connectivity handler) keeps the shell.
+        // Stops the shell root, which a new MainPage replaces (Log out; App.ShowHome's chat home
+        // for the dashboard), answering the app's messages: its pages, tabs and stacks with the
+        // views in them, its modal pages and the pages made for its stack. They subscribe in their
+        // constructors and never unsubscribe, and what keeps one of them (a connectivity handler)
+        // keeps the shell.
         public static void Drop(Page root)
         {
             var elements = new Stack<Element>(root.Navigation.ModalStack.Prepend(root));
