@@ -336,6 +336,11 @@ namespace SolmeVel
             {
                 return;
             }
+            if (LocalDBManager.Instance.GetDBSetting("timer_remaining") == null)
+            {
+                // A rest timer of 40 is stored only when no value exists yet, as on the chat home.
+                LocalDBManager.Instance.SetDBSetting("timer_remaining", "40");
+            }
             // OnNewSignup is not awaited, so it runs alongside LoadData.
             OnNewSignup();
             LoadData();

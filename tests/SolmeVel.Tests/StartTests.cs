@@ -94,6 +94,23 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void A_space_glow_accounts_workout_started_from_the_dashboard_opens_the_rest_timer_after_a_saved_set()
+        {
+            using (var world = new World())
+            {
+                world.Register("sol@example.com", "secret1", provider: "space_glow");
+                var phone = World.SignIn(world.StartPhone(), "sol@example.com");
+                phone.WaitFor(10, "(Start [Gym] Full-Body A)");
+                phone.RunInApp(nameof(InApp.TipsAlreadySeen));
+                phone.Tap("Start [Gym] Full-Body A");
+                phone.Tap("Squat");
+                phone.Answer("40");
+                Assert.Contains("== Rest timer ==", phone.Tap("Save set"));
+                phone.WaitFor(3, "Rest\n38");
+            }
+        }
+
+        [Fact]
         public void An_empty_email_or_a_wrong_password_is_refused_with_the_apps_message()
         {
             using (var world = new World())
