@@ -780,7 +780,7 @@ namespace SolmeVel.Cells
 		{
 			var set = (ExerciseSet)View.BindingContext;
 
-			if (set.WeightDouble <= 0)
+			if ((set.WeightDouble ?? 0) <= 0)
 			{
 				set.WeightDouble = 0;
 				return;
@@ -805,7 +805,7 @@ namespace SolmeVel.Cells
 		{
 			var set = (ExerciseSet)View.BindingContext;
 
-			var weightDouble = set.WeightDouble;
+			var weightDouble = set.WeightDouble ?? 0;
 			var weightUnit = UnitsService.GetWeightUnit();
 			var amountToIncrease = UnitsService.GetWeightUnitValues(1, weightUnit);
 			var finalWeight = weightDouble + amountToIncrease;
