@@ -460,11 +460,10 @@ namespace SolmeVel
                         var previousSetsCount = workoutLogAverage.Sets[workoutLogAverage.Sets.Count - 2];
                         try
                         {
-                            // The change is taken as a percentage of the current count, not the
-                            // previous one. For example, 10 then 12 gives +2 and 16.67%. A current
-                            // count of zero throws DivideByZeroException, and the catch blanks the
-                            // label.
-                            var progress = (decimal)(currentSetsCount - previousSetsCount) * 100 / currentSetsCount;
+                            // The change is taken as a percentage of the previous count. For
+                            // example, 10 then 12 gives +2 and 20%. A previous count of zero
+                            // throws DivideByZeroException, and the catch blanks the label.
+                            var progress = (decimal)(currentSetsCount - previousSetsCount) * 100 / previousSetsCount;
                             LblSetsProgress.Text = $"{AppResources.WorkSetsNoColon}: {(((currentSetsCount -previousSetsCount)>0)?"+":"")}{currentSetsCount - previousSetsCount} ({progress.ToString("0.00")}%)".ReplaceWithDot();
                         }
                         catch (Exception)
@@ -667,7 +666,7 @@ namespace SolmeVel
                         var previousSetsCount = workoutLogAverage.Sets[workoutLogAverage.Sets.Count - 2];
                         try
                         {
-                            var progress = (decimal)(currentSetsCount - previousSetsCount) * 100 / currentSetsCount;
+                            var progress = (decimal)(currentSetsCount - previousSetsCount) * 100 / previousSetsCount;
                             // This writes the same text the strength chart section already set,
                             // from the same two counts.
                             LblSetsProgress.Text = $"{AppResources.WorkSetsNoColon}: {(((currentSetsCount - previousSetsCount) > 0) ? "+" : "")}{currentSetsCount - previousSetsCount} ({progress.ToString("0.00")}%)".ReplaceWithDot();
