@@ -157,11 +157,11 @@ namespace SolmeVel
                                 return;
                             }
                         }
-                        if (nextWorkout != null)
+                        if (nextWorkout != null && nextWorkout.Exercises != null && nextWorkout.Exercises.Any())
                         {
                             CurrentLog.Instance.CurrentWorkoutTemplate = nextWorkout;
-                            // The workout is expected to have at least one exercise. First throws
-                            // on an empty list, and this line is outside the try.
+                            // The check above ensures at least one exercise, so First finds one
+                            // even though this line is outside the try.
                             CurrentLog.Instance.WorkoutTemplateCurrentExercise = nextWorkout.Exercises.First();
                             CurrentLog.Instance.WorkoutStarted = true;
                             await PagesFactory.PushAsync<Screens.Workouts.CyravioChooseYourWorkoutExercisePage>();
