@@ -312,6 +312,8 @@ namespace SolmeVel.Screens.Exercises
             {
                 exerciseItemsResult.RemoveAt(itemIndex);
                 exerciseItems.Remove(model);
+                exercises?.Remove(model);
+                await UpdateExerciseList();
             }
         }
 
@@ -631,15 +633,22 @@ namespace SolmeVel.Screens.Exercises
 
         async void FinalCreateExercise()
         {
-            var newExercise = await SolmeVelRestClient.Instance.CreateNewExercise(newAddUserExercise);
-            // The chosen body part is copied onto the returned model so the rebuilt list groups it
-            // under that part.
-            newExercise.BodyPartId = newAddUserExercise.BodyPartId;
-            exercises.Add(newExercise);
+            try
+            {
+                var newExercise = await SolmeVelRestClient.Instance.CreateNewExercise(newAddUserExercise);
+                // The chosen body part is copied onto the returned model so the rebuilt list groups it
+                // under that part.
+                newExercise.BodyPartId = newAddUserExercise.BodyPartId;
+                exercises.Add(newExercise);
 
 
-            await UpdateExerciseList();
-            await RunExercise(newExercise);
+                await UpdateExerciseList();
+                await RunExercise(newExercise);
+            }
+            catch (Exception)
+            {
+                await UserDialogs.Instance.AlertAsync(AppResources.PleaseCheckInternetConnection, AppResources.ConnectionError, null);
+            }
         }
 
         async void CreateExercise()
