@@ -259,32 +259,53 @@ namespace SolmeVel.Screens.Exercises
             // The label is set before the request because the request sends the model itself. The
             // local label therefore stays changed even when the result is not OK.
             model.Label = newLabel;
-            var resultModel = await SolmeVelRestClient.Instance.RenameExercise(model);
-            if (resultModel.Result)
+            try
             {
-                if (itemIndex >= 0)
+                var resultModel = await SolmeVelRestClient.Instance.RenameExercise(model);
+                if (resultModel.Result)
                 {
-                    // Putting the model back at its old index keeps the list order before the
-                    // sections are rebuilt.
-                    exercises.RemoveAt(itemIndex);
-                    exercises.Insert(itemIndex, model);
-                    await UpdateExerciseList();
-                }
+                    if (itemIndex >= 0)
+                    {
+                        // Putting the model back at its old index keeps the list order before the
+                        // sections are rebuilt.
+                        exercises.RemoveAt(itemIndex);
+                        exercises.Insert(itemIndex, model);
+                        await UpdateExerciseList();
+                    }
 
+                }
+            }
+            catch (Exception ex)
+            {
+
+                await Acr.UserDialogs.UserDialogs.Instance.AlertAsync(SolmeVel.Resx.AppResources.PleaseCheckInternetConnection, SolmeVel.Resx.AppResources.Error);
             }
         }
 
 
         public async void DeleteExercisesAction(ExerciceModel model)
         {
-            // The item is dropped only from the search source, and only after the server confirms.
-            // The sections in ExeList are not rebuilt here.
+            // The item is dropped only after the server confirms, and the sections in ExeList are
+            // then rebuilt.
             var itemIndex = exerciseItemsResult.IndexOf(model);
 
-            var resultModel = await SolmeVelRestClient.Instance.DeleteExercise(model);
-            if (resultModel.Result)
+            try
             {
-                exerciseItemsResult.RemoveAt(itemIndex);
+                var resultModel = await SolmeVelRestClient.Instance.DeleteExercise(model);
+                if (resultModel.Result)
+                {
+                    if (itemIndex >= 0)
+                    {
+                        exerciseItemsResult.RemoveAt(itemIndex);
+                    }
+                    exercises?.Remove(model);
+                    await UpdateExerciseList();
+                }
+            }
+            catch (Exception ex)
+            {
+
+                await Acr.UserDialogs.UserDialogs.Instance.AlertAsync(SolmeVel.Resx.AppResources.PleaseCheckInternetConnection, SolmeVel.Resx.AppResources.Error);
             }
         }
 
