@@ -179,7 +179,7 @@ namespace SolmeVel.Screens.Exercises
                         Pyramid();
                     }else
                     {
-                        if ((bool)exercisesettings.IsNormalSets)
+                        if (exercisesettings.IsNormalSets == true)
                         {
                             NormalStyle();
                         }
