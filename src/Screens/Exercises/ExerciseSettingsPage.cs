@@ -103,7 +103,7 @@ namespace SolmeVel.Screens.Exercises
                     {
                         Pyramid();
                     }
-                    else if (settings.IsNormalSets.Value)
+                    else if (settings.IsNormalSets == true)
                     {
                         NormalStyle();
                     }
