@@ -73,7 +73,7 @@ namespace SolmeVel.Screens.Exercises
                 //Change the color of the text when its selected
                 var label = new Label() { TextColor = AppThemeConstants.OffBlackColor };
                 var textCell = new TextCell();
-                label.SetBinding(Label.TextProperty, new Binding("ToString"));
+                textCell.SetBinding(TextCell.TextProperty, new Binding(".", stringFormat: "{0}"));
                 
 
                 var deleteAction = new MenuItem
@@ -618,7 +618,8 @@ namespace SolmeVel.Screens.Exercises
         {
             // Only text equal to -1 is reset to "0". Other values, including other negatives, are
             // left as typed.
-            if (Convert.ToDecimal(WeightEntry.Text) == -1)
+            decimal weight;
+            if (decimal.TryParse(WeightEntry.Text, out weight) && weight == -1)
             {
                 WeightEntry.Text = "0";
             }
