@@ -332,9 +332,9 @@ namespace SolmeVel.Screens.Exercises
             if (this.ToolbarItems.Count > 0)
             {
 
-                this.ToolbarItems.RemoveAt(0);
+                this.ToolbarItems.RemoveAt(this.ToolbarItems.Count - 1);
                 timerToolbarItem = new ToolbarItem("", "stopwatch.png", SlideTimerAction, Xamarin.Forms.ToolbarItemOrder.Secondary, 0);
-                ToolbarItems.Insert(0, timerToolbarItem);
+                ToolbarItems.Add(timerToolbarItem);
 
 
 
