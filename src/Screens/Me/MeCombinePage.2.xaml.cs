@@ -478,6 +478,7 @@ namespace SolmeVel.Screens.Me
                         i = 1;
                         // Set counts are taken in the order they arrive, without sorting by date,
                         // and line up with the averages only by position.
+                        if (data.Sets != null)
                         foreach (var c in data.Sets.Take(3))
                         {
                             volumeLine.Points.Add(new DataPoint(i, Convert.ToDouble(c)));
