@@ -195,7 +195,7 @@ namespace SolmeVel.Screens.Me
 
                 // A negative SelectedIndex means nothing is picked, so the last entry, which has
                 // the lowest Fit, is used.
-                if (sortedDropdown.Count - 1 >= ExericsesPicker.SelectedIndex && ExericsesPicker.SelectedIndex < 0)
+                if (sortedDropdown.Count > 0 && ExericsesPicker.SelectedIndex < 0)
                 {
                     var newindex = sortedDropdown.Count-1;
 
@@ -209,7 +209,7 @@ namespace SolmeVel.Screens.Me
                     {
                         if(sortedDropdown[newindex].Fit >0)
                         {
-                            selectedfit = fits[0].Fit;
+                            selectedfit = fits.Select(x => x.Fit).FirstOrDefault();
                         }
                         else
                         {
