@@ -582,7 +582,7 @@ namespace SolmeVel.Screens.Me
 
                         }
 
-                        if (workoutLogAverage.Sets.Count > 1)
+                        if (workoutLogAverage.Sets != null && workoutLogAverage.Sets.Count > 1)
                         {
 
                             var l1 = workoutLogAverage.Sets[(workoutLogAverage.Sets.Count - 1)];
@@ -591,7 +591,7 @@ namespace SolmeVel.Screens.Me
 
                             try
                             {
-                                decimal setsperc = (l1 - l2) * 100 / l1;
+                                decimal setsperc = (l1 - l2) * 100 / l2;
                                 string sign = setsperc > 0 ? "+" : "";
                                 LblSetsProgress.Text += string.Format("{0}: {1} ({2}{3}%)",
                                AppResources.WorkSetsLastSevenDays, l1, sign,
