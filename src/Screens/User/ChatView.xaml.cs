@@ -29,6 +29,7 @@ namespace SolmeVel.Screens.User
 
         bool IsLoading = false;
         bool IsLoadMore = false;
+        bool IsOpenChannelRetried = false;
         PreviousMessageListQuery mPrevMessageListQuery;
         UserListQuery mMutedUserListQuery;
         string supportUrl = "";
@@ -206,11 +207,10 @@ namespace SolmeVel.Screens.User
             {
                 if (string.IsNullOrEmpty(user.Nickname))
                 {
-                    if(LocalDBManager.Instance.GetDBSetting("firstname") == null)
+                    if(LocalDBManager.Instance.GetDBSetting("firstname") != null)
                     {
-                        return;
+                        SendBirdClient.UpdateCurrentUserInfo(LocalDBManager.Instance.GetDBSetting("firstname").Value, null, UserInfo_UpdateHandler);
                     }
-                    SendBirdClient.UpdateCurrentUserInfo(LocalDBManager.Instance.GetDBSetting("firstname").Value, null, UserInfo_UpdateHandler);
                 }
 
                 LoadData();
@@ -281,6 +281,10 @@ namespace SolmeVel.Screens.User
                     channelHandler.OnMessageReceived = (baseChannel, baseMessage) =>
                     {
                         if(LocalDBManager.Instance.GetDBSetting("email") == null)
+                        {
+                            return;
+                        }
+                        if (!(baseChannel is OpenChannel))
                         {
                             return;
                         }
@@ -358,9 +362,14 @@ namespace SolmeVel.Screens.User
             if (ex != null)
             {
                 UserDialogs.Instance.HideLoading();
-                LoadData();
+                if (!IsOpenChannelRetried)
+                {
+                    IsOpenChannelRetried = true;
+                    LoadData();
+                }
                 return;
             }
+            IsOpenChannelRetried = false;
 
             if (messageList.Count == 0)
             {
@@ -497,6 +506,8 @@ namespace SolmeVel.Screens.User
                     return;
                 }
 
+                Device.BeginInvokeOnMainThread(() =>
+                {
                 foreach (var obj in messages)
                 {
                     var userMsg = (UserMessage)obj;
@@ -556,6 +567,7 @@ namespace SolmeVel.Screens.User
 
                 IsLoading = false;
                 IsLoadMore = false;
+                });
             });
         }
 
