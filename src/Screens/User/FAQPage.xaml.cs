@@ -65,6 +65,7 @@ namespace SolmeVel.Screens.User
         {
             if (e != null)
             {    // Error!
+                Device.BeginInvokeOnMainThread(() => UserDialogs.Instance.HideLoading());
                 return;
             }
 
@@ -77,7 +78,10 @@ namespace SolmeVel.Screens.User
                     if (LocalDBManager.Instance.GetDBSetting("firstname") != null)
                         SendBirdClient.UpdateCurrentUserInfo(LocalDBManager.Instance.GetDBSetting("firstname").Value, null, UserInfo_UpdateHandler);
                     else
+                    {
+                        Device.BeginInvokeOnMainThread(() => UserDialogs.Instance.HideLoading());
                         return;
+                    }
                 }
 
                 List<string> userIds = new List<string>();
@@ -103,6 +107,7 @@ namespace SolmeVel.Screens.User
             if (e != null)
             {
                 // Error!
+                Device.BeginInvokeOnMainThread(() => UserDialogs.Instance.HideLoading());
                 return;
             }
 
