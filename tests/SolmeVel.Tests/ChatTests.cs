@@ -212,7 +212,9 @@ namespace SolmeVel.Tests
 
                 // The phone's store account still pays: Ana's chat tab is the group chat itself.
                 ana = LogOutAndSignIn(coach, "ana@example.com", "secret1");
-                Assert.DoesNotContain("Am I muted?", Send(ana, "Am I muted?"));
+                screen = Send(ana, "Am I muted?");
+                Assert.DoesNotContain("Ana | Am I muted?", screen);
+                Assert.Contains("[Type a message: Am I muted?]", screen);
 
                 coach = LogOutAndSignIn(ana, Coach, "coach1");
                 Assert.Contains("Get email or unmute ana@example.com?", TapExactly(coach, "Ana (ana@example.com)"));

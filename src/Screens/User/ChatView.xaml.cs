@@ -693,10 +693,18 @@ namespace SolmeVel.Screens.User
                 return;
             }
 
+            var pendingText = this.chatInput.MessageText;
             openChannel.SendUserMessage(this.chatInput.MessageText.Trim(), null, (userMessage, e) =>
             {
                 if (e != null)
                 {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        if (string.IsNullOrEmpty(this.chatInput.MessageText))
+                        {
+                            this.chatInput.MessageText = pendingText;
+                        }
+                    });
                     return;
                 }
 
@@ -805,10 +813,18 @@ namespace SolmeVel.Screens.User
                 return;
             }
 
+            var pendingText = this.chatSupportInput.MessageText;
             openSupportChannel.SendUserMessage(this.chatSupportInput.MessageText.Trim(), null, (userMessage, e) =>
             {
                 if (e != null)
                 {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        if (string.IsNullOrEmpty(this.chatSupportInput.MessageText))
+                        {
+                            this.chatSupportInput.MessageText = pendingText;
+                        }
+                    });
                     return;
                 }
 

@@ -194,6 +194,7 @@ namespace SolmeVel.Screens.User
                     // load and no push token is registered.
                     if (LocalDBManager.Instance.GetDBSetting("firstname") == null)
                     {
+                        UserDialogs.Instance.HideLoading();
                         return;
                     }
 
@@ -276,16 +277,23 @@ namespace SolmeVel.Screens.User
                             return;
                         }
 
-                        UserMessage userMessage = (UserMessage)baseMessage;
+                        UserMessage userMessage = baseMessage as UserMessage;
+                        if (userMessage == null)
+                        {
+                            return;
+                        }
                         // Inserting at index 0 puts an incoming message at the visual bottom of
                         // the rotated list, next to the input bar.
-                        this.messageList.Insert(0, new SolmeVel.Helpers.Messages()
+                        Device.BeginInvokeOnMainThread(() =>
                         {
-                            Message = userMessage.Message,
-                            ProfileUrl = userMessage.Sender.ProfileUrl,
-                            Nickname = userMessage.Sender.Nickname,
-                            UserId = userMessage.Sender.UserId,
-                            CreatedAt = userMessage.CreatedAt
+                            this.messageList.Insert(0, new SolmeVel.Helpers.Messages()
+                            {
+                                Message = userMessage.Message,
+                                ProfileUrl = userMessage.Sender.ProfileUrl,
+                                Nickname = userMessage.Sender.Nickname,
+                                UserId = userMessage.Sender.UserId,
+                                CreatedAt = userMessage.CreatedAt
+                            });
                         });
                     },
                 };
@@ -470,20 +478,25 @@ namespace SolmeVel.Screens.User
                     return;
                 }
 
-                foreach (UserMessage userMessage in messages)
-                {
-                    this.messageList.Add(new SolmeVel.Helpers.Messages()
-                    {
-                        Message = userMessage.Message,
-                        UserId = userMessage.Sender.UserId,
-                        Nickname = userMessage.Sender.Nickname,
-                        ProfileUrl = userMessage.Sender.ProfileUrl,
-                        CreatedAt = userMessage.CreatedAt
-                    });
-                }
-
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    foreach (BaseMessage baseMessage in messages)
+                    {
+                        UserMessage userMessage = baseMessage as UserMessage;
+                        if (userMessage == null)
+                        {
+                            continue;
+                        }
+                        this.messageList.Add(new SolmeVel.Helpers.Messages()
+                        {
+                            Message = userMessage.Message,
+                            UserId = userMessage.Sender.UserId,
+                            Nickname = userMessage.Sender.Nickname,
+                            ProfileUrl = userMessage.Sender.ProfileUrl,
+                            CreatedAt = userMessage.CreatedAt
+                        });
+                    }
+
                     lstChats.ItemsSource = messageList;
 
                     // Each page holds at most 25 messages, so only the first page leaves the count
@@ -511,10 +524,18 @@ namespace SolmeVel.Screens.User
                 return;
             }
 
+            var pendingText = chatInput.MessageText;
             openChannel.SendUserMessage(chatInput.MessageText.Trim(), null, (UserMessage userMessage, SendBirdException e) =>
             {
                 if (e != null)
                 {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        if (string.IsNullOrEmpty(chatInput.MessageText))
+                        {
+                            chatInput.MessageText = pendingText;
+                        }
+                    });
                     return;
                 }
 

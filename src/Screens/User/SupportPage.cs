@@ -286,10 +286,18 @@ namespace SolmeVel.Screens.User
                 return;
             }
 
+            var pendingText = chatInput.MessageText;
             openChannel.SendUserMessage(chatInput.MessageText.Trim(), null, (userMessage, e) =>
             {
                 if (e!= null)
                 {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        if (string.IsNullOrEmpty(chatInput.MessageText))
+                        {
+                            chatInput.MessageText = pendingText;
+                        }
+                    });
                     return;
                 }
 
