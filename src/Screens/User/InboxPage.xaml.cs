@@ -97,7 +97,7 @@ namespace SolmeVel.Screens.User
             }
             catch (Exception)
             {
-
+                UserDialogs.Instance.HideLoading();
             }
         }
 
@@ -120,6 +120,8 @@ namespace SolmeVel.Screens.User
         {
             if (e != null)
             { //Error 
+                UserDialogs.Instance.HideLoading();
+                UserDialogs.Instance.AlertAsync(AppResources.PleaseCheckInternetConnection, AppResources.ConnectionError);
                 return;
             }
             if (user != null)
@@ -139,7 +141,11 @@ namespace SolmeVel.Screens.User
                         ChatType = ChannelType.Group,
                         UserId = "support@app.example"
                     };
-                    messageList.Add(m);
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        messageList.Add(m);
+                        UserDialogs.Instance.HideLoading();
+                    });
                 }
                 else
                 {
@@ -163,13 +169,14 @@ namespace SolmeVel.Screens.User
                         {
                             try
                             {
+                                var lastUserMsg = channel.LastMessage as SendBird.UserMessage;
                                 Messages m = new Messages
                                 {
-                                    Message = ((SendBird.UserMessage)channel.LastMessage).Message,
-                                    Nickname = ((SendBird.UserMessage)channel.LastMessage).Sender.Nickname,
-                                    CreatedAt = channel.LastMessage.CreatedAt,
+                                    Message = lastUserMsg?.Message ?? "",
+                                    Nickname = lastUserMsg?.Sender?.Nickname ?? channel.Members.First().Nickname,
+                                    CreatedAt = channel.LastMessage?.CreatedAt ?? 0,
                                     ChatType = ChannelType.Group,
-                                    UserId = ((SendBird.UserMessage)channel.LastMessage).Sender.UserId,
+                                    UserId = lastUserMsg?.Sender?.UserId ?? channel.Members.First().UserId,
                                     AdminId = channel.Members.Last().UserId,
                                     SupportChannelUrl = channel.Url
                                 };

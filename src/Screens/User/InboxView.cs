@@ -157,13 +157,14 @@ namespace SolmeVel.Screens.User
                             {
                                 try
                                 {
+                                    var lastUserMsg = d.LastMessage as UserMessage;
                                     Messages m = new Messages
                                     {
-                                        Message = ((UserMessage)d.LastMessage).Message,
-                                        Nickname = ((UserMessage)d.LastMessage).Sender.Nickname,
-                                        CreatedAt = ((UserMessage)d.LastMessage).CreatedAt,
+                                        Message = lastUserMsg?.Message ?? "",
+                                        Nickname = lastUserMsg?.Sender?.Nickname ?? d.Members.First().Nickname,
+                                        CreatedAt = d.LastMessage?.CreatedAt ?? 0,
                                         ChatType = ChannelType.Group,
-                                        UserId = ((UserMessage)d.LastMessage).Sender.UserId,
+                                        UserId = lastUserMsg?.Sender?.UserId ?? d.Members.First().UserId,
                                         SupportChannelUrl = d.Url
                                     };
                                     groupChannel.Add(m);
