@@ -119,9 +119,8 @@ namespace SolmeVel.Screens.User
             {
                 if (String.IsNullOrEmpty(user.Nickname))
                 {
-                    if (LocalDBManager.Instance.GetDBSetting("firstname") == null)
-                        return;
-                    SendBird.SendBirdClient.UpdateCurrentUserInfo(LocalDBManager.Instance.GetDBSetting("firstname").Value, null, UserInfo_UpdateHandler);
+                    if (LocalDBManager.Instance.GetDBSetting("firstname") != null)
+                        SendBird.SendBirdClient.UpdateCurrentUserInfo(LocalDBManager.Instance.GetDBSetting("firstname").Value, null, UserInfo_UpdateHandler);
                 }
                                 
                 var username = LocalDBManager.Instance.GetDBSetting("email"); ;                
@@ -141,6 +140,7 @@ namespace SolmeVel.Screens.User
                         UserId = "support@example.com"
                     };
                     groupChannel.Add(m);
+                    UserDialogs.Instance.HideLoading();
                     groupChannelsList.Add(groupChannel);                   
                 }
                 else
