@@ -2,6 +2,7 @@ using SolmeVel.Layout;
 using SolmeVel.Message;
 using SolmeVel.Resx;
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Xamarin.Forms;
 
@@ -42,10 +43,10 @@ namespace SolmeVel.Screens.User.OnBoarding
             {
                 double increments;
                 // A failed parse leaves 0, which the check below rejects, so nothing is saved.
-                double.TryParse(UnitEntry.Text.Replace(",", "."), out increments);
+                double.TryParse(UnitEntry.Text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out increments);
                 if (!String.IsNullOrEmpty(increments.ToString()) && !increments.ToString().Equals("0"))
                 {
-                    LocalDBManager.Instance.SetDBSetting("workout_increments", increments.ToString());
+                    LocalDBManager.Instance.SetDBSetting("workout_increments", increments.ToString(CultureInfo.InvariantCulture));
                     Helpers.PagesFactory.PushAsync<OnboardingPage7MassUnit>(false);
                 }
             }
