@@ -126,7 +126,7 @@ namespace SolmeVel.Screens.User
                 CurrentLog.Instance.CurrentWorkoutTemplate = null;
                 CurrentLog.Instance.WorkoutTemplateCurrentExercise = null;
                 CurrentLog.Instance.WorkoutStarted = false;
-                var firstname = LocalDBManager.Instance.GetDBSetting("firstname").Value;
+                var firstname = LocalDBManager.Instance.GetDBSetting("firstname")?.Value;
                 try
                 {
                     var config = new AlertConfig
@@ -151,6 +151,9 @@ namespace SolmeVel.Screens.User
             }
             catch (System.Exception ex)
             {
+                await UserDialogs.Instance.AlertAsync(
+                    AppResources.PleaseCheckInternetConnection,
+                    AppResources.ConnectionError);
             }
         }
 
@@ -604,13 +607,13 @@ namespace SolmeVel.Screens.User
 
         private void FirsttimeExercisePopup_OnTextChanged(PromptTextChangedArgs obj)
         {
-            // Allows up to five decimals. After trimming, the text is parsed with the current
-            // culture, and a failed parse leaves result at 0, so the prompt then shows "0".
+            // Allows up to five decimals. After trimming, the text is parsed with the comma read
+            // as a dot, and a failed parse leaves result at 0, so the prompt then shows "0".
             if (!Regex.IsMatch(obj.Value.Replace(",", "."), @"^\d+(?:[\.,]\d{0,5})?$", RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250)) && !string.IsNullOrEmpty(obj.Value))
             {
                 obj.Value = obj.Value.Substring(0, obj.Value.Length - 1);
                 double result;
-                double.TryParse(obj.Value, out result);
+                double.TryParse(obj.Value.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out result);
                 obj.Value = result.ToString();
             }
         }
