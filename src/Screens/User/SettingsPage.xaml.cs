@@ -602,6 +602,7 @@ namespace SolmeVel.Screens.User
                 }
                 catch (Exception)
                 {
+                    await UserDialogs.Instance.AlertAsync(SolmeVel.Resx.AppResources.PleaseCheckInternetConnection, SolmeVel.Resx.AppResources.ConnectionError);
                 }
             };
 
@@ -618,8 +619,8 @@ namespace SolmeVel.Screens.User
                     if (!string.IsNullOrEmpty(UnitEntry.Text))
                     {
                         // Commas become dots and parsing is culture-invariant, so "2,5" and "2.5"
-                        // both give 2.5. A non-numeric entry throws into the empty catch below,
-                        // which stops the remaining saves without any message.
+                        // both give 2.5. A non-numeric entry throws into the catch below, which
+                        // stops the remaining saves with the connection alert.
                         decimal value = Convert.ToDecimal(UnitEntry.Text.Replace(",", "."), CultureInfo.InvariantCulture);
                         // An entry of 0 leaves the increment null and does not touch the stored
                         // workout_increments key.
@@ -683,6 +684,7 @@ namespace SolmeVel.Screens.User
                 }
                 catch (Exception ex)
                 {
+                    await UserDialogs.Instance.AlertAsync(SolmeVel.Resx.AppResources.PleaseCheckInternetConnection, SolmeVel.Resx.AppResources.ConnectionError);
                 }
             };
 

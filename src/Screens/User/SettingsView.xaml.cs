@@ -394,8 +394,8 @@ namespace SolmeVel.Screens.User
             {
                 try
                 {
-                    // int.Parse accepts only whole numbers. Text such as "2.5" throws, the empty
-                    // catch swallows it, and nothing is saved.
+                    // int.Parse accepts only whole numbers. Text such as "2.5" throws, the catch
+                    // shows an alert, and nothing is saved.
                     if (!string.IsNullOrEmpty(WarmupEntry.Text))
                     {
                         // The server is updated before the local setting. If the call throws, the
@@ -418,7 +418,8 @@ namespace SolmeVel.Screens.User
                     }
                     LocalDBManager.Instance.ResetReco();
                 }
-                catch(Exception) { }
+                catch(Exception) {
+                    await UserDialogs.Instance.AlertAsync(AppResources.PleaseCheckInternetConnection, AppResources.ConnectionError);}
             };
             SaveIncrementsButton.Clicked += async (sender, e) =>
             {
@@ -453,9 +454,8 @@ namespace SolmeVel.Screens.User
                         if (!string.IsNullOrEmpty(maxKg.ToString()) && !maxKg.ToString().Equals("0"))
                         {
                             // massunit must already be stored. If the setting is null, this line
-                            // throws and the empty catch drops the rest of the save silently.
+                            // throws and the catch stops the rest of the save with an alert.
                             Max = new SolmeVelWebApiSharedModel.MultiUnityWeight(maxKg, LocalDBManager.Instance.GetDBSetting("massunit").Value, true);
-                            LocalDBManager.Instance.SetDBSetting("workout_max", Max.Kg.ToString().Replace(",", "."));
                         }
                     }
                     else
@@ -468,21 +468,23 @@ namespace SolmeVel.Screens.User
                         if (!string.IsNullOrEmpty(minKg.ToString()))
                         {
                             Min = new SolmeVelWebApiSharedModel.MultiUnityWeight(minKg, LocalDBManager.Instance.GetDBSetting("massunit").Value, true);
-                            LocalDBManager.Instance.SetDBSetting("workout_min", Min.Kg.ToString().Replace(",", "."));
                         }
                     }
                     else
                         LocalDBManager.Instance.SetDBSetting("workout_min", null);
 
-                    // By this point the local workout_increments, workout_max and workout_min
-                    // settings are already written, so returning here skips only ResetReco and the
-                    // server update. Example: Min 60 and Max 40 alerts, yet both stay stored
-                    // locally.
+                    // By this point the local workout_increments setting is already written, so
+                    // returning here skips the min and max writes, ResetReco and the server update.
+                    // Example: Min 60 and Max 40 alerts, and neither is stored locally.
                     if (Min != null && Max != null && Min.Kg > Max.Kg)
                     {
                         await UserDialogs.Instance.AlertAsync(AppResources.MinValueShouldNotGreaterThenMax, AppResources.Error);
                         return;
                     }
+                    if (Max != null)
+                        LocalDBManager.Instance.SetDBSetting("workout_max", Max.Kg.ToString().Replace(",", "."));
+                    if (Min != null)
+                        LocalDBManager.Instance.SetDBSetting("workout_min", Min.Kg.ToString().Replace(",", "."));
 
                     // Recommendations are reset before the server call. A failed call still leaves
                     // them reset and the local values changed.
@@ -492,7 +494,8 @@ namespace SolmeVel.Screens.User
                         Increments = Increments, Max = Max, Min = Min
                     });
                 }
-                catch (Exception) { }
+                catch (Exception) {
+                    await UserDialogs.Instance.AlertAsync(AppResources.PleaseCheckInternetConnection, AppResources.ConnectionError);}
             };
 
 
