@@ -294,6 +294,7 @@ namespace SolmeVel.Screens.Workouts
             if (r.Result)
             {
                 workoutItems.RemoveAt(itemIndex);
+                workouts.Remove(model);
             }
         }
         async Task WorkoutIsInProgram(WorkoutTemplateModel model)
