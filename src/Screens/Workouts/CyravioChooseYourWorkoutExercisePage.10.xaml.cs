@@ -186,6 +186,7 @@ namespace SolmeVel.Screens.Workouts
 						{ "FinishExercise", ex.StackTrace ?? "" }
 					};
 					Crashes.TrackError(ex, properties);
+					result = false;
 				}
 
 				try
