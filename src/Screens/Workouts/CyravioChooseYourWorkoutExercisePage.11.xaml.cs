@@ -243,7 +243,8 @@ namespace SolmeVel.Screens.Workouts
             }
             catch (Exception ex)
             {
-
+                Crashes.TrackError(ex);
+                await UserDialogs.Instance.AlertAsync(AppResources.PleaseCheckInternetConnection, AppResources.ConnectionError);
             }
         }
 
