@@ -105,6 +105,23 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void Todays_workout_put_off_with_remind_me_still_opens_the_next_exercise_after_one_is_finished()
+        {
+            using (var world = new World())
+            {
+                var phone = world.StartSignedIn();
+                phone.RunInApp(nameof(InApp.StartTodaysWorkout));
+                Shown(phone, "These are today's exercises.");
+                phone.Answer("Remind me");
+                SquatSetUp(phone);
+                Shown(phone, "Save your sets");
+                phone.Answer("Got it");
+                AllSetsDoneAndFinished(phone);
+                Assert.Contains("Bench Press setup", NextExercise(phone));
+            }
+        }
+
+        [Fact]
         public void An_exercise_is_swapped_and_restored_exercises_are_added_and_one_is_skipped()
         {
             using (var world = new World())

@@ -187,10 +187,10 @@ namespace SolmeVel.Screens.Workouts
 	                    CurrentLog.Instance.IsAddingExerciseLocally = false;
 						CurrentLog.Instance.IsAddedExercises = false;
 					}
-					if (!Config.ShowWelcomePopUp2)
+					if (!Config.ShowWelcomePopUp2 && !App.IsWelcomePopup2)
 					{
-                        // Returning here skips every later step of this method, including the
-                        // end-of-exercise handling and the ItemsSource assignment.
+                        // The outer condition already skips this block once the prompt has
+                        // shown, so later steps of this method still run.
                         if (App.IsWelcomePopup2){
                             return;
                         }
