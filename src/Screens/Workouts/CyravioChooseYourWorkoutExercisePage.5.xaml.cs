@@ -66,6 +66,8 @@ namespace SolmeVel.Screens.Workouts
                     {
                     }
 
+                    // The kept rows put back without a recommendation; they stay once one is fetched.
+                    ObservableCollection<WorkoutLogSerieModelRef> keptSets = null;
                     if (CurrentLog.Instance.WorkoutLogSeriesByExerciseRef.ContainsKey(m.Id))
                     {
                         ObservableCollection<WorkoutLogSerieModelRef> sets = CurrentLog.Instance.WorkoutLogSeriesByExerciseRef[m.Id];
@@ -144,6 +146,7 @@ namespace SolmeVel.Screens.Workouts
                             this.ScrollToSnap(sets.ToList(), m);
                             return;
                         }
+                        keptSets = sets;
                     }
 
                     if (lastTime != null)
@@ -464,6 +467,11 @@ namespace SolmeVel.Screens.Workouts
                         // The same collapse rule is checked again after the awaited dialogs above.
                         if (((Collection<WorkoutLogSerieModel>)m).Count > 0)
                         {
+                            if (keptSets != null)
+                            {
+                                this.ScrollToSnap(keptSets.ToList(), m);
+                                return;
+                            }
                             ((Collection<WorkoutLogSerieModel>)m).Clear();
                             return;
                         }
