@@ -122,6 +122,20 @@ namespace SolmeVel.Tests
         }
 
         [Fact]
+        public void A_bodyweight_exercise_asks_the_body_weight_and_then_the_reps()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTodaysWorkout(world);
+                Assert.Contains("What's your body weight?", phone.Tap("Crunch"));
+                Assert.Contains("Crunch: how many can you do easily?", phone.Answer("72.5"));
+                phone.Answer("20");
+                Shown(phone, "Last time: 20 x body");
+                Assert.Equal(72.5m, world.ServerUser("ana@example.com").BodyWeight.Kg);
+            }
+        }
+
+        [Fact]
         public void An_exercise_is_swapped_and_restored_exercises_are_added_and_one_is_skipped()
         {
             using (var world = new World())

@@ -95,7 +95,7 @@ namespace SolmeVel.Screens.Workouts
 						IsSelected = false,
 						CountNo = string.Format("{0} of {1}", count, CurrentLog.Instance.CurrentWorkoutTemplate.Exercises.Count)
 					};
-					string SetStyle = LocalDBManager.Instance.GetDBSetting("SetStyle").Value;
+					string SetStyle = LocalDBManager.Instance.GetDBSetting("SetStyle")?.Value ?? "RestPause";
 					// Clears the challenge reco for this exercise and set style. Exercise 42 under
 					// "RestPause" clears "RReps42RestPausechallenge".
 					LocalDBManager.Instance.SetDBReco("RReps" + ee.Id.ToString() + SetStyle +"challenge", "");
@@ -616,7 +616,7 @@ namespace SolmeVel.Screens.Workouts
 				if (m.IsBodyweight
 					&& LocalDBManager.Instance.GetDBSetting("BodyWeight") != null)
 				{
-					var bodyWeight = Convert.ToDecimal(LocalDBManager.Instance.GetDBSetting("BodyWeight").Value, CultureInfo.InvariantCulture);
+					var bodyWeight = new SolmeVelWebApiSharedModel.MultiUnityWeight(Convert.ToDecimal(LocalDBManager.Instance.GetDBSetting("BodyWeight").Value, CultureInfo.InvariantCulture), LocalDBManager.Instance.GetDBSetting("massunit").Value, true).Kg;
 					//Timetrial
 					if (m.Id == 16508)
 					{
@@ -636,7 +636,7 @@ namespace SolmeVel.Screens.Workouts
 						InputType = Device.RuntimePlatform.Equals("Android") ? InputType.Phone : InputType.DecimalNumber,
 						IsCancellable = true,
 						Title = String.Format("{0} {1}", CurrentLog.Instance.ExerciseLog.Exercice.Label, AppResources.Setup),
-						Message = m.IsBodyweight ? (m.IsTimeBased ? ("How many seconds can you " + m.Label + " very easily? I'll improve on your guess after your first workout.") : ("How many " + m.Label + " can you do easily?")) : (m.IsTimeBased ? ("How many seconds can you " + m.Label + " very easily? I'll improve on your guess after your first workout.") : String.Format("{0} {1} {2}", AppResources.HowMuchCanYou, m.Label, AppResources.VeryEasily6TimesIWillImproveOnYourGuessAfterYourFirstWorkout)),
+						Message = m.IsBodyweight ? AppResources.WhatsYourBodyWeight : (m.IsTimeBased ? ("How many seconds can you " + m.Label + " very easily? I'll improve on your guess after your first workout.") : String.Format("{0} {1} {2}", AppResources.HowMuchCanYou, m.Label, AppResources.VeryEasily6TimesIWillImproveOnYourGuessAfterYourFirstWorkout)),
 						Placeholder = "Tap to enter your weight",
 						OkText = AppResources.Ok,
 						MaxLength = 4,
@@ -658,7 +658,7 @@ namespace SolmeVel.Screens.Workouts
 								if (m.IsBodyweight)
 								{
 									// Mise à jour générale du poids du corps
-									LocalDBManager.Instance.SetDBSetting("BodyWeight", weight1.ToString());
+									LocalDBManager.Instance.SetDBSetting("BodyWeight", weight1.ToString(CultureInfo.InvariantCulture));
 									await SolmeVelRestClient.Instance.SetUserBodyWeight(new UserInfosModel
 									{
 										BodyWeight = new SolmeVelWebApiSharedModel.MultiUnityWeight(weight1, LocalDBManager.Instance.GetDBSetting("massunit").Value, true)
