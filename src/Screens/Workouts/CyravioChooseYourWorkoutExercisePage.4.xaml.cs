@@ -332,7 +332,7 @@ namespace SolmeVel.Screens.Workouts
                                         // Stores the accepted gap with its workout and body part
                                         // so later taps in this workout can reuse it.
                                         App.WorkoutId = CurrentLog.Instance.CurrentWorkoutTemplate.Id;
-                                        App.BodypartId = (int)CurrentLog.Instance.ExerciseLog.Exercice.BodyPartId;
+                                        App.BodypartId = (int)CurrentLog.Instance.ExerciseLog.Exercice.BodyPartId.GetValueOrDefault();
                                         App.Days = days;
 
                                         if (CurrentLog.Instance.WorkoutLogSeriesByExerciseRef == null)

@@ -356,7 +356,7 @@ namespace SolmeVel.Screens.Workouts
 											// Remembered so later rebuilds for the same workout
 											// and body part reuse this choice.
 											App.WorkoutId = CurrentLog.Instance.CurrentWorkoutTemplate.Id;
-											App.BodypartId = (int)(CurrentLog.Instance.ExerciseLog.Exercice.BodyPartId.Value);
+											App.BodypartId = (int)CurrentLog.Instance.ExerciseLog.Exercice.BodyPartId.GetValueOrDefault();
 											App.Days = days;
 											if (CurrentLog.Instance.WorkoutLogSeriesByExerciseRef == null)
 											{

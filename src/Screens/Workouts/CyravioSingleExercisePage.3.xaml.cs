@@ -249,13 +249,13 @@ namespace SolmeVel.Screens.Workouts
                                             break;
                                     }
                                 }
-                                // Created only when missing, so the dialog text can read
-                                // Exercice.Label.
+                                // Created only when missing. The exercise is always set to the
+                                // tapped one, so the dialog text can read Exercice.Label.
                                 if (CurrentLog.Instance.ExerciseLog == null)
                                 {
                                     CurrentLog.Instance.ExerciseLog = new WorkoutLogSerieModel();
-                                    CurrentLog.Instance.ExerciseLog.Exercice = GetExerciseModel(m);
                                 }
+                                CurrentLog.Instance.ExerciseLog.Exercice = GetExerciseModel(m);
                                 if (lastLogDate != null)
                                 {
                                     // Partial days are dropped, so 9.8 days counts as 9.
@@ -296,9 +296,9 @@ namespace SolmeVel.Screens.Workouts
                                                 dayCount = 50;
                                             
                                             days = dayCount;
-                                            // A null BodyPartId makes this cast throw. The outer
-                                            // catch then skips FetchReco entirely.
-                                            App.BodypartId = (int)CurrentLog.Instance.ExerciseLog.Exercice.BodyPartId;
+                                            // A null BodyPartId is stored as the type's default
+                                            // value.
+                                            App.BodypartId = (int)CurrentLog.Instance.ExerciseLog.Exercice.BodyPartId.GetValueOrDefault();
                                             App.Days = dayCount;
 
                                             if (CurrentLog.Instance.WorkoutLogSeriesByExerciseRef == null)
