@@ -165,6 +165,7 @@ namespace SolmeVel.Screens.Workouts
                 Dictionary<string, string> properties = new Dictionary<string, string>();
                 properties.Add("FinishExercise", e.StackTrace ?? "");
                 Crashes.TrackError(e, properties);
+                allsent = false;
             }
 
             try
