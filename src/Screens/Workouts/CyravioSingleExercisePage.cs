@@ -100,7 +100,7 @@ namespace SolmeVel.Screens.Workouts {
                 if (m.IsBodyweight && LocalDBManager.Instance.GetDBSetting("BodyWeight") != null)
                 {
                     //Bodyweight exercise
-                    weight1 = Convert.ToDecimal(LocalDBManager.Instance.GetDBSetting("BodyWeight").Value, CultureInfo.InvariantCulture);
+                    weight1 = new MultiUnityWeight(Convert.ToDecimal(LocalDBManager.Instance.GetDBSetting("BodyWeight").Value, CultureInfo.InvariantCulture), LocalDBManager.Instance.GetDBSetting("massunit").Value, true).Kg;
                     // Exercise 16508 skips the reps prompt and always starts at 29 reps.
                     if (m.Id == 16508)
                     {
@@ -115,8 +115,7 @@ namespace SolmeVel.Screens.Workouts {
 
                 //Different message if bodyweight
                 var dialogMessage1 = m.IsBodyweight
-                    ? m.IsTimeBased ? "How many seconds can you " + m.Label + " very easily? I'll improve on your guess after your first workout."
-                                    : "How many " + m.Label + " can you do easily?"
+                    ? AppResources.WhatsYourBodyWeight
                     : m.IsTimeBased ? "How many seconds can you " + m.Label + " very easily? I'll improve on your guess after your first workout."
                         : $"{AppResources.HowMuchCanYou} {m.Label} {AppResources.VeryEasily6TimesIWillImproveOnYourGuessAfterYourFirstWorkout}";
 
@@ -148,7 +147,7 @@ namespace SolmeVel.Screens.Workouts {
                             {
                                 // Stored in the user's mass unit, while everything passed on below
                                 // is converted to kg.
-                                LocalDBManager.Instance.SetDBSetting("BodyWeight", weight.ToString());
+                                LocalDBManager.Instance.SetDBSetting("BodyWeight", weight.ToString(CultureInfo.InvariantCulture));
                                 await SolmeVelRestClient.Instance.SetUserBodyWeight(new UserInfosModel
                                 {
                                     BodyWeight = new MultiUnityWeight(weight, LocalDBManager.Instance.GetDBSetting("massunit").Value, true)
