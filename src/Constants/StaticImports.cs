@@ -1,7 +1,7 @@
 namespace SolmeVel.Constants
 {
-    // Named by `using static` in the workout pages (CyravioSingleExercisePage.4 and
-    // CyravioChooseYourWorkoutExercisePage.9), which use no member of them.
+    // Named by `using static` in the workout pages (CyravioSingleExercisePage.Layout and
+    // CyravioChooseYourWorkoutExercisePage.Layout), which use no member of them.
 
     public static class ConstWorkout
     {

@@ -1,6 +1,6 @@
 namespace SolmeVel.Layout
 {
-    // An exercise as a layout shows it. CyravioChooseYourWorkoutExercisePage.6 names it in a
+    // An exercise as a layout shows it. CyravioChooseYourWorkoutExercisePage.RowMenu names it in a
     // using alias and uses none of its members.
     public class ExerciseModel
     {

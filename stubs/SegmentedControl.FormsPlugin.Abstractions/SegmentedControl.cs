@@ -46,7 +46,7 @@ namespace SegmentedControl.FormsPlugin.Abstractions
 
 namespace Plugin.SegmentedControl.Abstractions
 {
-    // CyravioChooseYourWorkoutExercisePage.7 imports this namespace and uses nothing from it; this
+    // CyravioChooseYourWorkoutExercisePage.ExerciseList imports this namespace and uses nothing from it; this
     // empty class makes it exist.
     public static class NamespaceMarker { }
 }

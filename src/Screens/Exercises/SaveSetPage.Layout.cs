@@ -18,7 +18,7 @@ namespace SolmeVel.Screens.Exercises
     {
         // Kept out of the build (ANOTHER_SET_MODEL is never defined, here and below): the
         // constructor, OnAppearing, SaveSet_Clicked and WeightEntry_Unfocused below repeat what
-        // SaveSetPage.xaml.cs and SaveSetPage.3 define, and the other fields and methods work on
+        // SaveSetPage.xaml.cs and SaveSetPage.Handlers define, and the other fields and methods work on
         // another set model (ExerciseSet, ExerciseState) and on tooltip and database services
         // this app does not have.
 #if ANOTHER_SET_MODEL
