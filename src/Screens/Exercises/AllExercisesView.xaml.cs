@@ -502,7 +502,7 @@ namespace SolmeVel.Screens.Exercises
 			{
 				try
 				{
-					var IsEasyPopUp = new ConfirmConfig()
+					var bodyweightConfirm = new ConfirmConfig()
 					{
 						Title = AppResources.IsThisABodyweightExercise,
 						OkText = AppResources.YesBodyweight,
@@ -521,7 +521,7 @@ namespace SolmeVel.Screens.Exercises
 						}
 					};
 					await Task.Delay(100);
-					UserDialogs.Instance.Confirm(IsEasyPopUp);
+					UserDialogs.Instance.Confirm(bodyweightConfirm);
 				}
 				catch (Exception exc)
 				{
@@ -665,7 +665,7 @@ namespace SolmeVel.Screens.Exercises
 
 		async void CreateExercise()
 		{
-			var IsEasyPopUp = new ConfirmConfig()
+			var sidesConfirm = new ConfirmConfig()
 			{
 				Title = "Left/right side separately?",
 				Message = "Train your left and right sides separately, or both sides together?",
@@ -678,7 +678,7 @@ namespace SolmeVel.Screens.Exercises
 				}
 			};
 			await Task.Delay(100);
-			UserDialogs.Instance.Confirm(IsEasyPopUp);
+			UserDialogs.Instance.Confirm(sidesConfirm);
 		}
 
 

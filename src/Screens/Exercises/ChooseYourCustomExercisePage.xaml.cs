@@ -495,7 +495,7 @@ namespace SolmeVel.Screens.Exercises
                 // OnAction, after this method has returned.
                 try
                 {
-                    var IsEasyPopUp = new ConfirmConfig()
+                    var bodyweightConfirm = new ConfirmConfig()
                     {
                         Title = AppResources.IsThisABodyweightExercise,
                         OkText = AppResources.YesBodyweight,
@@ -519,7 +519,7 @@ namespace SolmeVel.Screens.Exercises
 
                     };
                     await Task.Delay(100);
-                    UserDialogs.Instance.Confirm(IsEasyPopUp);
+                    UserDialogs.Instance.Confirm(bodyweightConfirm);
 
                 }
                 catch (Exception e)
@@ -653,7 +653,7 @@ namespace SolmeVel.Screens.Exercises
 
         async void CreateExercise()
         {
-            var IsEasyPopUp = new ConfirmConfig()
+            var sidesConfirm = new ConfirmConfig()
             {
                 Title = "Left/right side separately?",
                 Message = "Train your left and right sides separately, or both sides together?",
@@ -668,20 +668,20 @@ namespace SolmeVel.Screens.Exercises
                 }
             };
             await Task.Delay(100);
-            UserDialogs.Instance.Confirm(IsEasyPopUp);
+            UserDialogs.Instance.Confirm(sidesConfirm);
             return;
         }
 
         async void AskForTimeBasedExercise()
         {
-            var IsEasyPopUp = new ConfirmConfig()
+            var timeBasedConfirm = new ConfirmConfig()
             {
                 Message = "Should this exercise progress in reps or seconds?",
                 OkText = "Seconds",
                 CancelText = AppResources.Reps,
             };
 
-            var boolresult = await UserDialogs.Instance.ConfirmAsync(IsEasyPopUp);
+            var boolresult = await UserDialogs.Instance.ConfirmAsync(timeBasedConfirm);
 
             if (boolresult)
             {

@@ -89,26 +89,26 @@ namespace SolmeVel.Screens.Workouts
                     Message = "How many workouts before switching to that program automatically?",
                     Placeholder = "Enter level here",
                     OkText = AppResources.Ok,
-                    OnAction = async ageResponse =>
+                    OnAction = async countResponse =>
                     {
                         // An empty answer or a number below 1 reopens the same prompt. For
                         // example, "0" asks again, while "3" sets RequiredWorkoutToLevelUp to 3
                         // and saves.
-                        if (ageResponse.Ok)
+                        if (countResponse.Ok)
                         {
                             //validate
-                            if (String.IsNullOrWhiteSpace(ageResponse.Value)
-                                || Convert.ToDecimal(ageResponse.Value, CultureInfo.InvariantCulture) < 1)
+                            if (String.IsNullOrWhiteSpace(countResponse.Value)
+                                || Convert.ToDecimal(countResponse.Value, CultureInfo.InvariantCulture) < 1)
                             {
                                 TakeOrderLevel(programid, programName);
                                 return;
                             }
 
-                            var age = Convert.ToInt32(ageResponse.Value, CultureInfo.InvariantCulture);
+                            var workoutCount = Convert.ToInt32(countResponse.Value, CultureInfo.InvariantCulture);
 
-                            if (age >= 0)
+                            if (workoutCount >= 0)
                             {
-                                CurrentLog.Instance.CurrentWorkoutTemplateGroup.RequiredWorkoutToLevelUp = age;
+                                CurrentLog.Instance.CurrentWorkoutTemplateGroup.RequiredWorkoutToLevelUp = workoutCount;
                                 SaveWorkout();
                             }
 

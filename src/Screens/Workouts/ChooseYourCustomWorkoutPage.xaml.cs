@@ -596,19 +596,19 @@ namespace SolmeVel.Screens.Workouts
                     OkText = Resx.AppResources.Ok,
                     MaxLength = 3,
                     OnTextChanged = ExerciseRepsPopup_OnTextChanged,
-                    OnAction = async (ageResponse) =>
+                    OnAction = async (countResponse) =>
                     {
-                        if (ageResponse.Ok)
+                        if (countResponse.Ok)
                         {
                             // Empty input or a value below 1 reopens the same prompt. MaxLength 3
                             // keeps the count at 999 or less.
-                            if (string.IsNullOrWhiteSpace(ageResponse.Value) || Convert.ToDecimal(ageResponse.Value, System.Globalization.CultureInfo.InvariantCulture) < 1)
+                            if (string.IsNullOrWhiteSpace(countResponse.Value) || Convert.ToDecimal(countResponse.Value, System.Globalization.CultureInfo.InvariantCulture) < 1)
                             {
                                 TakeOrderLevel(programid, programName);
                                 return;
                             }
 
-                            int requiredLevelWorkout = Convert.ToInt32(ageResponse.Value, System.Globalization.CultureInfo.InvariantCulture);
+                            int requiredLevelWorkout = Convert.ToInt32(countResponse.Value, System.Globalization.CultureInfo.InvariantCulture);
                             if (requiredLevelWorkout >= 0)
                             {
                                 // The new program keeps Id -1 until it is saved. It records the
@@ -670,15 +670,15 @@ namespace SolmeVel.Screens.Workouts
                 Placeholder = "Enter reps here",
                 OkText = Resx.AppResources.Ok,
                 OnTextChanged = ExerciseRepsPopup_OnTextChanged,
-                OnAction = async (ageResponse) =>
+                OnAction = async (repsResponse) =>
                 {
-                    if (string.IsNullOrWhiteSpace(ageResponse.Value) || Convert.ToDecimal(ageResponse.Value, System.Globalization.CultureInfo.InvariantCulture) < 1)
+                    if (string.IsNullOrWhiteSpace(repsResponse.Value) || Convert.ToDecimal(repsResponse.Value, System.Globalization.CultureInfo.InvariantCulture) < 1)
                     {
                         GetMinReps(newWorkout);
                         return;
                     }
 
-                    var minimum = Convert.ToInt32(ageResponse.Value, System.Globalization.CultureInfo.InvariantCulture);
+                    var minimum = Convert.ToInt32(repsResponse.Value, System.Globalization.CultureInfo.InvariantCulture);
 
                     if (minimum < 5)
                     {
@@ -718,15 +718,15 @@ namespace SolmeVel.Screens.Workouts
                 Placeholder = "Enter reps here",
                 OkText = Resx.AppResources.Ok,
                 OnTextChanged = ExerciseRepsPopup_OnTextChanged,
-                OnAction = async (ageResponse) =>
+                OnAction = async (repsResponse) =>
                 {
-                    if (string.IsNullOrWhiteSpace(ageResponse.Value) || Convert.ToDecimal(ageResponse.Value, System.Globalization.CultureInfo.InvariantCulture) < 1)
+                    if (string.IsNullOrWhiteSpace(repsResponse.Value) || Convert.ToDecimal(repsResponse.Value, System.Globalization.CultureInfo.InvariantCulture) < 1)
                     {
                         GetMaxReps(newWorkout);
                         return;
                     }
 
-                    var maximum = Convert.ToInt32(ageResponse.Value, System.Globalization.CultureInfo.InvariantCulture);
+                    var maximum = Convert.ToInt32(repsResponse.Value, System.Globalization.CultureInfo.InvariantCulture);
 
                     if (maximum < 5)
                     {

@@ -717,17 +717,17 @@ namespace SolmeVel.Screens.Workouts
 						Placeholder = "Enter how many",
 						OkText = AppResources.Save,
 						MaxLength = 4,
-						OnAction = async (weightResponse) =>
+						OnAction = async (repsResponse) =>
 						{
-							if (weightResponse.Ok)
+							if (repsResponse.Ok)
 							{
-								if (string.IsNullOrWhiteSpace(weightResponse.Value) || Convert.ToDecimal(weightResponse.Value, CultureInfo.InvariantCulture) < 1)
+								if (string.IsNullOrWhiteSpace(repsResponse.Value) || Convert.ToDecimal(repsResponse.Value, CultureInfo.InvariantCulture) < 1)
 								{
 									return;
 								}
 
 								// Inputs below 1 have already returned above.
-								var nbReps = Convert.ToInt32(weightResponse.Value, CultureInfo.InvariantCulture);
+								var nbReps = Convert.ToInt32(repsResponse.Value, CultureInfo.InvariantCulture);
 								SetUpCompletePopup(weight1, exerciseName, m, nbReps, true);
 							}
 							else

@@ -197,16 +197,16 @@ namespace SolmeVel.Screens.Workouts {
                     Placeholder = "Enter how many",
                     OkText = AppResources.Save,
                     MaxLength = 4,
-                    OnAction = async (weightResponse) =>
+                    OnAction = async (repsResponse) =>
                     {
-                        if (weightResponse.Ok)
+                        if (repsResponse.Ok)
                         {
-                            if (String.IsNullOrWhiteSpace(weightResponse.Value)
-                                || Convert.ToDecimal(weightResponse.Value, CultureInfo.InvariantCulture) < 1)
+                            if (String.IsNullOrWhiteSpace(repsResponse.Value)
+                                || Convert.ToDecimal(repsResponse.Value, CultureInfo.InvariantCulture) < 1)
                             {
                                 return;
                             }
-                            var reps = Convert.ToInt32(weightResponse.Value, CultureInfo.InvariantCulture);
+                            var reps = Convert.ToInt32(repsResponse.Value, CultureInfo.InvariantCulture);
 
                             SetUpCompletePopup(weight1, exerciseName, m, reps, true);
                         }
