@@ -35,5 +35,13 @@ namespace SolmeVel.Controls
         }
 
         public void UnFocusEntry() => messageEntry.Unfocus();
+
+        // Puts back the text of a message that was not sent, on the main thread, unless something
+        // new has been written since.
+        public void PutBack(string text) => Device.BeginInvokeOnMainThread(() =>
+        {
+            if (string.IsNullOrEmpty(MessageText))
+                MessageText = text;
+        });
     }
 }

@@ -698,13 +698,7 @@ namespace SolmeVel.Screens.User
             {
                 if (e != null)
                 {
-                    Device.BeginInvokeOnMainThread(() =>
-                    {
-                        if (string.IsNullOrEmpty(this.chatInput.MessageText))
-                        {
-                            this.chatInput.MessageText = pendingText;
-                        }
-                    });
+                    this.chatInput.PutBack(pendingText);
                     return;
                 }
 
@@ -818,13 +812,7 @@ namespace SolmeVel.Screens.User
             {
                 if (e != null)
                 {
-                    Device.BeginInvokeOnMainThread(() =>
-                    {
-                        if (string.IsNullOrEmpty(this.chatSupportInput.MessageText))
-                        {
-                            this.chatSupportInput.MessageText = pendingText;
-                        }
-                    });
+                    this.chatSupportInput.PutBack(pendingText);
                     return;
                 }
 

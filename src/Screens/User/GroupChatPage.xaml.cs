@@ -529,13 +529,7 @@ namespace SolmeVel.Screens.User
             {
                 if (e != null)
                 {
-                    Device.BeginInvokeOnMainThread(() =>
-                    {
-                        if (string.IsNullOrEmpty(chatInput.MessageText))
-                        {
-                            chatInput.MessageText = pendingText;
-                        }
-                    });
+                    chatInput.PutBack(pendingText);
                     return;
                 }
 
