@@ -178,11 +178,12 @@ namespace SolmeVel.Layout
         }
 
         // Prompt filters, run on each change of the prompt's text. A weight keeps its digits and
-        // one decimal separator ("12,5" or "12.5") with up to five decimals; reps keep digits.
+        // one decimal separator after them ("12,5" or "12.5") with up to five decimals; reps keep
+        // digits.
         protected void FirsttimeExercisePopup_OnTextChanged(PromptTextChangedArgs obj)
         {
             var value = obj.Value ?? "";
-            var match = Regex.Match(value, @"^\d*(?:[.,]\d{0,5})?");
+            var match = Regex.Match(value, @"^(?:\d+(?:[.,]\d{0,5})?)?");
             if (match.Length != value.Length)
                 obj.Value = match.Value;
         }

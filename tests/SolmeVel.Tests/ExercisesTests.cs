@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace SolmeVel.Tests
@@ -464,6 +465,33 @@ namespace SolmeVel.Tests
                 var sets = world.ServerUser(Email).Sets.Where(s => s.ExerciseId == 222).ToList();
                 Assert.Equal(2, sets.Count);
                 Assert.All(sets, s => Assert.Equal((9, 5m), (s.Reps, s.Kg)));
+            }
+        }
+
+        [Fact]
+        public void A_logged_set_is_edited_and_a_weight_below_1_text_that_is_no_number_or_a_cancel_leave_it_unchanged()
+        {
+            using (var world = new World())
+            {
+                var phone = OnTheAppsExercises(world);
+                phone.Tap("Chest");
+                phone.Tap("Bench Press");
+                phone.Tap("Begin exercise");
+                phone.Tap("Save set");
+                phone.Tap("Hide");
+                // The set row's " ... " button opens its Edit button.
+                string Edit() => phone.Tap(Regex.Match(phone.Screen(), @"\[(\d+)\] \( \.\.\. \)").Groups[1].Value) + phone.Tap("Edit");
+                foreach (var weight in new[] { "0,5", "." })
+                {
+                    Assert.Contains("Enter weight in kg", Edit());
+                    Assert.DoesNotContain("Enter new reps", phone.Answer(weight));
+                }
+                Edit();
+                Assert.Contains("Enter new reps", phone.Answer("7,5"));
+                Assert.Contains("row: Set 1: 9 x 7.5 kg", phone.Answer(""));
+                Edit();
+                phone.Answer("8");
+                Assert.Contains("row: Set 1: 6 x 8 kg", phone.Answer("6"));
             }
         }
 

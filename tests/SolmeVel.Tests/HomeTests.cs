@@ -45,7 +45,9 @@ namespace SolmeVel.Tests
                 phone.Tap("Me");
                 phone.Answer("Cancel");
                 phone.Tap("Home");
-                WaitFor(phone, "I'm not sure it makes sense to work out again now");
+                // "again now" without weekly progress, "again today" with it: whether the earlier
+                // sessions, 6 and 3 days ago, fall in one week or two depends on today's weekday.
+                WaitFor(phone, "I'm not sure it makes sense to work out again");
             }
         }
 

@@ -146,10 +146,10 @@ namespace SolmeVel.Screens.Exercises
                 OkText = AppResources.Edit,
                 OnAction = async (weightResponse) =>
                 {
-                    if (string.IsNullOrWhiteSpace(weightResponse.Value)) return;
-                    // Empty answers and weights below 1 leave the set unchanged and skip the reps
-                    // prompt.
-                    if (Convert.ToDecimal(weightResponse.Value, CultureInfo.InvariantCulture) < 1) return;
+                    if (!weightResponse.Ok || string.IsNullOrWhiteSpace(weightResponse.Value)) return;
+                    // Cancel, empty answers and weights below 1 leave the set unchanged and skip
+                    // the reps prompt.
+                    if (Convert.ToDecimal(weightResponse.Value.Replace(",", "."), CultureInfo.InvariantCulture) < 1) return;
 
                     decimal weight = Convert.ToDecimal(weightResponse.Value.Replace(",", "."), CultureInfo.InvariantCulture);
 
@@ -176,7 +176,9 @@ namespace SolmeVel.Screens.Exercises
                 OkText = AppResources.Edit,
                 OnAction = (repsResponse) =>
                 {
-                    m.Reps = Convert.ToInt32(repsResponse.Value);
+                    // Cancel and an empty answer keep the reps; the new weight shows all the same.
+                    if (repsResponse.Ok && !string.IsNullOrWhiteSpace(repsResponse.Value))
+                        m.Reps = Convert.ToInt32(repsResponse.Value);
 
                     Device.BeginInvokeOnMainThread(() =>
                     {

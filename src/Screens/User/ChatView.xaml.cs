@@ -112,6 +112,7 @@ namespace SolmeVel.Screens.User
         {
             DependencyService.Get<IFirebase>().SetScreenName("chat_view");
             IsLoadMore = false;
+            IsOpenChannelRetried = false;
 
             if (LocalDBManager.Instance.GetDBSetting("email") == null) {
                 return;
@@ -284,11 +285,13 @@ namespace SolmeVel.Screens.User
                         {
                             return;
                         }
-                        if (!(baseChannel is OpenChannel))
+                        if (!(baseChannel is OpenChannel) || !(baseMessage is UserMessage))
                         {
                             return;
                         }
                         UserMessage msgReceived = (UserMessage)baseMessage;
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
                         messageList.Insert(0, new Messages
                         {
                             Message = msgReceived.Message,
@@ -298,6 +301,7 @@ namespace SolmeVel.Screens.User
                             CreatedAt = msgReceived.CreatedAt
                         });
                         lstChats.ScrollToFirst();
+                        });
                     };
 
                     SendBirdClient.AddChannelHandler("OpenChannel", channelHandler);
@@ -308,11 +312,13 @@ namespace SolmeVel.Screens.User
                     SendBirdClient.ChannelHandler channelHandler = new SendBirdClient.ChannelHandler();
                     channelHandler.OnMessageReceived = (baseChannel, baseMessage) =>
                     {
-                        if (LocalDBManager.Instance.GetDBSetting("email") == null)
+                        if (LocalDBManager.Instance.GetDBSetting("email") == null || !(baseMessage is UserMessage))
                         {
                             return;
                         }
                         UserMessage msg = (UserMessage)baseMessage;
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
                         messageList.Insert(0, new Messages
                         {
                             Message = msg.Message,
@@ -322,6 +328,7 @@ namespace SolmeVel.Screens.User
                             CreatedAt = msg.CreatedAt
                         });
                         lstChats.ScrollToFirst();
+                        });
                     };
 
                     SendBirdClient.AddChannelHandler("GroupChannel", channelHandler);
@@ -362,14 +369,9 @@ namespace SolmeVel.Screens.User
             if (ex != null)
             {
                 UserDialogs.Instance.HideLoading();
-                if (!IsOpenChannelRetried)
-                {
-                    IsOpenChannelRetried = true;
-                    LoadData();
-                }
+                LoadDataAgainOnce();
                 return;
             }
-            IsOpenChannelRetried = false;
 
             if (messageList.Count == 0)
             {
@@ -387,7 +389,7 @@ namespace SolmeVel.Screens.User
                     if (exception != null)
                     {
                         UserDialogs.Instance.HideLoading();
-                        LoadData();
+                        LoadDataAgainOnce();
                         return;
                     }
 
@@ -402,11 +404,20 @@ namespace SolmeVel.Screens.User
                   if (exception != null)
                   {
                       UserDialogs.Instance.HideLoading();
-                      LoadData();
+                      LoadDataAgainOnce();
                       return;
                   }
               });
             }
+        }
+
+        // LoadData again after a failed channel list or entry, once each time the view appears.
+        void LoadDataAgainOnce()
+        {
+            if (IsOpenChannelRetried)
+                return;
+            IsOpenChannelRetried = true;
+            LoadData();
         }
 
         void operator_handler(OpenChannel channel, SendBirdException e)
@@ -508,7 +519,7 @@ namespace SolmeVel.Screens.User
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                foreach (var obj in messages)
+                foreach (var obj in messages.OfType<UserMessage>())
                 {
                     var userMsg = (UserMessage)obj;
 
@@ -627,7 +638,7 @@ namespace SolmeVel.Screens.User
 
                 if (Device.RuntimePlatform.Equals("Android"))
                 {
-                    foreach (var obj in messages)
+                    foreach (var obj in messages.OfType<UserMessage>())
                     {
                         var userMsg = (UserMessage)obj;
 
@@ -654,7 +665,7 @@ namespace SolmeVel.Screens.User
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        foreach (var obj in messages)
+                        foreach (var obj in messages.OfType<UserMessage>())
                         {
                             var userMsg = (UserMessage)obj;
 
@@ -702,6 +713,8 @@ namespace SolmeVel.Screens.User
                     return;
                 }
 
+                Device.BeginInvokeOnMainThread(() =>
+                {
                 messageList.Insert(0, new Messages
                 {
                     Message = userMessage.Message,
@@ -710,8 +723,6 @@ namespace SolmeVel.Screens.User
                     UserId = userMessage.Sender.UserId,
                     CreatedAt = userMessage.CreatedAt
                 });
-                Device.BeginInvokeOnMainThread(() =>
-                {
                     this.lstChats.ItemsSource = messageList;
                     this.lstChats.ScrollToFirst();
                 });
@@ -816,6 +827,8 @@ namespace SolmeVel.Screens.User
                     return;
                 }
 
+                Device.BeginInvokeOnMainThread(() =>
+                {
                 messageList.Insert(0, new Messages
                 {
                     Message = userMessage.Message,
@@ -824,8 +837,6 @@ namespace SolmeVel.Screens.User
                     UserId = userMessage.Sender.UserId,
                     CreatedAt = userMessage.CreatedAt
                 });
-                Device.BeginInvokeOnMainThread(() =>
-                {
                     if (messageList.Count == 1)
                     {
                         this.lstChats.ItemsSource = messageList;

@@ -25,6 +25,7 @@ namespace SolmeVel.Screens.User
         string supportUrl = "";
         bool IsLoading = false;
         bool IsLoadMore = false;
+        bool IsOpenChannelRetried = false;
         private PreviousMessageListQuery mPrevMessageListQuery;
         public ObservableCollection<SolmeVel.Helpers.Messages> groupChannelsList = new ObservableCollection<SolmeVel.Helpers.Messages>();
         public ObservableCollection<SolmeVel.Helpers.Messages> messageList = new ObservableCollection<SolmeVel.Helpers.Messages>();
@@ -110,6 +111,7 @@ namespace SolmeVel.Screens.User
             base.OnAppearing();
 
             IsLoadMore = false;
+            IsOpenChannelRetried = false;
 
             if (LocalDBManager.Instance.GetDBSetting("email") == null)
             {
@@ -404,11 +406,11 @@ namespace SolmeVel.Screens.User
         private void OpenChannelList_Handler(List<OpenChannel> channels, SendBirdException ex)
         {
             // Any failure here or on entering the channel hides the loader and runs LoadData
-            // again, repeating the whole sequence with no limit on attempts.
+            // again, once each time the page appears.
             if (ex != null)
             {
                 UserDialogs.Instance.HideLoading();
-                LoadData();
+                LoadDataAgainOnce();
                 return;
             }
 
@@ -425,7 +427,7 @@ namespace SolmeVel.Screens.User
                     if (exception != null)
                     {
                         UserDialogs.Instance.HideLoading();
-                        LoadData();
+                        LoadDataAgainOnce();
                         return;
                     }
 
@@ -441,12 +443,20 @@ namespace SolmeVel.Screens.User
                         if (exception != null)
                         {
                             UserDialogs.Instance.HideLoading();
-                            LoadData();
+                            LoadDataAgainOnce();
                             return;
                         }
                     }
                 );
             }
+        }
+
+        void LoadDataAgainOnce()
+        {
+            if (IsOpenChannelRetried)
+                return;
+            IsOpenChannelRetried = true;
+            LoadData();
         }
 
         private void GetMessages()
@@ -535,6 +545,8 @@ namespace SolmeVel.Screens.User
 
                 // The sender's own message is added here from the send callback, and only on
                 // success, at index 0 like incoming messages.
+                Device.BeginInvokeOnMainThread(() =>
+                {
                 this.messageList.Insert(0, new SolmeVel.Helpers.Messages()
                 {
                     Message = userMessage.Message,
@@ -544,8 +556,6 @@ namespace SolmeVel.Screens.User
                     CreatedAt = userMessage.CreatedAt
                 });
 
-                Device.BeginInvokeOnMainThread(() =>
-                {
                     lstChats.ItemsSource = messageList;
                     lstChats.ScrollToFirst();
                 });

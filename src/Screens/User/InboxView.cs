@@ -230,7 +230,7 @@ namespace SolmeVel.Screens.User
                     Name = String.Format("Group chat ({0})", messages.Count()),
                     Type = ChannelType.Open
                 };
-                foreach (UserMessage d in messages)
+                foreach (UserMessage d in messages.OfType<UserMessage>())
                 {
                     groupChannel.Add(new Messages
                     {

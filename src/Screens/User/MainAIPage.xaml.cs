@@ -1411,7 +1411,7 @@ namespace SolmeVel.Screens.User
 
                     try
                     {
-                        if (workouts.GetUserProgramInfoResponseModel != null)
+                        if (workouts.GetUserProgramInfoResponseModel != null && workouts.GetUserProgramInfoResponseModel.NextWorkoutTemplate != null)
                         {
                             upi = workouts.GetUserProgramInfoResponseModel;
 

@@ -445,7 +445,7 @@ namespace SolmeVel.Screens.User
                 {
                     // Weights below 1 and blank input are ignored, and the plate stays unchanged.
                     if (string.IsNullOrWhiteSpace(weightResponse.Value)
-                        || Convert.ToDecimal(weightResponse.Value, CultureInfo.InvariantCulture) < 1)
+                        || Convert.ToDecimal(weightResponse.Value.Replace(",", "."), CultureInfo.InvariantCulture) < 1)
                     {
                         return;
                     }
@@ -587,7 +587,7 @@ namespace SolmeVel.Screens.User
                 OnAction = (weightResponse) =>
                 {
                     if (string.IsNullOrWhiteSpace(weightResponse.Value)
-                        || Convert.ToDecimal(weightResponse.Value, CultureInfo.InvariantCulture) < 1)
+                        || Convert.ToDecimal(weightResponse.Value.Replace(",", "."), CultureInfo.InvariantCulture) < 1)
                     {
                         return;
                     }

@@ -121,6 +121,7 @@ namespace SolmeVel.Screens.User
         {
             if (e != null)
             {
+                UserDialogs.Instance.HideLoading();
                 return;
             }
 
@@ -142,10 +143,18 @@ namespace SolmeVel.Screens.User
                         return;
                     }
 
-                    UserMessage um = (UserMessage)baseMessage;
-                    messageList.Insert(0, new Messages() { Message = um.Message, ProfileUrl = um.Sender.ProfileUrl, Nickname = um.Sender.Nickname, UserId = um.Sender.UserId, CreatedAt = um.CreatedAt });
+                    // Only user messages of this conversation are shown, on the main thread.
+                    UserMessage um = baseMessage as UserMessage;
+                    if (um == null || baseChannel.Url != openChannel?.Url)
+                    {
+                        return;
+                    }
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        messageList.Insert(0, new Messages() { Message = um.Message, ProfileUrl = um.Sender.ProfileUrl, Nickname = um.Sender.Nickname, UserId = um.Sender.UserId, CreatedAt = um.CreatedAt });
 
-                    lstChats.ScrollToFirst();
+                        lstChats.ScrollToFirst();
+                    });
                 };
 
                 SendBirdClient.AddChannelHandler("GroupChannel", handle);
@@ -154,6 +163,7 @@ namespace SolmeVel.Screens.User
                 {
                     if (exp != null)
                     {
+                        UserDialogs.Instance.HideLoading();
                         return;
                     }
 
@@ -218,7 +228,7 @@ namespace SolmeVel.Screens.User
                     return;
                 }
 
-                foreach (UserMessage um in messages)
+                foreach (UserMessage um in messages.OfType<UserMessage>())
                 {
                     messageList.Add(new Messages() { Message = um.Message, UserId = um.Sender.UserId, Nickname = um.Sender.Nickname, ProfileUrl = um.Sender.ProfileUrl, CreatedAt = um.CreatedAt });
                 }
@@ -295,10 +305,10 @@ namespace SolmeVel.Screens.User
                     return;
                 }
 
-                messageList.Insert(0, new Messages() { Message = userMessage.Message, ProfileUrl = userMessage.Sender.ProfileUrl, Nickname = userMessage.Sender.Nickname, UserId = userMessage.Sender.UserId, CreatedAt = userMessage.CreatedAt });
-
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    messageList.Insert(0, new Messages() { Message = userMessage.Message, ProfileUrl = userMessage.Sender.ProfileUrl, Nickname = userMessage.Sender.Nickname, UserId = userMessage.Sender.UserId, CreatedAt = userMessage.CreatedAt });
+
                     if (messageList.Count == 1)
                     {
                         lstChats.ItemsSource = messageList;
@@ -321,9 +331,9 @@ namespace SolmeVel.Screens.User
                         lstChats.ItemsSource = messageList;
                         lstChats.ScrollToFirst();
                     }
-                });
 
-                lstChats.ScrollToFirst();
+                    lstChats.ScrollToFirst();
+                });
             });
 
             chatInput.MessageText = "";

@@ -646,7 +646,7 @@ namespace SolmeVel.Screens.Workouts
 							{
 								// Empty input or values below 1 close the prompt without setting
 								// anything up.
-								if (string.IsNullOrWhiteSpace(weightResponse.Value) || Convert.ToDecimal(weightResponse.Value, CultureInfo.InvariantCulture) < 1)
+								if (string.IsNullOrWhiteSpace(weightResponse.Value) || Convert.ToDecimal(weightResponse.Value.Replace(",", "."), CultureInfo.InvariantCulture) < 1)
 								{
 									return;
 								}

@@ -135,7 +135,7 @@ namespace SolmeVel.Screens.Workouts {
                         if (weightResponse.Ok)
                         {
                             if (String.IsNullOrWhiteSpace(weightResponse.Value)
-                                || Convert.ToDecimal(weightResponse.Value, CultureInfo.InvariantCulture) < 1)
+                                || Convert.ToDecimal(weightResponse.Value.Replace(",", "."), CultureInfo.InvariantCulture) < 1)
                             {
                                 return;
                             }
