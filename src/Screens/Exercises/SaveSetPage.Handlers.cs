@@ -149,9 +149,8 @@ namespace SolmeVel.Screens.Exercises
                     if (!weightResponse.Ok || string.IsNullOrWhiteSpace(weightResponse.Value)) return;
                     // Cancel, empty answers and weights below 1 leave the set unchanged and skip
                     // the reps prompt.
-                    if (Convert.ToDecimal(weightResponse.Value.Replace(",", "."), CultureInfo.InvariantCulture) < 1) return;
-
                     decimal weight = Convert.ToDecimal(weightResponse.Value.Replace(",", "."), CultureInfo.InvariantCulture);
+                    if (weight < 1) return;
 
                     // The weight is stored in the user's mass unit, and then the reps are asked
                     // for.
